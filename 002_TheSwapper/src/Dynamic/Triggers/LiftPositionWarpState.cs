@@ -1,0 +1,11 @@
+namespace TheSwapper.Dynamic.Triggers
+{
+    /// <summary>
+    /// Only two directions, up or down.
+    /// </summary>
+    public enum LiftPositionWarpState
+    {
+        GoUp,
+        GoDown,
+    }
+}
