@@ -1,6 +1,5 @@
 using System;
 using AdvanceMath;
-using FarseerPhysics.Dynamics;
 using TE;
 using TE.Graphics.RenderTargets;
 using TE.MathExtensions;

@@ -19,7 +19,7 @@ namespace TheSwapper
                 56,
                 density,
                 TE.PhysicsCollisionGroup.Cart,
-                50)
+                50, 0)
         {
             Scale = new AdvanceMath.Vector2D(2.0f, 1.4f);
 

@@ -1,5 +1,4 @@
 using AdvanceMath;
-using FarseerPhysics.Dynamics;
 using TE;
 using TE.Graphics.RenderTargets;
 using TE.MathExtensions;

@@ -88,8 +88,8 @@ namespace TheSwapper
 				// A pulse period of about 2.1 seconds; wrapping at 2π keeps the seed small.
 				this.sineSeed += deltaTime * 3;
 				
-				if( this.sineSeed > Constants.PI2 )
-					this.sineSeed -= Constants.PI2;
+				if( this.sineSeed > Matf.TwoPi )
+					this.sineSeed -= Matf.TwoPi;
 
 				// Pulses the drawn alpha between Alpha and 40 percent of it; collected words don't
 				// pulse.

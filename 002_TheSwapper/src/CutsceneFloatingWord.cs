@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using TE;
-using TrueSync;
 using AdvanceMath;
 
 namespace TheSwapper

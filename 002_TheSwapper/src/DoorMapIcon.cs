@@ -59,7 +59,7 @@ namespace TheSwapper
 
             // the actual icon
             var iconColor = new ColorF( 1, 1, 1, Math.Min( alpha * 3, 1.0f ) );
-            texMapIcon.Draw( pos.X, pos.Y, 0, ZAngle, 0.3f, 0.2f, iconColor, BlendingModes.Default );
+            texMapIcon.Draw( pos.X, pos.Y, 0, ZAngle, 0.3f, 0.2f, iconColor, BlendingMode.Default );
 
             // light ring
             color.A = data.lightRingAlpha;

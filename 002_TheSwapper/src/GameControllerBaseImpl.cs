@@ -1,11 +1,5 @@
 using System.Collections.Generic;
 using AdvanceMath;
-using TheSwapper.Particles;
-using TheSwapper.Physics;
-using TheSwapper.Rendering.PartialSystems;
-using TheSwapper.Rooms;
-using TheSwapper.Skies;
-using TheSwapper.World;
 using TE;
 using TE.GameStateInBattle;
 using TE.Graphics;

@@ -1,6 +1,5 @@
 using AdvanceMath;
 using TE;
-using TrueSync;
 
 namespace TheSwapper
 {

@@ -1,5 +1,4 @@
 using System.Reflection;
-using TrueSync;
 using AdvanceMath;
 using TE;
 

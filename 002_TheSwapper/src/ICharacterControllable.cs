@@ -123,5 +123,9 @@ namespace TheSwapper
         /// </summary>
         void FadeOutAndRemove();
         void Remove();
+
+        void SetScriptedMovementFadeOutAndRemove();
+
+        bool IsNotCollidedBySwapperShots { get; set; }
     }
 }

@@ -1,7 +1,6 @@
 using TE;
 using AdvanceMath;
 using TE.Graphics;
-using C5;
 
 namespace TheSwapper
 {

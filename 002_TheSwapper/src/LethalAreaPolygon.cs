@@ -17,7 +17,8 @@ namespace TheSwapper
 			Default = 0,
 			Fire = 1,
 			Laser = 2,
-			Electricity = 3
+			Electricity = 3,
+			KnockedOutOfSight = 4
 		}
 
 		const float START_WIDTH = 128F;

@@ -2,6 +2,7 @@ using System.ComponentModel;
 using System.Drawing.Design;
 using System.Reflection;
 using TE;
+using AdvanceMath;
 
 namespace TheSwapper
 {

@@ -1,7 +1,6 @@
 using AdvanceMath;
 using System;
 using TE;
-using TrueSync;
 
 namespace TheSwapper
 {

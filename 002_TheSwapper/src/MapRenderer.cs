@@ -3,7 +3,6 @@ using AdvanceMath;
 using System.Collections.Generic;
 using System.Linq;
 using TE;
-using TrueSync;
 
 namespace TheSwapper
 {

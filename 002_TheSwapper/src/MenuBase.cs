@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using AdvanceMath;
 using TE;
-using TheSwapper.Rendering.PartialSystems;
 
 namespace TheSwapper
 {

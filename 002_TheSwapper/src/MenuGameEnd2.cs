@@ -42,7 +42,7 @@ namespace TheSwapper
 			float posY = 250;
 
 			font.SetCorrection( false );
-			font.DrawString( paragraph, 460, posY, 0, ColorF.White, paragraphScale, paragraphScale, ZAngle, Misc.Center );
+			font.DrawString( paragraph, 460, posY, 0, ColorF.White, paragraphScale, paragraphScale, ZAngle, TextAlignment.Center );
 		}
 
 		/// <summary>

@@ -326,7 +326,7 @@ namespace TheSwapper
 				case MenuMain.MenuGotoState.SwitchUser:
 				{
 					this.BeforeMenuChange();
-					new MenuProfiles( startInCreateNewUserMode: false );
+					new MenuProfiles( isGameStart: false );
 					break;
 				}
 				case MenuMain.MenuGotoState.Credits:

@@ -147,7 +147,7 @@ namespace TheSwapper
 			{
 				case MenuGotoState.MainMenu:
 					BeforeMenuChange();
-					new MenuMain();
+					new MenuMain(false);
 					break;
 
 				case MenuGotoState.ProfileManager:

@@ -2,7 +2,6 @@
 
 using TE;
 using TE.Graphics;
-using TheSwapper.Levels;
 using AdvanceMath;
 
 #endregion

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using System.Drawing.Design;
-using OpenTK;
 using System.Reflection;
 using AdvanceMath;
 using TE;

@@ -65,7 +65,7 @@ namespace TheSwapper
 			string orbString = orbCount.ToString();
 			string itemAcquiredKey = orbValue switch
 			{
-				OrbValue.One or OrbValue.Two => "item_acquired_orb1",
+				OrbValue.One => "item_acquired_orb1",
 				OrbValue.Three => "item_acquired_orb3",
 				OrbValue.Nine => "item_acquired_orb9",
 				_ => "item_acquired_orb1"

@@ -115,9 +115,7 @@ namespace TheSwapper {
         public TransformationAttachmentHandler GetAttachmentHandler() {
             if(attachmentHandler == null) {
                 if(system != null) {
-                    // Reads the direction through the Smoke settings type, while CreateSystem
-                    // builds TheseusLanding settings.
-                    originalParticleSystemDirection = ((ParticleSystemSettingsFactory.ParticleSystemSettings_Smoke)system.Settings).Datas.directionDegrees;
+                    originalParticleSystemDirection = ((ParticleSystemSettingsFactory.ParticleSystemSettings_TheseusLanding)system.Settings).Datas.directionDegrees;
                 }
                 attachmentHandler = new TransformationAttachmentHandler(this);
             }

@@ -7,7 +7,6 @@ using System.Reflection;
 using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Drawing.Design;
-using C5;
 
 namespace TheSwapper
 {

@@ -1,6 +1,5 @@
 using System.Xml.Serialization;
 using System.Drawing.Design;
-using OpenTK;
 using System.Reflection;
 using AdvanceMath;
 using TE;

@@ -1,7 +1,5 @@
 using TE;
 using AdvanceMath;
-using OpenTK.Graphics.OpenGL;
-using Spectere.BugReporter;
 using TE.Specialized;
 using TE.Common;
 

@@ -1,4 +1,3 @@
-using Spectere.BugReporter;
 using System.Security.Cryptography;
 using AdvanceMath;
 using TE;

@@ -4,7 +4,6 @@ using TE.Graphics;
 using TE.Graphics.CustomDrawables;
 using TE.Input;
 using TE.Audio;
-using OpenTK.Graphics.OpenGL;
 
 
 namespace TheSwapper

@@ -218,7 +218,7 @@ namespace TheSwapper
             var serializedProfilePath = ProfileManager.GetProfileFullFilename(profFilename);
             var serializedIniPath = System.IO.Path.ChangeExtension(serializedProfilePath, FileHandling.FileExtensionIni);
 
-            ValraVel.BugReporterLauncher.Launch(FileHandling.PathGame + "BugReporter.exe",
+            ValraVel.BugReporter2.BugReporterLauncher.Launch(FileHandling.PathGame + "BugReporter.exe",
                                                                PrivateConfig.GameName, "Report",
 
                                                                Log.logFileName,

@@ -2,7 +2,6 @@ using System.Reflection;
 using AdvanceMath;
 using TE;
 using System.Collections.Generic;
-using TrueSync;
 
 namespace TheSwapper
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using TE;
+using AdvanceMath;
 
 namespace TheSwapper
 {
@@ -9,7 +10,7 @@ namespace TheSwapper
     {
         private readonly Spaceship ship;
         private readonly ParticleEmitterFireDistortion particles;
-        private readonly LensFlareAnamorphic lensFlare;
+        private readonly LensFlareAnamorphicReal lensFlare;
         private readonly LightPoint light;
 
         /// <summary>
@@ -22,7 +23,7 @@ namespace TheSwapper
             ship.Scale = new Vector2D(scale, scale);
             ship.IsAnimated = true;
 
-            lensFlare = new LensFlareAnamorphic();
+            lensFlare = new LensFlareAnamorphicReal();
             if (scale > 0.4f && lightScale > 0.4f)
             {
                 particles = new ParticleEmitterFireDistortion();

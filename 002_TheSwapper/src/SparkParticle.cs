@@ -46,7 +46,7 @@ namespace TheSwapper
 			this.TexturedDrawList.Items[0].UseDepthTesting = false;
 
 			this.isRenderedAlways = true;
-			this.RenderMoment = Program.PARTICLES_MOMENT;
+			this.RenderMoment = RenderMoment.AfterParticles;
 			this.ZPosition = -9999991f;
 
 			// Runs one step with zero time so position, scale and light are set before the first

@@ -6,7 +6,6 @@ using TE;
 using TE.Physics;
 using TE.Graphics;
 using AdvanceMath;
-using TheSwapper.Com;
 
 #endregion
 namespace TheSwapper

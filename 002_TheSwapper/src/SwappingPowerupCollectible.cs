@@ -1,6 +1,5 @@
 using System.Reflection;
 using AdvanceMath;
-using C5;
 using TE;
 
 namespace TheSwapper

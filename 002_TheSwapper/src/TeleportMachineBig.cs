@@ -331,9 +331,9 @@ namespace TheSwapper {
             if(indicator != null) {
                 if(hasPower) {
                     string useLangKey = string.IsNullOrEmpty(CustomInteractTextKey) ? "teleportmachine_press" : CustomInteractTextKey;
-                    indicator.SetText(useLangKey);
+                    indicator.SetText(useLangKey, 0);
                 } else {
-                    indicator.SetText("teleportmachine_nopower");
+                    indicator.SetText("teleportmachine_nopower", 0);
                 }
             }
         }

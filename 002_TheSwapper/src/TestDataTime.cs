@@ -4,7 +4,6 @@ using AdvanceMath;
 using TE.MathLib;
 using TE.ContentPipeline;
 using System.ComponentModel;
-using C5;
 
 namespace TheSwapper
 {

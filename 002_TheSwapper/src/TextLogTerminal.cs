@@ -305,7 +305,7 @@ namespace TheSwapper
             var lightColor = ColorF.DodgerBlue;
             lightColor.A = color.A;
 
-            texMapIcon.Draw( pos.X, pos.Y, 0, -data.mapAngle, size, size, color, BlendingModes.Default );
+            texMapIcon.Draw( pos.X, pos.Y, 0, -data.mapAngle, size, size, color, BlendingMode.Default );
             lightColor.A = data.lightRingAlpha;
             MapRenderer.DrawLightRing( lightColor, pos, data.lightRingRadius );
         }

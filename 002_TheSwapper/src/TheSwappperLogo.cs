@@ -1,5 +1,6 @@
 using System.Reflection;
 using TE;
+using AdvanceMath;
 
 namespace TheSwapper
 {

@@ -114,8 +114,8 @@ namespace TheSwapper
             // Text alpha pulses between 60% and 80% of finalAlpha, assuming the sine value stays
             // within 0 to 1.
             textColor.A = finalAlpha - finalAlpha * (0.2f + sine.Value * 0.2f);
-            // Any mode other than Normal or TextOk draws the glow in red.
-            var baseColor = (Mode == UseIndicatorMode.Normal || Mode == UseIndicatorMode.TextOk) ? ColorF.DodgerBlue : ColorF.Red;
+            // Any mode other than Ok or TextOk draws the glow in red.
+            var baseColor = (Mode == UseIndicatorMode.Ok || Mode == UseIndicatorMode.TextOk) ? ColorF.DodgerBlue : ColorF.Red;
             baseColor.A = baseColor.A * (textColor.A * 0.35f);
 
             if (baseColor.A > 0 || finalAlpha > 0)
@@ -125,9 +125,9 @@ namespace TheSwapper
                 texGlow.Draw(XPosition + offset.X, YPosition + offset.Y, ZPosition, ZAngle, glowSize, glowSize, baseColor, BlendingMode.Additive);
                 baseColor.A = finalAlpha;
 
-                // The && binds tighter than ||, so Normal always draws the key icon and TextOk
+                // The && binds tighter than ||, so Ok always draws the key icon and TextOk
                 // draws it only when there is no text.
-                if (Mode == UseIndicatorMode.Normal || Mode == UseIndicatorMode.TextOk && text == null)
+                if (Mode == UseIndicatorMode.Ok || Mode == UseIndicatorMode.TextOk && text == null)
                 {
                     scaleBase = 1.3f + sine.Value * 0.1f;
                     texInteract.Draw(XPosition, YPosition, ZPosition, angle, scaleBase, scaleBase, baseColor, BlendingMode.Additive);
@@ -146,7 +146,7 @@ namespace TheSwapper
             // This cap is applied after the glow and icons have used textColor, so it affects only
             // values read later in this method.
             textColor.A *= textColorMaxA;
-            if (text != null && Mode != UseIndicatorMode.Disabled && Mode != UseIndicatorMode.Normal)
+            if (text != null && Mode != UseIndicatorMode.Disabled && Mode != UseIndicatorMode.Ok)
             {
                 ColorF actionColor = ColorF.DodgerBlueLight;
                 // Alpha reaches zero once finalAlpha drops to about 0.04, so the label disappears

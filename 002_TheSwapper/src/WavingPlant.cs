@@ -25,8 +25,8 @@ namespace TheSwapper
             {
                 waveSineSeed += deltaTime * WavingSpeed;
                 // Wrapping at 2π keeps the phase small so float precision holds over long play.
-                if (waveSineSeed > TEMath.PI2)
-                    waveSineSeed -= TEMath.PI2;
+                if (waveSineSeed > Matf.TwoPi)
+                    waveSineSeed -= Matf.TwoPi;
                 // Swing is ±4 × WavingAmplitude around startZAngle; an amplitude of 0.5 gives ±2.
                 ZAngle = startZAngle + (float)System.Math.Sin(waveSineSeed) * 4 * WavingAmplitude;
             }

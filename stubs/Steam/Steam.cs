@@ -6,5 +6,27 @@ namespace SteamManagedWrapper
 {
     public static class Steam
     {
+        static Action<string> logger = Console.WriteLine;
+        static Action<string, Exception> exceptionLogger = (s, e) => Console.WriteLine(s + e);
+        static readonly List<string> achievements = new List<string>();
+
+        /// <summary>Achievement names set so far, in order (each once).</summary>
+        public static IList<string> Achievements { get { return achievements.AsReadOnly(); } }
+
+        public static void SetLoggerFunction(Action<string> log) { if (log != null) logger = log; }
+        public static void SetExceptionLoggerFunction(Action<string, Exception> log) { if (log != null) exceptionLogger = log; }
+
+        public static bool Init(uint appId)
+        {
+            logger("Steam: not running (stand-in), app id " + appId + "; continuing without Steam.");
+            return false;
+        }
+
+        public static void SetAchievement(string name)
+        {
+            if (achievements.Contains(name)) return;
+            achievements.Add(name);
+            logger("Steam: achievement " + name + " set.");
+        }
     }
 }
