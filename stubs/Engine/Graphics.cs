@@ -23,7 +23,7 @@ namespace TE
 
         public static ITexture GetTexture(string name) { return GetTexture(name, false); }
 
-        public static ITexture GetTexture(string name, bool returnNullIfMissing)
+        public static ITexture GetTexture(string name, bool isOptional)
         {
             if (string.IsNullOrEmpty(name)) return null;
             Texture t;
@@ -33,7 +33,7 @@ namespace TE
 
         public static IShaderTexture GetShaderTexture(string name) { return GetShaderTexture(name, false); }
 
-        public static IShaderTexture GetShaderTexture(string name, bool returnNullIfMissing)
+        public static IShaderTexture GetShaderTexture(string name, bool isOptional)
         {
             if (string.IsNullOrEmpty(name)) return null;
             ShaderTexture t;
@@ -57,12 +57,12 @@ namespace TE
             public int PostFxLightshaftType;
             public bool PostFxLightshaftsEnabled;
             public float PostFxLightshaftDecay, PostFxLightshaftDensity, PostFxLightshaftExposure;
-            public TextureWrappingMode LightShaftTextureWrappingMode;
+            TextureWrappingMode lightShaftWrapping;
             public int PreviousFrameDrawCallCount;
             public Action OnResized;
 
             public void Init() { }
-            public void SetLightShaftTextureWrappingMode(TextureWrappingMode mode) { LightShaftTextureWrappingMode = mode; }
+            public void SetLightShaftTextureWrappingMode(TextureWrappingMode mode) { lightShaftWrapping = mode; }
             // GPU work is nothing here, so a pre-render task runs at once.
             public void AddPreRenderTask(PreRenderTask task) { if (task != null && task.Task != null) task.Task(); }
         }
@@ -202,8 +202,8 @@ namespace TE
     // Result of GraphicsManager.Core.CreateDrawBuffer (Entity.DrawBuffer / ForwardDrawBufferList items).
     public class DrawBuffer
     {
-        public DrawBuffer(ShapeDrawMode mode) { Mode = mode; }
-        public readonly ShapeDrawMode Mode;
+        readonly ShapeDrawMode mode;
+        public DrawBuffer(ShapeDrawMode mode) { this.mode = mode; }
         public readonly List<Vector3D> Vertices = new List<Vector3D>();
         public ColorF Color;
         public BatchLinkedShader Shaders;
@@ -309,10 +309,11 @@ namespace TE
 
     public class BatchLinkedShader
     {
-        public BatchLinkedShader(string key) { Key = key; }
-        public readonly string Key;
-        public float Time;
-        public void Update(float deltaTime) { Time += deltaTime; }
+        readonly string key;
+        float time;
+        public BatchLinkedShader(string key) { this.key = key; }
+        public void Update(float deltaTime) { time += deltaTime; }
+        public override string ToString() { return key; }
     }
 
     public static class BatchLinkedShaderManager
@@ -345,14 +346,14 @@ namespace TE
 
     class ModelRenderBatch : IModelRenderBatch
     {
-        public int VertexCount;
+        int vertexCount;
         public void Bind() { }
-        public void Bake(bool dynamic, VertexPositionTexcoordNormalScale[] vertices) { VertexCount = vertices.Length; }
-        public void UpdateVertices(VertexPositionTexcoordNormalScale[] vertices, int count) { VertexCount = count; }
+        public void Bake(bool dynamic, VertexPositionTexcoordNormalScale[] vertices) { vertexCount = vertices.Length; }
+        public void UpdateVertices(VertexPositionTexcoordNormalScale[] vertices, int count) { vertexCount = count; }
         public void Draw(BeginModeEnum mode) { }
     }
 
-    public enum BeginModeEnum { Lines, Triangles, Quads }
+    public enum BeginModeEnum { Triangles }
 
     // Line geometry for the map: each segment becomes two triangles (six vertices) written into the array.
     public static class LineRenderHelper
@@ -412,9 +413,9 @@ namespace TE
             const float CharWidth = 24, Height = 48;
             public TextStyle(string name) { AssetName = name; }
             public string AssetName { get; private set; }
-            public bool Correction;
+            bool correction;
             public float LineHeight { get { return Height; } }
-            public void SetCorrection(bool enabled) { Correction = enabled; }
+            public void SetCorrection(bool enabled) { correction = enabled; }
             public float GetWidth(string text)
             {
                 int longest = 0;
@@ -467,7 +468,7 @@ namespace TE
         public static Vector2i GetDesktopResolution(bool primaryOnly) { return new Vector2i(1920, 1080); }
     }
 
-    public enum GfxSetting { Off, Low, Medium, High, Best }
+    public enum GfxSetting { Off, Medium, Best }
 
     // ---- Occlusion, culling, debug graphs ----
     public enum OcclusionQueryState { Pending, Finished }
@@ -481,7 +482,6 @@ namespace TE
 
     public enum Intersection { OUTSIDE, INTERSECT, COMPLETELY_IN }
 
-    // The camera's view volume: a box of the visible window around the camera, from near to far.
     public class FrustumCullerRadar
     {
         float fov, ratio, near, far, angleZ;
@@ -493,39 +493,25 @@ namespace TE
         }
 
         public void SetCamDef(Vector3D position, float angleZ) { camPos = position; this.angleZ = angleZ; }
-
-        // For AABCube3D.IsInsideFrustum: a cube of the given half size around centre.
-        internal Intersection CubeInFrustum(Vector3D center, float halfSize)
-        {
-            float depth = center.Z - camPos.Z;
-            float halfH = depth * (float)Math.Tan(fov * Math.PI / 360), halfW = halfH * ratio;
-            float dx = Math.Abs(center.X - camPos.X), dy = Math.Abs(center.Y - camPos.Y);
-            if (depth + halfSize < near || depth - halfSize > far || dx - halfSize > halfW || dy - halfSize > halfH)
-                return Intersection.OUTSIDE;
-            if (depth - halfSize >= near && depth + halfSize <= far && dx + halfSize <= halfW && dy + halfSize <= halfH)
-                return Intersection.COMPLETELY_IN;
-            return Intersection.INTERSECT;
-        }
     }
 
     public class GraphVisualizer
     {
         readonly Queue<float> data = new Queue<float>();
+        readonly int dataSpan;
+        readonly string name;
         public GraphVisualizer(float x, float y, int dataSpan, bool showAverage, int decimalsVisible, string name)
         {
-            X = x; Y = y; DataSpan = dataSpan; ShowAverage = showAverage; DecimalsVisible = decimalsVisible; Name = name;
+            this.dataSpan = dataSpan; this.name = name;
         }
-        public readonly float X, Y;
-        public readonly int DataSpan, DecimalsVisible;
-        public readonly bool ShowAverage;
-        public readonly string Name;
         public bool IsVisible, GraphVisible, IsDBMeter;
         public float DBMeterClip;
         public void UpdateData(float value)
         {
             data.Enqueue(value);
-            while (data.Count > DataSpan) data.Dequeue();
+            while (data.Count > dataSpan) data.Dequeue();
         }
+        public override string ToString() { return name; }
     }
 
     // ---- Render enums (synonyms share one value) ----
@@ -578,7 +564,7 @@ namespace TE
         Shadow = 2,
     }
 
-    public enum ParticleRenderMoment { BeforeTextures, AfterTextures }
+    public enum ParticleRenderMoment { BeforeTextures }
 
     public enum ShapeDrawMode
     {
@@ -790,21 +776,20 @@ namespace TE
         public ParticleSystem(TheSwapper.ParticleSystemSettings settings) { Settings = settings; Active = true; }
         public TheSwapper.ParticleSystemSettings Settings;
         public bool Active;
-        public int RespawnCount;
-        public void RespawnParticles() { RespawnCount++; }
+        public void RespawnParticles() { }
     }
 
     // Type of Scene.ParticleSystemManager.
     public class ParticleSystemManager
     {
-        public readonly List<ParticleSystem> Systems = new List<ParticleSystem>();
+        readonly List<ParticleSystem> systems = new List<ParticleSystem>();
         public ParticleSystem CreateSystem(TheSwapper.ParticleSystemSettings settings)
         {
             var s = new ParticleSystem(settings);
-            Systems.Add(s);
+            systems.Add(s);
             return s;
         }
-        public void RemoveSystem(ParticleSystem system) { Systems.Remove(system); }
+        public void RemoveSystem(ParticleSystem system) { systems.Remove(system); }
     }
 }
 

@@ -105,6 +105,7 @@ namespace TE
         internal static Vector2D mouse, prevMouse;
         internal static float wheel;
         internal static string typedText;
+        internal static long frame;
         static bool mouseSet;
 
         internal static bool IsDown(KeyOrButton b) { return b.IsAssigned && down.Contains(b); }
@@ -139,6 +140,7 @@ namespace TE
         /// </summary>
         internal static void BeginFrame(string line)
         {
+            frame++;
             var tmp = wasDown; wasDown = down; down = tmp;
             down.Clear();
             if (!mouseSet) { mouse = Globals.window.Size * 0.5f; mouseSet = true; }
@@ -585,15 +587,17 @@ namespace TE
     }
 
     /// <summary>
-    /// Reads standard input on its own thread, so frames go on at 60/s while nobody types: a frame
-    /// takes the next line read (in order, one line per frame) or, when none is waiting, holds nothing.
-    /// Lines piped in ahead are thus played one per frame. Next() gives null once input has ended and
+    /// Standard input, one line a frame. Piped input is read unbuffered, a line per frame, so a
+    /// program started from the game (the bug reporter) reads the lines that follow. From a terminal
+    /// it is read on its own thread, so frames go on at 60/s while nobody types: a frame takes the next
+    /// line read or, when none is waiting, holds nothing. Next() gives null once input has ended and
     /// every line is used.
     /// </summary>
     internal static class StdinReader
     {
         static readonly Queue<string> lines = new Queue<string>();
         static bool started, ended;
+        static System.IO.Stream piped;
 
         internal static void Start()
         {
@@ -601,6 +605,11 @@ namespace TE
             {
                 if (started) return;
                 started = true;
+            }
+            if (Console.IsInputRedirected)
+            {
+                piped = Console.OpenStandardInput(1);
+                return;
             }
             var t = new System.Threading.Thread(() =>
             {
@@ -615,12 +624,21 @@ namespace TE
 
         internal static void WaitForFirst(double seconds)
         {
+            if (piped != null) return;
             lock (lines)
                 if (lines.Count == 0 && !ended) System.Threading.Monitor.Wait(lines, TimeSpan.FromSeconds(seconds));
         }
 
         internal static string Next()
         {
+            if (piped != null)
+            {
+                var bytes = new List<byte>();
+                int b;
+                while ((b = piped.ReadByte()) != -1 && b != '\n') bytes.Add((byte)b);
+                if (b == -1 && bytes.Count == 0) return null;
+                return Encoding.UTF8.GetString(bytes.ToArray()).TrimEnd('\r');
+            }
             lock (lines)
             {
                 if (lines.Count > 0) return lines.Dequeue();
@@ -632,9 +650,9 @@ namespace TE
     /// <summary>
     /// The text screen: everything drawn as text in a frame (TextManager strings, GUI widget labels) is
     /// collected, and printed to stdout when the frame's list differs from the last printed one:
-    /// a line `[screen] --- frame N ---`, then one line per text `[screen] "text" @ (x, y)` in the
-    /// coordinates it was drawn at (GUI widgets: their click box centre in GUI/world units, which in
-    /// the menus at 1280x720 is window pixel * 0.72 once the menu camera has settled).
+    /// a line `[screen] --- frame N ---`, then one line per text `[screen] "text" @ (x, y)` (or
+    /// `[screen] (no text)`), at the coordinates it was drawn at. GUI widgets give their click box
+    /// centre in window pixels, so `mouse X Y` with the printed numbers points at them.
     /// </summary>
     internal static class Screen
     {
@@ -648,6 +666,13 @@ namespace TE
                 + Math.Round(y).ToString(CultureInfo.InvariantCulture) + ")");
         }
 
+        /// <summary>A text at a point of the GUI plane (z = 0), printed at its window pixel.</summary>
+        internal static void DrawGuiText(string text, Vector2D at)
+        {
+            Vector2D rel = GraphicsManager.Camera.WorldPointToRelativeScreenCoordinates(at.ToVector3D()), size = Globals.window.Size;
+            DrawText(text, (rel.X + 1) * 0.5f * size.X, (rel.Y + 1) * 0.5f * size.Y);
+        }
+
         internal static void EndFrame()
         {
             frameNumber++;
@@ -658,6 +683,7 @@ namespace TE
                 var sb = new StringBuilder();
                 sb.Append("[screen] --- frame ").Append(frameNumber).Append(" ---\n");
                 foreach (string s in frame) sb.Append(s).Append('\n');
+                if (frame.Count == 0) sb.Append("[screen] (no text)\n");
                 Console.Out.Write(sb.ToString());
                 Console.Out.Flush();
             }

@@ -3,7 +3,8 @@
 // SceneManager.CurrentScene are updated, drawn (their labels go to Screen.DrawText) and clickable.
 // A widget is clicked when the left mouse button goes down over its box (the pointer's world
 // position, see MouseState.WorldPosition); while a message/question/key box is up only its buttons
-// take clicks. Enter answers a box with OK/yes, Escape with no. `text ABC` on stdin types into the
+// take clicks. Enter answers a box with OK/yes, Escape with no. A widget or box made in this frame
+// takes its clicks and keys from the next frame on. `text ABC` on stdin types into the
 // focused text field (a click focuses one; a new field takes the focus when none has it); Backspace erases.
 using System;
 using System.Collections.Generic;
@@ -25,7 +26,6 @@ namespace TE
         static readonly List<GuiWidget> widgets = new List<GuiWidget>();
         static GuiStyle style;
         static GuiWidget focused;
-        internal static int frame;
 
         public static void Init()
         {
@@ -81,12 +81,11 @@ namespace TE
 
         internal static void UpdateFrame(float deltaTime)
         {
-            frame++;
             foreach (GuiWidget w in LiveWidgets())
                 if (!w.IsRemoved) w.Update(deltaTime, deltaTime);
 
             GuiWidget modal = TopModal();
-            if (modal != null && modal.createdFrame < frame) modal.HandleKeys();
+            if (modal != null && modal.createdFrame < InputDevices.frame) modal.HandleKeys();
 
             var field = FocusedWidget as GuiTextfield;
             if (InputDevices.typedText != null)
@@ -104,7 +103,8 @@ namespace TE
                 float bestDist = float.MaxValue;
                 foreach (GuiWidget w in LiveWidgets())
                 {
-                    if (!w.IsClickable || !w.IsWidgetEnabled || (modal != null && w.Parent != modal) || !w.Contains(p)) continue;
+                    if (!w.IsClickable || !w.IsWidgetEnabled || w.createdFrame == InputDevices.frame
+                        || (modal != null && w.Parent != modal) || !w.Contains(p)) continue;
                     Vector2D c = w.Center;
                     float d = (c.X - p.X) * (c.X - p.X) + (c.Y - p.Y) * (c.Y - p.Y);
                     if (d < bestDist) { bestDist = d; best = w; }
@@ -142,7 +142,7 @@ namespace TE
     public class GuiWidget
     {
         internal readonly Scene scene;
-        internal readonly int createdFrame;
+        internal readonly long createdFrame;
         internal bool attractorSet;
         readonly GuiWidget parent;
 
@@ -151,7 +151,7 @@ namespace TE
             this.parent = parent;
             RelativePosition = position;
             scene = parent != null ? parent.scene : SceneManager.CurrentScene;
-            createdFrame = GuiManager.frame;
+            createdFrame = InputDevices.frame;
             Magnet = new Magnet();
             GuiManager.Register(this);
         }
@@ -220,7 +220,7 @@ namespace TE
         internal virtual void Draw()
         {
             Vector2D c = Center;
-            Screen.DrawText(IsClickable && !IsWidgetEnabled ? Label + " (disabled)" : Label, c.X, c.Y);
+            Screen.DrawGuiText(IsClickable && !IsWidgetEnabled ? Label + " (disabled)" : Label, c);
         }
 
         /// <summary>Plain text metrics: a glyph is half as wide as the text is high.</summary>
@@ -551,8 +551,8 @@ namespace TE
 
         internal static void BoxDraw(GuiWidget box, string title, string text)
         {
-            Screen.DrawText(title, box.Position.X, box.Position.Y - 60);
-            Screen.DrawText(text, box.Position.X, box.Position.Y - 20);
+            Screen.DrawGuiText(title, new Vector2D(box.Position.X, box.Position.Y - 60));
+            Screen.DrawGuiText(text, new Vector2D(box.Position.X, box.Position.Y - 20));
         }
     }
 

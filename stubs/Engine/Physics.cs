@@ -64,7 +64,6 @@ namespace TE
 
     public interface IPhysicsWorld
     {
-        Vector2D Gravity { get; set; }
     }
 
     public interface IPhysicsBody
@@ -518,7 +517,6 @@ namespace TE
         bool CollideConnected { get; set; }
         int SpecialId { get; set; }
         bool MotorEnabled { get; set; }
-        float MotorSpeed { get; set; }
         float MaxMotorTorque { get; set; }
         float JointAngle { get; }
         void SetMotorRotationSmooth(float targetAngle, float speed);

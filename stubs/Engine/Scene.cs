@@ -112,7 +112,11 @@ namespace TE
         void InitTrigger();
     }
 
-    public interface IFadeable { }
+    public interface IFadeable
+    {
+        void FadeOut(float speed);
+        void FadeIn(float speed);
+    }
     public interface IPolygonEntity { }
     public interface ITransformationAttachable { }
     public interface IDontFlipXOnEditor { }
@@ -144,7 +148,6 @@ namespace TE
         float zAngle;
         Vector2D scale = new Vector2D(1, 1);
         bool enabled = true;
-        OBRect2D boundingShape;
 
         public bool isUpdatedAlways;
         public bool isRenderedAlways;
@@ -159,7 +162,7 @@ namespace TE
             Alpha = 1f;
             UniqueID = nextUniqueId++;
             float h = DefaultBoundsSize / 2;
-            boundingShape = new OBRect2D(0, 0, DefaultBoundsSize, DefaultBoundsSize, h, h, 0, 0);
+            BoundingShape = new OBRect2D(0, 0, DefaultBoundsSize, DefaultBoundsSize, h, h, 0, 0);
             if (SceneManager.CurrentScene != null) SceneManager.CurrentScene.AddEntity(this);
         }
 
@@ -167,34 +170,38 @@ namespace TE
         public Vector3D Position
         {
             get { return position; }
-            set { position = value; SyncBounds(); }
+            set { position = value; SyncPosition(); }
         }
-        public float XPosition { get { return position.X; } set { position.X = value; SyncBounds(); } }
-        public float YPosition { get { return position.Y; } set { position.Y = value; SyncBounds(); } }
-        public float ZPosition { get { return position.Z; } set { position.Z = value; SyncBounds(); } }
+        public float XPosition { get { return position.X; } set { position.X = value; SyncPosition(); } }
+        public float YPosition { get { return position.Y; } set { position.Y = value; SyncPosition(); } }
+        public float ZPosition { get { return position.Z; } set { position.Z = value; SyncPosition(); } }
         public Vector3D PrevPosition { get; set; }
 
         // Degrees.
         [Editable("ZAngle")]
-        public float ZAngle { get { return zAngle; } set { zAngle = value; SyncBounds(); } }
+        public float ZAngle { get { return zAngle; } set { zAngle = value; if (BoundingShape != null) BoundingShape.Angle = value; } }
 
         [Editable("Scale")]
-        public Vector2D Scale { get { return scale; } set { scale = value; SyncBounds(); } }
-        public float XScale { get { return scale.X; } set { scale.X = value; SyncBounds(); } }
-        public float YScale { get { return scale.Y; } set { scale.Y = value; SyncBounds(); } }
+        public Vector2D Scale { get { return scale; } set { scale = value; SyncScale(); } }
+        public float XScale { get { return scale.X; } set { scale.X = value; SyncScale(); } }
+        public float YScale { get { return scale.Y; } set { scale.Y = value; SyncScale(); } }
 
-        // Follows Position, ZAngle and Scale when they are set.
-        public OBRect2D BoundingShape { get { return boundingShape; } set { boundingShape = value; SyncBounds(); } }
+        // Follows Position, ZAngle and Scale each time one of them is set.
+        public OBRect2D BoundingShape { get; set; }
 
-        void SyncBounds()
+        void SyncPosition()
         {
-            if (boundingShape == null) return;
-            boundingShape.XPos = position.X;
-            boundingShape.YPos = position.Y;
-            boundingShape.ZPos = position.Z;
-            boundingShape.Angle = zAngle;
-            boundingShape.XScale = scale.X;
-            boundingShape.YScale = scale.Y;
+            if (BoundingShape == null) return;
+            BoundingShape.XPos = position.X;
+            BoundingShape.YPos = position.Y;
+            BoundingShape.ZPos = position.Z;
+        }
+
+        void SyncScale()
+        {
+            if (BoundingShape == null) return;
+            BoundingShape.XScale = scale.X;
+            BoundingShape.YScale = scale.Y;
         }
 
         [Editable("Enabled")]
@@ -231,11 +238,11 @@ namespace TE
         // Marks the entity removed; its scene drops it from the list at the end of the frame.
         public virtual void Remove() { IsRemoved = true; }
 
-        // A new entity of the same type (added to the current scene) with the same editable values.
+        // A shallow copy of the entity, not added to any scene.
         public virtual Entity GetCopy()
         {
-            var copy = (Entity)Activator.CreateInstance(GetType());
-            SerializationManager.CopyEditables(this, copy);
+            var copy = (Entity)MemberwiseClone();
+            copy.IsAdded = false;
             return copy;
         }
     }

@@ -116,8 +116,8 @@ namespace TE
             return ((FieldInfo)m).GetValue(target);
         }
 
-        // Applies each [Editable] DefaultValue that fits its member's type, and gives empty script and collection
-        // members a new empty object (a saved level always holds them).
+        // Applies each [Editable] DefaultValue that fits its member's type, and gives empty data-object members
+        // (scripts, collections, settings data) a new object, as a saved level always holds them.
         internal static void ApplyDefaults(Entity entity)
         {
             foreach (var pair in GetEditableMembers(entity.GetType()))
@@ -125,8 +125,8 @@ namespace TE
                 var attr = (EditableAttribute)Attribute.GetCustomAttribute(pair.Value, typeof(EditableAttribute), false);
                 if (!CanWrite(pair.Value)) continue;
                 Type type = MemberType(pair.Value);
-                if ((type == typeof(ScriptSourceCode) || type == typeof(TrueEngineSerializableEditableCollection)) && GetMember(entity, pair.Value) == null)
-                    SetMember(entity, pair.Value, Activator.CreateInstance(type));
+                try { if (GetMember(entity, pair.Value) == null && IsDataObjectType(type)) SetMember(entity, pair.Value, Activator.CreateInstance(type)); }
+                catch (Exception) { }
                 if (attr.DefaultValue == null) continue;
                 object value = attr.DefaultValue;
                 try
@@ -134,7 +134,7 @@ namespace TE
                     if (!type.IsInstanceOfType(value))
                     {
                         if (value is string) value = ValueText.Parse((string)value, type);
-                        else if (type.IsPrimitive && value is IConvertible && value.GetType().IsPrimitive)
+                        else if (type.IsPrimitive && type != typeof(bool) && value.GetType().IsPrimitive && !(value is bool))
                             value = Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
                         else continue;
                     }
@@ -144,15 +144,26 @@ namespace TE
             }
         }
 
-        // Copies every readable and writable [Editable] value from one entity to another.
-        internal static void CopyEditables(Entity from, Entity to)
+        // A plain class (not an entity, controller or polygon) a loader may create empty.
+        internal static bool IsDataObjectType(Type type)
         {
-            foreach (var m in GetEditableMembers(from.GetType()).Values)
+            return type.IsClass && !type.IsAbstract && type != typeof(string) && !typeof(Delegate).IsAssignableFrom(type)
+                && !typeof(Entity).IsAssignableFrom(type) && type != typeof(Polygon2D) && type.GetConstructor(Type.EmptyTypes) != null;
+        }
+
+        // A member of a nested object by its [Editable] or [TrueEngineSerializable] key, or by its name.
+        internal static MemberInfo FindMember(Type type, string key)
+        {
+            MemberInfo m;
+            if (GetEditableMembers(type).TryGetValue(key, out m)) return m;
+            foreach (MemberInfo c in type.GetMembers(BindingFlags.Instance | BindingFlags.Public))
             {
-                if (!CanWrite(m)) continue;
-                try { SetMember(to, m, GetMember(from, m)); }
-                catch (Exception) { }
+                var attr = (TrueEngineSerializableAttribute)Attribute.GetCustomAttribute(c, typeof(TrueEngineSerializableAttribute));
+                if ((c is PropertyInfo || c is FieldInfo) && attr != null && attr.Key == key) return c;
             }
+            foreach (MemberInfo c in type.GetMember(key, BindingFlags.Instance | BindingFlags.Public))
+                if (c is PropertyInfo || c is FieldInfo) return c;
+            return null;
         }
     }
 
@@ -164,7 +175,8 @@ namespace TE
     //   A line whose name is the level header of the game controller passed to LoadFromFile (or of any class the
     //   controller is an instance of, e.g. LevelHeaderSp) sets values on that controller instead of creating one.
     // * key is an [Editable] key of the class or of a base (a subclass's key wins). The Entity base has
-    //   Position (x,y,z), ZAngle (degrees), Scale (x,y), Enabled, EntityGroup and UniqueID.
+    //   Position (x,y,z), ZAngle (degrees), Scale (x,y), Enabled, EntityGroup and UniqueID. "Key.Member=value"
+    //   sets a member (by its key or name) of the object an [Editable] member holds, e.g. ParticleSettings.emits=false.
     // * Values: text without spaces, or "double quoted" with \" \\ \n \t escapes. Numbers use '.'; bools are
     //   true/false; enums by member name (or number); Vector2D "x,y"; Vector3D "x,y,z"; ColorF "r,g,b[,a]" (0..1);
     //   Polygon2D "x,y;x,y;x,y"; ScriptSourceCode and DynamicValue are their text; ITexture/IShaderTexture/ISound a
@@ -218,7 +230,7 @@ namespace TE
                 catch (Exception e)
                 {
                     Exception inner = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
-                    Log.Write(path + ":" + lineNumber + ": could not create '" + name + "': " + inner);
+                    Log.Write(path + ":" + lineNumber + ": could not create '" + name + "': " + (inner is MissingMethodException ? inner.Message : inner.ToString()));
                     return;
                 }
                 SerializationManager.ApplyDefaults(entity);
@@ -226,23 +238,16 @@ namespace TE
                 entity.IsPartOfLevel = true;
             }
 
-            var members = SerializationManager.GetEditableMembers(entity.GetType());
             for (int t = 1; t < tokens.Count; t++)
             {
                 string token = tokens[t];
                 int eq = token.IndexOf('=');
                 if (eq <= 0) { Log.Write(path + ":" + lineNumber + ": expected key=value, got '" + token + "'"); continue; }
                 string key = token.Substring(0, eq);
-                MemberInfo member;
-                if (!members.TryGetValue(key, out member) || !SerializationManager.CanWrite(member))
-                {
-                    Log.Write(path + ":" + lineNumber + ": '" + name + "' has no editable key '" + key + "'");
-                    continue;
-                }
                 try
                 {
-                    object value = ValueText.Parse(token.Substring(eq + 1), SerializationManager.MemberType(member));
-                    SerializationManager.SetMember(entity, member, value);
+                    if (!SetByPath(entity, key, token.Substring(eq + 1)))
+                        Log.Write(path + ":" + lineNumber + ": '" + name + "' has no editable key '" + key + "'");
                 }
                 catch (Exception e)
                 {
@@ -250,6 +255,35 @@ namespace TE
                     Log.Write(path + ":" + lineNumber + ": could not set " + name + "." + key + ": " + inner.Message);
                 }
             }
+        }
+
+        // "Key" sets an [Editable] member; "Key.Member" a member of the object held there (made when empty).
+        static bool SetByPath(object target, string path, string text)
+        {
+            string[] parts = path.Split('.');
+            for (int i = 0; i < parts.Length; i++)
+            {
+                MemberInfo m = null;
+                if (i > 0) m = SerializationManager.FindMember(target.GetType(), parts[i]);
+                else SerializationManager.GetEditableMembers(target.GetType()).TryGetValue(parts[0], out m);
+                if (m == null) return false;
+                Type type = SerializationManager.MemberType(m);
+                if (i == parts.Length - 1)
+                {
+                    if (!SerializationManager.CanWrite(m)) return false;
+                    SerializationManager.SetMember(target, m, ValueText.Parse(text, type));
+                    return true;
+                }
+                object inner = SerializationManager.GetMember(target, m);
+                if (inner == null)
+                {
+                    if (!SerializationManager.IsDataObjectType(type) || !SerializationManager.CanWrite(m)) return false;
+                    inner = Activator.CreateInstance(type);
+                    SerializationManager.SetMember(target, m, inner);
+                }
+                target = inner;
+            }
+            return false;
         }
     }
 
@@ -386,8 +420,9 @@ namespace TE
             if (value is bool) return (bool)value ? "true" : "false";
             if (value is Vector2D) { var v = (Vector2D)value; return Format(v.X) + "," + Format(v.Y); }
             if (value is Vector3D) { var v = (Vector3D)value; return Format(v.X) + "," + Format(v.Y) + "," + Format(v.Z); }
+            if (value is ColorF) { var c = (ColorF)value; return Format(c.R) + "," + Format(c.G) + "," + Format(c.B) + "," + Format(c.A); }
             if (value is ScriptSourceCode) return ((ScriptSourceCode)value).Text ?? "";
-            if (value is DynamicValue) return (string)(DynamicValue)value ?? "";
+            if (value is DynamicValue) return value.ToString() ?? "";
             if (value is ITrueEngineSerializableDataType) return ((ITrueEngineSerializableDataType)value).Serialize();
             if (value is IFormattable) return ((IFormattable)value).ToString(null, Inv);
             return value.ToString();

@@ -213,7 +213,7 @@ namespace TE
         static readonly System.Random random = new System.Random();
 
         public static readonly SoundCore Core = new SoundCore();
-        public static event Action OnEnviromentPresetChanged;
+        public static event Action OnEnviromentPresetChanged;   // raised when presets are reloaded; the stand-in never reloads them
 
         public static ISound Get(string name) { return Get(name, false); }
         public static ISound Get(string name, bool returnNullIfMissing)
@@ -317,12 +317,6 @@ namespace TE
         {
             foreach (var p in Core.Players.ToArray())
                 if (!p.IsStream) p.Remove();
-        }
-
-        internal static void RaiseEnviromentPresetChanged()
-        {
-            var h = OnEnviromentPresetChanged;
-            if (h != null) h();
         }
 
         public class SoundCore
