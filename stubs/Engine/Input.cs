@@ -565,14 +565,7 @@ namespace TE
                 }
                 double start = clock.Elapsed.TotalSeconds;
 
-                InputDevices.BeginFrame(line);
-                if (InputDevices.JustPressed(new KeyOrButton(Key.F12)))
-                    DebugUtilities.CaptureScreenForReport();
-
-                GameStateController.UpdateFrame(FrameTime);
-                GuiManager.UpdateFrame(FrameTime);
-                GuiManager.DrawFrame();
-                Screen.EndFrame();
+                Frame(line);
 
                 double now = clock.Elapsed.TotalSeconds;
                 renderTime = (float)((now - start) * 1000.0);
@@ -583,6 +576,19 @@ namespace TE
                     averageFps = averageFps * 0.9f + (float)(1.0 / (now - lastStart)) * 0.1f;
                 lastStart = now;
             }
+        }
+
+        /// <summary>One frame, with one line of input.</summary>
+        internal void Frame(string line)
+        {
+            InputDevices.BeginFrame(line);
+            if (InputDevices.JustPressed(new KeyOrButton(Key.F12)))
+                DebugUtilities.CaptureScreenForReport();
+
+            GameStateController.UpdateFrame(FrameTime);
+            GuiManager.UpdateFrame(FrameTime);
+            GuiManager.DrawFrame();
+            Screen.EndFrame();
         }
     }
 
@@ -598,6 +604,8 @@ namespace TE
         static readonly Queue<string> lines = new Queue<string>();
         static bool started, ended;
         static System.IO.Stream piped;
+        /// <summary>Where set (by a test that runs the game in its own process), the input lines are read from here.</summary>
+        internal static System.IO.TextReader source;
 
         internal static void Start()
         {
@@ -606,6 +614,7 @@ namespace TE
                 if (started) return;
                 started = true;
             }
+            if (source != null) return;
             if (Console.IsInputRedirected)
             {
                 piped = Console.OpenStandardInput(1);
@@ -624,13 +633,14 @@ namespace TE
 
         internal static void WaitForFirst(double seconds)
         {
-            if (piped != null) return;
+            if (piped != null || source != null) return;
             lock (lines)
                 if (lines.Count == 0 && !ended) System.Threading.Monitor.Wait(lines, TimeSpan.FromSeconds(seconds));
         }
 
         internal static string Next()
         {
+            if (source != null) return source.ReadLine();
             if (piped != null)
             {
                 var bytes = new List<byte>();
