@@ -254,9 +254,9 @@ namespace TheSwapper
 
             joint.MaxMotorForce = MaxMovementForce;
 
-            // Both limits at zero lock the wall at its start point until a fade opens the range.
+            // The wall travels between its start point and the open offset.
             joint.LowerLimit = 0;
-            joint.UpperLimit = 0;
+            joint.UpperLimit = openOffsetLength;
 
             if (!CollidesWithWalls)
             {

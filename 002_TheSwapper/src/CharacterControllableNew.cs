@@ -7,7 +7,7 @@ using TheSwapper;
 namespace TheSwapper
 {
     public class CharacterControllableNew : Entity,
-        ICharacterControllable, IScriptableCharacter, ISwapperBulletCollidable
+        ICharacterControllable, IScriptableCharacter, ISwapperBulletCollidable, IProgressChangeListener
     {
 #region Constants and static fields
 

@@ -130,6 +130,7 @@ namespace TheSwapper
 
             oxygenNeededHud = new OxygenNeededHud(this);
             radiationHud = new RadiationHud(this);
+            new SuicideHud(this);
 
             cursor = new GameCursor(this);
             camera = new CameraController(this);

@@ -63,7 +63,7 @@ namespace TheSwapper
 					SoundManager.Core.ClearEnvironmentAreas();
 				});
 
-			new MenuMain(true, MenuMain.MenuFromState.None);
+			new MenuGameEnd();
 		}
 		
 		#region IInitializable implementation

@@ -308,7 +308,7 @@ namespace TheSwapper
             YScale = scale;
             ShaderTextureObj.Scale = Scale;
 
-            if (ProfileManager.CurrentProfile.IsLightConsoleInteractionProgressKeyAvailable(ProgressKey))
+            if (ProfileManager.CurrentProfile.IsConsoleInteractionProgressKeyAvailable(ProgressKey))
             {
                 isInteracted = true;
                 hasFinishedInteraction = true;

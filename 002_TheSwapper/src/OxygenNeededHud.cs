@@ -81,7 +81,7 @@ namespace TheSwapper
 			}
 		}
 
-		public void OnDraw()
+		public override void Draw()
 		{
 			ColorF color = ColorF.White;
 			// The text is hidden whenever either the game fade or this fader is at zero.

@@ -93,7 +93,7 @@ namespace TheSwapper
 			radiationSymbolAlpha *= 0.3f * fader.Value * gameController.GameplayHudAlpha;
 		}
 
-		public void OnDraw()
+		public override void Draw()
 		{
 			ColorF col = ColorF.White;
 			col.A = gameController.FadeValue * fader.Value * gameController.GameplayHudAlpha;

@@ -121,23 +121,26 @@ namespace AdvanceMath
             }
         }
 
-        public void RotateZ(float radians)
+        // Vector3D turns take degrees, as the game passes them (entity angles, Random.DegreeAngle(), orbit
+        // values kept in 0..360). RotateX turns +Z towards +Y: a spot light at XAngle 90 shines down the
+        // screen, where CheckpointLight casts its floor ray.
+        public void RotateZ(float degrees)
         {
-            Vector2D xy = new Vector2D(X, Y).Rotated(radians);
+            Vector2D xy = new Vector2D(X, Y).Rotated(degrees * (float)Math.PI / 180f);
             X = xy.X;
             Y = xy.Y;
         }
 
-        public void RotateX(float radians)
+        public void RotateX(float degrees)
         {
-            Vector2D yz = new Vector2D(Y, Z).Rotated(radians);
-            Y = yz.X;
-            Z = yz.Y;
+            Vector2D zy = new Vector2D(Z, Y).Rotated(degrees * (float)Math.PI / 180f);
+            Z = zy.X;
+            Y = zy.Y;
         }
 
-        public void RotateY(float radians)
+        public void RotateY(float degrees)
         {
-            Vector2D zx = new Vector2D(Z, X).Rotated(radians);
+            Vector2D zx = new Vector2D(Z, X).Rotated(degrees * (float)Math.PI / 180f);
             Z = zx.X;
             X = zx.Y;
         }

@@ -117,7 +117,16 @@ namespace TE
         /// <summary>The current scene updates no more entities this frame (it is being swapped out).</summary>
         public static void StopCurrentFrameUpdate() { SceneManager.StopCurrentFrameUpdate(); }
 
-        public static void OnNewLevelStart() { GameSpeed = 1f; }
+        /// <summary>The level's controller has set the level up (entities initialised, player spawned).</summary>
+        public static void OnNewLevelStart()
+        {
+            GameSpeed = 1f;
+            GameControllerBase controller = ScriptFunctions.GameController;
+            if (controller == null || SceneManager.CurrentScene == null) return;
+            Entity player = controller.GetPlayerEntity();
+            Log.Write("Level " + controller.CurrentLevelName + " started: " + SceneManager.CurrentScene.GetEntityList().Count
+                + " entities; " + (player != null ? "player at " + player.Position : "no player"));
+        }
 
         /// <summary>The colour the scene's lights (those that affect colour calculations) give a point: each light adds
         /// its colour × intensity, falling off linearly to zero at its radius (no shadows). Clamped to 0..1.</summary>

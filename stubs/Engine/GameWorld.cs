@@ -362,17 +362,18 @@ namespace TE
         }
     }
 
+    // A teleporter is what connects rooms: the teleport map (ConnectedRoom) is the one that renders teleports only.
     [Flags]
     public enum MapRenderableObjectType
     {
-        Default = 1, Console = 2, Teleport = 4, Teleporter = Teleport, ConnectedRoom = 8,
+        Default = 1, Console = 2, Teleport = 4, Teleporter = Teleport, ConnectedRoom = Teleport,
     }
 
     public class MapRenderableObjectInfo
     {
         public MapRenderableObjectType MapRenderableObjectType = MapRenderableObjectType.Default;
         public Magnet Magnet;
-        public bool ProgressBasedVisibility;
+        public bool ProgressBasedVisibility = true;   // shown as its progress allows (nothing in the game hides it)
         public bool IsNotAvailableOnMap;
         public bool RenderedIfRoomIsNotVisited;
     }

@@ -596,7 +596,7 @@ namespace TE
         public Light(Vector3D position, float radius, ColorF color, float intensity)
         {
             Position = position;
-            this.radius = radius;
+            Radius = radius;
             Color = color;
             this.intensity = intensity;
             FogIlluminationIntensity = 1;
@@ -629,7 +629,15 @@ namespace TE
         public bool AffectsGetColorCalculations { get { return affectsGetColorCalculations; } set { affectsGetColorCalculations = value; } }
 
         [Editable("Radius")]
-        public virtual float Radius { get { return radius; } set { radius = value; } }
+        public virtual float Radius { get { return radius; } set { radius = value; BoundsFromRadius(); } }
+
+        // The bounding shape covers what the light reaches: a square of twice its radius around it.
+        void BoundsFromRadius()
+        {
+            if (BoundingShape == null) return;
+            BoundingShape.Width = BoundingShape.Height = 2 * radius;
+            BoundingShape.CenterXOffset = BoundingShape.CenterYOffset = radius;
+        }
 
         // Set: the light's own intensity. Get: what it shines with now (fade x wave x blink).
         [Editable("Intensity")]

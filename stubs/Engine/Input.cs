@@ -315,7 +315,7 @@ namespace TE
             this.power = power;
             this.duration = duration;
             this.fade = fade;
-            timeLeft = endless ? float.PositiveInfinity : duration;
+            timeLeft = endless || duration <= 0 ? float.PositiveInfinity : duration; // no duration: lasts until removed
         }
 
         public void SetPower(float power) { this.power = power; }
@@ -731,13 +731,16 @@ namespace TE
 
         public static void InitSystemsNeededOnVeryVeryStartOfGame() { }
 
-        /// <summary>`-debug` turns the engine's debug mode on (PrivateConfig.DebugModeEnabled).</summary>
+        /// <summary>`-debug` turns the engine's debug mode on (PrivateConfig.DebugModeEnabled); `-testdata` turns
+        /// play-test data collection on (PrivateConfig.TestDataCollectionEnabled).</summary>
         public static void ParseCommandLineArgs(string[] args)
         {
             foreach (string arg in args ?? new string[0])
             {
                 if (string.Equals(arg, "-debug", StringComparison.OrdinalIgnoreCase))
                     PrivateConfig.DebugModeEnabled = true;
+                else if (string.Equals(arg, "-testdata", StringComparison.OrdinalIgnoreCase))
+                    PrivateConfig.TestDataCollectionEnabled = true;
                 else
                     Log.Write("Unknown command line argument: " + arg);
             }
@@ -750,6 +753,10 @@ namespace TE
             window.width = windowWidth;
             window.height = (int)Math.Round(windowWidth * projectionSize.Y / projectionSize.X);
             window.fullscreen = fullscreen;
+            // The window opens in the display mode saved in the common settings (the options menu's).
+            CommonSettingsProfile saved = ProfileManager.CommonSettingsProfile;
+            if (saved.IsFullscreen) window.GoFullscreenWithSetRes(saved.XResolution, saved.YResolution, 32, saved.ScreenRefreshRate);
+            else if (saved.XResolution != window.width || saved.YResolution != window.height) window.GoWindowed(saved.XResolution, saved.YResolution, 0, 0);
             StdinReader.Start();
         }
 

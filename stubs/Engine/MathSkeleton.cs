@@ -86,11 +86,12 @@ namespace TE
 
         static readonly Dictionary<string, SkeletonAnimation> animations = new Dictionary<string, SkeletonAnimation>();
 
-        /// <summary>The named animation; one without data is made (rest pose, default length) the first time a name is asked for.</summary>
+        /// <summary>The named animation, read from its file (Data/Animations/&lt;name&gt;.anim) the first time it is asked
+        /// for; without a file one without data is made (rest pose, default length).</summary>
         public static SkeletonAnimation GetSkeletonAnimation(string name)
         {
-            SkeletonAnimation anim;
-            if (!animations.TryGetValue(name ?? "", out anim))
+            SkeletonAnimation anim = GetSkeletonAnimation(name, true);
+            if (anim == null)
             {
                 anim = new SkeletonAnimation { Name = name ?? "" };
                 animations[name ?? ""] = anim;
@@ -98,12 +99,49 @@ namespace TE
             return anim;
         }
 
-        /// <summary>With returnNullIfMissing, a name that is not loaded gives null (no animation files exist).</summary>
+        /// <summary>With returnNullIfMissing, a name that is neither loaded nor has a file gives null.</summary>
         public static SkeletonAnimation GetSkeletonAnimation(string name, bool returnNullIfMissing)
         {
             SkeletonAnimation anim;
             if (animations.TryGetValue(name ?? "", out anim)) return anim;
-            return returnNullIfMissing ? null : GetSkeletonAnimation(name);
+            anim = LoadFile(name);
+            if (anim != null) animations[name] = anim;
+            return anim != null || returnNullIfMissing ? anim : GetSkeletonAnimation(name);
+        }
+
+        // Animation file: one item a line, '#' starts a comment. "length <frames>" and "speed <multiplier>", or a
+        // key "<track> <frame> <value>": track x, y and angle move and turn the whole skeleton (offset in units,
+        // angle in degrees); any other track name is a joint's angle (or a named track such as a camera's z).
+        // Without a length line the animation lasts until its last key.
+        static SkeletonAnimation LoadFile(string name)
+        {
+            string path = FileHandling.PathData + "Animations/" + name + ".anim";
+            if (string.IsNullOrEmpty(name) || !System.IO.File.Exists(path)) return null;
+            var anim = new SkeletonAnimation { Name = name, Length = -1 };
+            var inv = System.Globalization.CultureInfo.InvariantCulture;
+            float last = 0;
+            foreach (string raw in System.IO.File.ReadAllLines(path))
+            {
+                string[] p = raw.Split('#')[0].Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                try
+                {
+                    if (p.Length == 2 && p[0] == "length") anim.Length = float.Parse(p[1], inv);
+                    else if (p.Length == 2 && p[0] == "speed") anim.Speed = float.Parse(p[1], inv);
+                    else if (p.Length == 3)
+                    {
+                        AnimationTrack track = p[0] == "x" ? anim.xOffsetTrack : p[0] == "y" ? anim.yOffsetTrack
+                            : p[0] == "angle" ? anim.angleTrack : anim.GetAnimationTrackByName(p[0]);
+                        if (track == null) anim.AddTrack(p[0], track = new AnimationTrack());
+                        float frame = float.Parse(p[1], inv);
+                        track.AddKey(frame, float.Parse(p[2], inv));
+                        last = Math.Max(last, frame);
+                    }
+                    else if (p.Length > 0) Log.Write("Animation " + path + ": line not understood: " + raw);
+                }
+                catch (FormatException) { Log.Write("Animation " + path + ": bad number in: " + raw); }
+            }
+            if (anim.Length < 0) anim.Length = last > 0 ? last : DefaultAnimationLength;
+            return anim;
         }
     }
 

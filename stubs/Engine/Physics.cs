@@ -1,6 +1,7 @@
 // Engine stand-in (not the real engine): Physics. Plain; it holds only what the game calls.
 // Bodies keep shape, position, angle (degrees) and velocity; forces and impulses change velocity; a world step
-// applies gravity and moves bodies by their velocity. Point and ray queries test the shapes. No contact solver.
+// applies gravity and moves bodies by their velocity. Point and ray queries test the shapes. No contact solver:
+// shapes that start or stop overlapping are reported as begin/end contacts, and nothing pushes them apart.
 // Units: positions and velocities as the game gives them; mass = density * area / 64².
 using System;
 using System.Collections.Generic;
@@ -115,6 +116,7 @@ namespace TE
         public Vector2D Gravity { get; set; }
         internal readonly List<PlainBody> Bodies = new List<PlainBody>();
         internal readonly List<JointRecord> Joints = new List<JointRecord>();
+        internal readonly List<PlainBody[]> Touching = new List<PlainBody[]>();
         public PhysicsWorld(Vector2D gravity) { Gravity = gravity; }
     }
 
@@ -291,6 +293,57 @@ namespace TE
             return a / 2f;
         }
 
+        // Whether the two bodies' shapes overlap: a circle reaches into a shape, or a polygon's corner lies in
+        // the other shape, or two edges cross.
+        internal static bool Overlap(PlainBody a, PlainBody b)
+        {
+            float reach = a.boundRadius + b.boundRadius;
+            if ((a.position - b.position).MagnitudeSq > reach * reach) return false;
+            if (a.Polygons == null) return b.Contains(a.position) || (b.ClosestBoundaryPoint(a.position) - a.position).MagnitudeSq < a.Radius * a.Radius;
+            if (b.Polygons == null) return Overlap(b, a);
+            foreach (var pa in a.WorldPolygons())
+                foreach (var pb in b.WorldPolygons())
+                {
+                    foreach (var v in pa) if (PointInPolygon(pb, v)) return true;
+                    foreach (var v in pb) if (PointInPolygon(pa, v)) return true;
+                    for (int i = 0; i < pa.Length; i++)
+                        for (int j = 0; j < pb.Length; j++)
+                            if (SegmentsCross(pa[i], pa[(i + 1) % pa.Length], pb[j], pb[(j + 1) % pb.Length])) return true;
+                }
+            return false;
+        }
+
+        static bool SegmentsCross(Vector2D p1, Vector2D p2, Vector2D q1, Vector2D q2)
+        {
+            Vector2D r = p2 - p1, s = q2 - q1, qp = q1 - p1;
+            float den = r.X * s.Y - r.Y * s.X;
+            if (Math.Abs(den) < 1e-12f) return false;
+            float t = (qp.X * s.Y - qp.Y * s.X) / den, u = (qp.X * r.Y - qp.Y * r.X) / den;
+            return t >= 0 && t <= 1 && u >= 0 && u <= 1;
+        }
+
+        // The point of this body's outline nearest to the given point.
+        internal Vector2D ClosestBoundaryPoint(Vector2D point)
+        {
+            if (Polygons == null)
+            {
+                Vector2D d = point - position;
+                return d.MagnitudeSq > 0 ? position + d.Normalized * Radius : position + new Vector2D(0, Radius);
+            }
+            Vector2D best = position;
+            float bestDist = float.MaxValue;
+            foreach (var w in WorldPolygons())
+                for (int i = 0; i < w.Length; i++)
+                {
+                    Vector2D p = w[i], e = w[(i + 1) % w.Length] - p;
+                    float len2 = e.MagnitudeSq, t = len2 > 0 ? Math.Max(0f, Math.Min(1f, ((point - p) * e) / len2)) : 0f;
+                    Vector2D c = p + e * t;
+                    float dist = (c - point).MagnitudeSq;
+                    if (dist < bestDist) { bestDist = dist; best = c; }
+                }
+            return best;
+        }
+
         internal static bool PointInPolygon(Vector2D[] p, Vector2D pt)
         {
             bool inside = false;
@@ -343,9 +396,53 @@ namespace TE
                 var sub = PhysicsSubUpdateNotifier;
                 if (sub != null) sub(dt);
                 var w = world;
+                var joints = w.Joints.ToArray();
+                foreach (var j in joints) j.BeforeStep();
                 foreach (var b in w.Bodies.ToArray()) b.Step(dt, w.Gravity);
+                foreach (var j in joints) j.AfterStep();
+                UpdateContacts(w);
                 var after = PhysicsAfterUpdateNotifier;
                 if (after != null) after(dt);
+            }
+
+            // Contacts without a solver: two bodies begin touching when their shapes start to overlap and end
+            // when they stop (or one is removed). Pairs of non-dynamic bodies, pairs told not to collide and
+            // pairs joined by a joint that does not collide connected bodies are left out. Nothing is pushed.
+            // The normal points from body A to body B, at the point of B's outline nearest to A.
+            void UpdateContacts(PhysicsWorld w)
+            {
+                var now = new List<PlainBody[]>();
+                var bodies = w.Bodies.ToArray();
+                for (int i = 0; i < bodies.Length; i++)
+                    for (int j = i + 1; j < bodies.Length; j++)
+                    {
+                        PlainBody a = bodies[i], b = bodies[j];
+                        if (!a.Enabled || !b.Enabled || (!a.IsDynamic && !b.IsDynamic)) continue;
+                        if (a.IgnoredBodies.Contains(b) || b.IgnoredBodies.Contains(a)) continue;
+                        if (!PlainBody.Overlap(a, b)) continue;
+                        if (w.Joints.Exists(k => !k.CollideConnected && ((k.BodyA == a && k.BodyB == b) || (k.BodyA == b && k.BodyB == a)))) continue;
+                        now.Add(a.IsDynamic ? new[] { a, b } : new[] { b, a }); // a moving body is body A
+                    }
+                var begin = PhysicsBeginContactNotifier;
+                foreach (var pair in now)
+                {
+                    if (w.Touching.Exists(t => t[0] == pair[0] && t[1] == pair[1])) continue;
+                    Vector2D point = pair[1].ClosestBoundaryPoint(pair[0].Position), normal = point - pair[0].Position;
+                    normal = normal.MagnitudeSq > 0 ? normal.Normalized : Vector2D.Zero;
+                    if (begin != null) begin(point, (pair[0].Velocity - pair[1].Velocity).Magnitude, normal, pair[0].Velocity, pair[1].Velocity, pair[0], pair[1]);
+                    // Each body's own handlers (sensors, door checkers) get the pair with their own body first.
+                    for (int k = 0; k < 2; k++)
+                    {
+                        PlainBody own = pair[k], other = pair[1 - k];
+                        foreach (var h in own.CollisionHandlers.ToArray()) h(point, own, other);
+                        foreach (var h in own.ContactCreatedHandlers.ToArray()) h(own, other);
+                    }
+                }
+                var end = PhysicsEndContactNotifier;
+                foreach (var pair in w.Touching)
+                    if (!now.Exists(t => t[0] == pair[0] && t[1] == pair[1]) && end != null) end(pair[0], pair[1]);
+                w.Touching.Clear();
+                w.Touching.AddRange(now);
             }
 
             public IPhysicsBody CreateBody2D(List<Vector2D[]> polygons, float density, PhysicsCollisionGroup group)
@@ -496,7 +593,7 @@ namespace TE
         }
     }
 
-    // Joints are records: they keep their settings and can be removed; nothing is solved.
+    // Joints are records: they keep their settings and can be removed; only the prismatic joint is solved (plainly).
     internal abstract class JointRecord
     {
         internal readonly PlainBody BodyA, BodyB;
@@ -505,6 +602,8 @@ namespace TE
         public bool CollideConnected { get; set; }
         public int SpecialId { get; set; }
         public void Remove() { if (!IsRemoved) { IsRemoved = true; PhysicsManager.Core.RemoveJoint(this); } }
+        internal virtual void BeforeStep() { }
+        internal virtual void AfterStep() { }
     }
 
     public interface IRevoluteJoint
@@ -572,6 +671,22 @@ namespace TE
         public float MaxMotorForce { get; set; }
         // Distance body B has moved along the axis since the joint was made.
         public float JointTranslation { get { return (BodyB.Position - BodyA.GetWorldPoint(localAnchorA) - startOffset) * axis; } }
+
+        // The one joint that is solved, plainly: an enabled motor moves body B along the axis at MotorSpeed (units
+        // a second), and after the step body B is put back on the axis line, within the limits where enabled.
+        internal override void BeforeStep()
+        {
+            if (!IsRemoved && BodyA != null && BodyB != null && !BodyB.IsStatic && MotorEnabled) BodyB.Velocity = axis * MotorSpeed;
+        }
+
+        internal override void AfterStep()
+        {
+            if (IsRemoved || BodyA == null || BodyB == null || BodyB.IsStatic) return;
+            float t = JointTranslation;
+            if (LimitEnabled) t = Math.Max(LowerLimit, Math.Min(UpperLimit, t));
+            BodyB.Position = BodyA.GetWorldPoint(localAnchorA) + startOffset + axis * t;
+            BodyB.Velocity = axis * (BodyB.Velocity * axis);
+        }
     }
 
     public interface IWeldJoint
@@ -687,6 +802,13 @@ namespace TE
         {
             UpdatePosition();
             base.Update(deltaTime, realDeltaTime);
+        }
+
+        // The level start (and the editor) moves the body to where the entity was placed.
+        public override void EditorUpdate(float deltaTime, float realDeltaTime)
+        {
+            UpdatePosition();
+            base.EditorUpdate(deltaTime, realDeltaTime);
         }
 
         public override void Remove()

@@ -28,7 +28,7 @@ namespace TE
         {
             get
             {
-                if (!compiledTried) { compiled = ScriptInstance.TryCreateScript(text); compiledTried = true; }
+                if (!compiledTried) { compiled = string.IsNullOrWhiteSpace(text) ? null : ScriptInstance.TryCreateScript(text); compiledTried = true; }
                 return compiled;
             }
         }
@@ -41,10 +41,11 @@ namespace TE
 
         ScriptInstance(string source, List<ScriptParser.Node> statements) { this.source = source; this.statements = statements; }
 
-        // Null for empty text; a text that does not parse is logged and gives null.
+        // Empty text gives a script that does nothing (its result is null); a text that does not parse is logged
+        // and gives null.
         public static ScriptInstance TryCreateScript(string source)
         {
-            if (string.IsNullOrEmpty(source) || source.Trim().Length == 0) return null;
+            if (string.IsNullOrEmpty(source) || source.Trim().Length == 0) return new ScriptInstance(source, new List<ScriptParser.Node>());
             try { return new ScriptInstance(source, new ScriptParser(source).ParseProgram()); }
             catch (FormatException e)
             {
@@ -123,11 +124,13 @@ namespace TE
 
         public bool HasContent { get { return !string.IsNullOrEmpty(text); } }
 
-        // The expression's value when the text is one, otherwise the text itself.
+        // The expression's value when the text is one (a leading '?' marks a script, as the editor writes them),
+        // otherwise the text itself.
         public T GetValue<T>()
         {
             object value;
-            if (!HasContent || !ScriptInstance.TryEvaluate(text, out value)) value = text;
+            string source = HasContent && text[0] == '?' ? text.Substring(1) : text;
+            if (!HasContent || !ScriptInstance.TryEvaluate(source, out value)) value = text;
             return (T)ScriptInstance.ConvertResult(value, typeof(T));
         }
 

@@ -38,6 +38,18 @@ namespace TE
             return registry.TryGetValue(name, out t) ? t : null;
         }
 
+        // A collection item class by its [TrueEngineSerializable] name or its class name.
+        internal static Type GetCollectionItemType(string name)
+        {
+            foreach (Type t in GameTypes())
+            {
+                if (t.IsAbstract || !typeof(ITrueEngineSerializableEditableCollectionItem).IsAssignableFrom(t)) continue;
+                var attr = (TrueEngineSerializableAttribute)Attribute.GetCustomAttribute(t, typeof(TrueEngineSerializableAttribute), false);
+                if (t.Name == name || (attr != null && attr.Key == name)) return t;
+            }
+            return null;
+        }
+
         static IEnumerable<Type> GameTypes()
         {
             Assembly engine = typeof(Entity).Assembly;
@@ -180,12 +192,14 @@ namespace TE
     // * Values: text without spaces, or "double quoted" with \" \\ \n \t escapes. Numbers use '.'; bools are
     //   true/false; enums by member name (or number); Vector2D "x,y"; Vector3D "x,y,z"; ColorF "r,g,b[,a]" (0..1);
     //   Polygon2D "x,y;x,y;x,y"; ScriptSourceCode and DynamicValue are their text; ITexture/IShaderTexture/ISound a
-    //   key; ITrueEngineSerializableDataType its serialized string.
+    //   key; ITrueEngineSerializableDataType its serialized string. A TrueEngineSerializableEditableCollection is its
+    //   items separated by ';', each the item's [TrueEngineSerializable] name then key=value pairs, e.g.
+    //   TimeTriggers="MusicPlayerTimeTrigger TimeSeconds=2 TriggerGroup=cue; MusicPlayerTimeTrigger TimeSeconds=4".
     // * Blank lines and lines starting with '#' or '//' are ignored.
     // Each entity is created with its parameterless constructor (which adds it to the current scene), gets its
     // [Editable] DefaultValues, UniqueID = its line number, IsPartOfLevel = true, then the values in the order
     // written. Unknown names or keys and bad values are logged and skipped. A missing file is logged and nothing
-    // is loaded. While loading, CurrentlyLoadingLevelFromFile is above zero.
+    // is loaded; a loaded file is logged with the count of entities made from it. While loading, CurrentlyLoadingLevelFromFile is above zero.
     public static class LevelFile
     {
         public static int CurrentlyLoadingLevelFromFile;
@@ -200,26 +214,29 @@ namespace TE
             }
             if (SceneManager.CurrentScene != null) SceneManager.CurrentScene.LevelName = Path.GetFileNameWithoutExtension(path);
             CurrentlyLoadingLevelFromFile++;
+            int made = 0;
             try
             {
                 string[] lines = File.ReadAllLines(path, Encoding.UTF8);
                 for (int i = 0; i < lines.Length; i++)
-                    LoadLine(lines[i], i + 1, path, gameController);
+                    if (LoadLine(lines[i], i + 1, path, gameController)) made++;
             }
             finally { CurrentlyLoadingLevelFromFile--; }
+            Log.Write("LevelFile: loaded " + path + ": " + made + " entities made");
         }
 
-        static void LoadLine(string line, int lineNumber, string path, GameControllerBase gameController)
+        // One line; true when it made an entity (not for the controller's header line).
+        static bool LoadLine(string line, int lineNumber, string path, GameControllerBase gameController)
         {
             string trimmed = line.Trim();
-            if (trimmed.Length == 0 || trimmed.StartsWith("#") || trimmed.StartsWith("//")) return;
+            if (trimmed.Length == 0 || trimmed.StartsWith("#") || trimmed.StartsWith("//")) return false;
             List<string> tokens;
             try { tokens = ValueText.Tokenize(trimmed); }
-            catch (FormatException e) { Log.Write(path + ":" + lineNumber + ": " + e.Message); return; }
+            catch (FormatException e) { Log.Write(path + ":" + lineNumber + ": " + e.Message); return false; }
 
             string name = tokens[0];
             Type type = SerializationManager.GetEntityType(name);
-            if (type == null) { Log.Write(path + ":" + lineNumber + ": unknown entity '" + name + "'"); return; }
+            if (type == null) { Log.Write(path + ":" + lineNumber + ": unknown entity '" + name + "'"); return false; }
 
             Entity entity;
             if (gameController != null && type.IsInstanceOfType(gameController))
@@ -231,7 +248,7 @@ namespace TE
                 {
                     Exception inner = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
                     Log.Write(path + ":" + lineNumber + ": could not create '" + name + "': " + (inner is MissingMethodException ? inner.Message : inner.ToString()));
-                    return;
+                    return false;
                 }
                 SerializationManager.ApplyDefaults(entity);
                 entity.UniqueID = lineNumber;
@@ -255,6 +272,7 @@ namespace TE
                     Log.Write(path + ":" + lineNumber + ": could not set " + name + "." + key + ": " + inner.Message);
                 }
             }
+            return entity != gameController;
         }
 
         // "Key" sets an [Editable] member; "Key.Member" a member of the object held there (made when empty).
@@ -408,9 +426,32 @@ namespace TE
                 }
                 return poly;
             }
+            if (type == typeof(TrueEngineSerializableEditableCollection)) return ParseCollection(text);
             if (typeof(ITrueEngineSerializableDataType).IsAssignableFrom(type) && !type.IsAbstract)
                 return ((ITrueEngineSerializableDataType)Activator.CreateInstance(type)).DeSerialize(text);
             throw new FormatException("values of type " + type.Name + " cannot be read from text");
+        }
+
+        static TrueEngineSerializableEditableCollection ParseCollection(string text)
+        {
+            var collection = new TrueEngineSerializableEditableCollection();
+            foreach (string part in text.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                List<string> tokens = Tokenize(part);
+                if (tokens.Count == 0) continue;
+                Type type = SerializationManager.GetCollectionItemType(tokens[0]);
+                if (type == null) throw new FormatException("unknown collection item '" + tokens[0] + "'");
+                object item = Activator.CreateInstance(type);
+                for (int i = 1; i < tokens.Count; i++)
+                {
+                    int eq = tokens[i].IndexOf('=');
+                    MemberInfo m = eq > 0 ? SerializationManager.FindMember(type, tokens[i].Substring(0, eq)) : null;
+                    if (m == null || !SerializationManager.CanWrite(m)) throw new FormatException(tokens[0] + " has no key in '" + tokens[i] + "'");
+                    SerializationManager.SetMember(item, m, Parse(tokens[i].Substring(eq + 1), SerializationManager.MemberType(m)));
+                }
+                collection.Add(item);
+            }
+            return collection;
         }
 
         internal static string Format(object value)

@@ -182,7 +182,7 @@ namespace TE
             {
                 Fade += fadeSpeed * dt;
                 if (Fade >= 1f) { Fade = 1f; fadeSpeed = 0; }
-                else if (Fade <= 0f)
+                else if (Fade <= 0f && fadeSpeed < 0) // a fade-in starting from silence is not an ended fade-out
                 {
                     Fade = 0f; fadeSpeed = 0;
                     if (removeAfterFade) { Remove(); return; }

@@ -80,9 +80,29 @@ namespace TheSwapper.Tests
             throw new Xunit.Sdk.XunitException("Not shown in " + seconds + " s: " + text + "\n" + Output);
         }
 
-        /// <summary>Moves the mouse onto the widget whose label was printed last and presses the left button.</summary>
+        /// <summary>
+        /// Runs frames until no text has changed for 40 frames (a menu's camera eases in for about a second),
+        /// so that the printed positions are where the widgets stay, however far the game runs behind the
+        /// lines sent. The output's length then.
+        /// </summary>
+        public int Settle()
+        {
+            int length = Output.Length;
+            for (int quiet = 0, i = 0; quiet < 40 && i < 900; i++)
+            {
+                Send();
+                Thread.Sleep(17);
+                int now = Output.Length;
+                if (now == length) quiet++;
+                else { quiet = 0; length = now; }
+            }
+            return length;
+        }
+
+        /// <summary>Once the screen has settled, moves the mouse onto the widget whose label was printed last and presses the left button.</summary>
         public void Click(string label)
         {
+            Settle();
             MatchCollection found = Regex.Matches(Output, "\"" + Regex.Escape(label) + "\" @ \\((-?\\d+), (-?\\d+)\\)");
             Assert.True(found.Count > 0, "No widget shown: " + label + "\n" + Output);
             Match last = found[found.Count - 1];

@@ -1,0 +1,488 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AdvanceMath;
+using TE;
+using Xunit;
+
+namespace TheSwapper.Tests
+{
+    /// <summary>
+    /// Level entities, part 1 (G15–G22): each test writes a small level, starts it through the game's own
+    /// GameLevelStarter (as a new game or a door does) and steps frames in-process.
+    /// </summary>
+    [Collection("Engine")]
+    public class EntityTests1
+    {
+        const string Floor = "BlackWall Position=0,300,0 Scale=40,1\n";
+
+        static GameControllerSingleplayer Start(string level, string text, int doorId = 0)
+        {
+            EngineRun.Start();
+            if (ProfileManager.CurrentProfile == null || ProfileManager.CurrentProfile.Name != "EntityTests1")
+            {
+                if (ProfileManager.IsProfileNameAvailable("EntityTests1")) ProfileManager.AddProfile("EntityTests1");
+                ProfileManager.SetCurrentProfile("EntityTests1");
+            }
+            ProfileManager.CurrentProfile.ResetProgress();
+            EngineRun.WriteLevel(level, "LevelHeaderSp\n" + text);
+            WorldManager.Init();
+            new GameLevelStarter(new PlayerSpawnInfo(level, doorId));
+            EngineRun.Frames(5);
+            return (GameControllerSingleplayer)ScriptFunctions.GameController;
+        }
+
+        static T One<T>() where T : Entity { return SceneManager.GetEntityList().OfType<T>().Single(e => !e.IsRemoved); }
+
+        static void P(string s) { System.IO.File.AppendAllText("/tmp/g8/probe.txt", s + "\n"); }
+
+        static object Field(object o, string name)
+        {
+            for (var t = o.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+                if (f != null) return f.GetValue(o);
+            }
+            throw new MissingFieldException(o.GetType().Name, name);
+        }
+
+        /// <summary>Steps frames until the level changes (or the count runs out); returns the controller then.</summary>
+        static GameControllerSingleplayer Run(int frames, string line = "")
+        {
+            var gc = ScriptFunctions.GameController;
+            for (int i = 0; i < frames && ScriptFunctions.GameController == gc; i++) EngineRun.Frame(line);
+            return (GameControllerSingleplayer)ScriptFunctions.GameController;
+        }
+
+        static string SavedProfile() { return System.IO.File.ReadAllText(ProfileManager.GetProfileFullFilename(ProfileManager.CurrentProfile.Name)); }
+
+        // ---- G15 doors and level change
+
+        [Fact]
+        public void G15_EnteringADoorChangesTheLevelToItsTargetDoor()
+        {
+            EngineRun.WriteLevel("g15_b", "LevelHeaderSp\n" + Floor + "DoorCircularSide Position=-400,150,0 DoorId=3 Face=Right\n");
+            var gc = Start("g15_a", Floor
+                + "DoorCircularSide Position=-400,150,0 DoorId=0 Face=Right\n"
+                + "DoorCircularSide Position=400,150,0 DoorId=1 DoorTargetLevelName=g15_b DoorTargetId=3 Face=Left\n");
+            Assert.Equal(-300, gc.playerCharacter.XPosition, 0);   // spawned 100 in front of door 0
+
+            gc.playerCharacter.TeleportToPosition(new Vector3D(560, 240, 0));
+            var now = Run(120);
+
+            Assert.Equal("g15_b", now.CurrentLevelName);
+            Assert.Equal(-300, now.playerCharacter.XPosition, 0);   // in front of door 3 of g15_b
+            Assert.Contains("Position.CurrentLevelName=g15_b", SavedProfile());
+            Assert.Contains("Position.SpawnDoorId=3", SavedProfile());
+        }
+
+        [Fact]
+        public void G15_DoorOpensForAPlayerInItsOpeningAreaAndClosesWhenLeft()
+        {
+            var gc = Start("g15_c", Floor
+                + "DoorInvisible Position=300,240,0 DoorId=0\n"
+                + "DoorCircularSide Position=400,150,0 DoorId=1 DoorTargetLevelName=g15_b Face=Left\n");
+            var door = One<DoorCircularSide>();
+            var blocker = (IPhysicsBody)Field(door, "doorBlockerPhysicsBody");
+
+            Run(30);
+            Assert.Equal(0f, (float)Field(door, "doorState"));          // open
+            Assert.Equal(PhysicsCollisionGroup.None, blocker.CollisionGroup);
+            Assert.Equal("g15_c", gc.CurrentLevelName);               // not entered: no level change
+
+            gc.playerCharacter.TeleportToPosition(new Vector3D(-300, 240, 0));
+            Run(30);
+            Assert.Equal(1f, (float)Field(door, "doorState"));          // closed again
+            Assert.Equal(PhysicsCollisionGroup.BlocksCharacters, blocker.CollisionGroup);
+        }
+
+        [Fact]
+        public void G15_DoorWithoutTargetLeadsToTheDoorThatNamesIt()
+        {
+            EngineRun.WriteLevel("g15_e", "LevelHeaderSp\n" + Floor
+                + "DoorCircularSide Position=-400,150,0 DoorId=0 Face=Right\n"
+                + "DoorCircularSide Position=400,150,0 DoorId=2 DoorTargetLevelName=g15_d DoorTargetId=5 Face=Left\n");
+            var gc = Start("g15_d", Floor
+                + "DoorInvisible Position=0,240,0 DoorId=0\n"
+                + "DoorCircularSide Position=400,150,0 DoorId=5 Face=Left\n");
+
+            gc.playerCharacter.TeleportToPosition(new Vector3D(560, 240, 0));
+            var now = Run(120);
+
+            Assert.Equal("g15_e", now.CurrentLevelName);
+            Assert.Equal(300, now.playerCharacter.XPosition, 0);      // 100 in front of door 2, which faces left
+        }
+
+        [Fact]
+        public void G15_SwitchableDoorMovesOnItsTriggerAndKillsWhatItClosesOn()
+        {
+            // Open at the start (512 up); the trigger at the spawn sends False, so it closes down onto the player.
+            var gc = Start("g15_f", Floor
+                + "DoorInvisible Position=0,240,0 DoorId=0\n"
+                + "DoorSwitchable Position=0,60,0 TriggerGroupName=d1 IsOpenedOnLevelStart=true\n"
+                + "CollisionTrigger Position=0,200,0 Scale=3,3 InvertedTriggerGroupName=d1\n");
+            var door = One<DoorSwitchable>();
+            Run(1);
+            Assert.True(door.YPosition < 60 - 400, "open: " + door.YPosition);
+            Assert.True(gc.playerCharacter.IsAlive);
+
+            Run(40);
+            Assert.Equal(60, door.YPosition, 0);                       // closed
+            Assert.False(gc.playerCharacter.IsAlive);
+
+            // The same door opens on True.
+            door.OnTriggerTrue();
+            Run(40);
+            Assert.Equal(60 - 512, door.YPosition, 0);
+        }
+
+        // ---- G16 triggers and consoles
+
+        static bool HasKey(string fullKey) { return ProfileManager.CurrentProfile.IsProgressKeyAvailable(fullKey); }
+
+        static void AssertKey(string fullKey, bool present = true)
+        {
+            Assert.True(HasKey(fullKey) == present, fullKey + (present ? " missing" : " present") + "; keys: "
+                + string.Join(",", ProfileManager.CurrentProfile.ProgressKeys.Select(k => k.WordKey)));
+        }
+
+        [Fact]
+        public void G16_CollisionTriggerFiresItsGroupsOncePerSave()
+        {
+            string level = Floor
+                + "DoorInvisible Position=-600,240,0 DoorId=0\n"
+                + "DoorSwitchable Position=-1000,0,0 TriggerGroupName=up\n"
+                + "DoorSwitchable Position=-1400,0,0 TriggerGroupName=down IsOpenedOnLevelStart=true\n"
+                + "CollisionTrigger Position=0,200,0 Scale=2,2 ProgressKey=ct1 TriggerGroupName=up InvertedTriggerGroupName=down\n";
+            var gc = Start("g16_a", level);
+            Run(10);
+            AssertKey("trigger_ct1", false);
+
+            gc.playerCharacter.TeleportToPosition(new Vector3D(0, 240, 0));
+            Run(30);
+            var doors = SceneManager.GetEntityList().OfType<DoorSwitchable>().ToList();
+            Assert.Equal(-512, doors[0].YPosition, 0);                 // normal group: True, opens
+            Assert.Equal(0, doors[1].YPosition, 0);                    // inverted group: False, closes
+            AssertKey("trigger_ct1");
+            Assert.DoesNotContain(SceneManager.GetEntityList(), e => e is CollisionTrigger && !e.IsRemoved);   // removed after firing
+
+            // The key is saved with the next save; the level started again holds no trigger then.
+            ProfileManager.CurrentProfile.SaveAll();
+            new GameLevelStarter(new PlayerSpawnInfo("g16_a", 0));
+            Assert.DoesNotContain(SceneManager.GetEntityList(), e => e is CollisionTrigger && !e.IsRemoved);
+        }
+
+        [Fact]
+        public void G16_GeneralConsoleRunsItsScriptsFiresItsGroupsAndStoresItsKey()
+        {
+            string level = Floor
+                + "DoorInvisible Position=-100,240,0 DoorId=0\n"
+                + "DoorSwitchable Position=-1000,0,0 TriggerGroupName=up\n"
+                + "GeneralConsole Position=0,200,0 ProgressKey=gc1 TriggerGroupName=up "
+                + "OnInteractScriptSourceCode=\"AddGeneralProgressKey(\\\"gc_interact\\\")\" "
+                + "OnProgressKeyExistsScriptSourceCode=\"AddGeneralProgressKey(\\\"gc_exists\\\")\"\n";
+            int mark = EngineRun.Output.ToString().Length;
+            var gc = Start("g16_b", level);
+            Run(20);
+            Assert.Contains("\"generalconsole_press\"", EngineRun.Output.ToString().Substring(mark));
+            Run(1, "W");
+            Run(30);
+
+            AssertKey("general_gc_interact");
+            AssertKey("general_gc_exists");
+            AssertKey("console_gc1");
+            Assert.Equal(-512, One<DoorSwitchable>().YPosition, 0);
+            string saved = SavedProfile();
+            Assert.Contains("Progress.console_gc1=", saved);
+            Assert.Contains("Position.UseSpawnPosition=true", saved);
+            Assert.Contains("Position.SpawnPositionX=0", saved);
+        }
+
+        static float DoorY(int index) { return SceneManager.GetEntityList().OfType<DoorSwitchable>().Where(d => !d.IsRemoved).ElementAt(index).YPosition; }
+
+        [Fact]
+        public void G16_ScriptsAndInteractKeyTriggerFireTheirGroups()
+        {
+            var gc = Start("g16_c", Floor
+                + "DoorInvisible Position=0,240,0 DoorId=0\n"
+                + "DoorSwitchable Position=-1000,0,0 TriggerGroupName=s1\n"
+                + "DoorSwitchable Position=-1400,0,0 TriggerGroupName=s2\n"
+                + "DoorSwitchable Position=-1800,0,0 TriggerGroupName=s3\n"
+                + "DoorSwitchable Position=-2200,0,0 TriggerGroupName=k1\n"
+                + "Script TriggerOnLevelStart=true ScriptSourceCode=\"return true;\" TriggerGroupName=s1 ProgressKey=sk1\n"
+                + "Script TriggerOnLevelStart=true ScriptSourceCode=\"return false;\" TriggerGroupName=s2\n"
+                + "Script TriggingProgressKey=general_go DelaySeconds=0.5 ScriptSourceCode=true TriggerGroupName=s3\n"
+                + "InteractKeyTrigger TriggerGroupName=k1 ProgressKey=ik1\n");
+            Run(30);
+            Assert.Equal(-512, DoorY(0), 0);     // level-start script that gives true
+            AssertKey("trigger_sk1");
+            Assert.Equal(0, DoorY(1), 0);        // false: nothing fired
+            Assert.Equal(0, DoorY(2), 0);        // waits for its progress key
+
+            ProfileManager.CurrentProfile.AddGeneralProgressKey("go");
+            Run(20);
+            Assert.Equal(0, DoorY(2), 0);        // 0.5 s delay not over
+            Run(40);
+            Assert.Equal(-512, DoorY(2), 0);
+
+            Assert.Equal(0, DoorY(3), 0);
+            Run(1, "W");
+            Run(30);
+            Assert.Equal(-512, DoorY(3), 0);
+            AssertKey("trigger_ik1");
+            Assert.DoesNotContain(SceneManager.GetEntityList(), e => e is InteractKeyTrigger && !e.IsRemoved);
+        }
+
+        [Fact]
+        public void G16_SwitchFootFiresItsGroupWhilePressedAndTheInvertedOneOnRelease()
+        {
+            var gc = Start("g16_d", Floor
+                + "DoorInvisible Position=-600,240,0 DoorId=0\n"
+                + "DoorSwitchable Position=-1000,0,0 TriggerGroupName=on\n"
+                + "DoorSwitchable Position=-1400,0,0 TriggerGroupName=off\n"
+                + "SwitchFoot Position=0,268,0 TriggerGroupName=on InvertedTriggerGroupName=off\n");
+            Run(30);
+            Assert.Equal(0, DoorY(0), 0);
+            Assert.Equal(-512, DoorY(1), 0);      // released: the inverted group gets True
+
+            gc.playerCharacter.TeleportToPosition(new Vector3D(0, 240, 0));
+            Run(30);
+            Assert.Equal(-512, DoorY(0), 0);      // pressed by the player
+            Assert.Equal(0, DoorY(1), 0);
+
+            gc.playerCharacter.TeleportToPosition(new Vector3D(-600, 240, 0));
+            Run(40);
+            Assert.Equal(0, DoorY(0), 0);
+            Assert.Equal(-512, DoorY(1), 0);
+        }
+
+        [Fact]
+        public void G16_ConsoleKeysAndOrbCounts()
+        {
+            // A console without scripts is used; its key makes it a used console on the next load, where only its
+            // key-exists script runs.
+            var gc = Start("g16_e", Floor
+                + "DoorInvisible Position=-100,240,0 DoorId=0\n"
+                + "DoorSwitchable Position=-1000,0,0 TriggerGroupName=up\n"
+                + "GeneralConsole Position=0,200,0 ProgressKey=gc2 TriggerGroupName=up\n");
+            Run(20);
+            Run(1, "W");
+            Run(5);
+            AssertKey("console_gc2");
+            EngineRun.WriteLevel("g16_e", "LevelHeaderSp\n" + Floor
+                + "DoorInvisible Position=-100,240,0 DoorId=0\n"
+                + "DoorSwitchable Position=-1000,0,0 TriggerGroupName=up\n"
+                + "GeneralConsole Position=0,200,0 ProgressKey=gc2 TriggerGroupName=up "
+                + "OnProgressKeyExistsScriptSourceCode=\"AddGeneralProgressKey(\\\"gc2_replayed\\\")\"\n");
+            new GameLevelStarter(new PlayerSpawnInfo("g16_e", 0));
+            Run(20);
+            Run(1, "W");
+            Run(30);
+            AssertKey("general_gc2_replayed");
+            Assert.Equal(0, DoorY(0), 0);         // not used again
+
+            // CounterGeneralConsole: usable once enough orbs are collected.
+            int mark = EngineRun.Output.ToString().Length;
+            gc = Start("g16_f", Floor
+                + "DoorInvisible Position=-100,240,0 DoorId=0\n"
+                + "DoorSwitchable Position=-1000,0,0 TriggerGroupName=up\n"
+                + "CounterGeneralConsole Position=0,200,0 OrbsNeeded=3 ProgressKey=cc1 TriggerGroupName=up\n");
+            ProfileManager.CurrentProfile.OrbsCollected = 1;
+            Run(5);
+            Run(1, "W");
+            Run(5);
+            Assert.Contains("_needsorbs", EngineRun.Output.ToString().Substring(mark));
+            AssertKey("console_cc1", false);
+            Assert.Equal(0, DoorY(0), 0);
+            ProfileManager.CurrentProfile.OrbsCollected = 3;
+            Run(2);
+            Run(1, "W");
+            Run(30);
+            AssertKey("console_cc1");
+            Assert.Equal(-512, DoorY(0), 0);
+
+            // LightConsoleSameRoom: its stored key keeps it used on the next load.
+            gc = Start("g16_g", Floor
+                + "DoorInvisible Position=-100,240,0 DoorId=0\n"
+                + "LightConsoleSameRoom Position=0,200,0 ProgressKey=lc1\n");
+            var console = One<LightConsoleSameRoom>();
+            Run(20);
+            Run(1, "W");
+            Run(5);
+            AssertKey("console_lc1");
+            new GameLevelStarter(new PlayerSpawnInfo("g16_g", 0));
+            Assert.True((bool)Field(One<LightConsoleSameRoom>(), "isInteracted"));
+        }
+
+        [Fact]
+        public void G16_LiftCallingConsoleCallsTheLiftAndASetterTriggerWarpsIt()
+        {
+            var gc = Start("g16_h", Floor
+                + "DoorInvisible Position=0,240,0 DoorId=0\n"
+                + "LiftOld Position=-1000,100,0 TriggerGroupName=lift1\n"
+                + "LiftCallingConsole Position=0,220,0 TriggerGroupName=lift1\n");
+            var lift = One<LiftOld>();
+            Run(20);
+            Assert.Equal(100, lift.YPosition, 0);
+            Run(1, "W");
+            Run(60);
+            Assert.True(lift.IsUp);
+            Assert.InRange(lift.YPosition, -412f + 1, 100f - 100);     // on its way up at 200 a second
+            Run(150);
+            Assert.Equal(100 - 512, lift.YPosition, 0);
+
+            // A setter trigger at the spawn puts the lift at its up end at once on the level start.
+            gc = Start("g16_i", Floor
+                + "DoorInvisible Position=0,240,0 DoorId=0\n"
+                + "LiftOld Position=-1000,100,0 TriggerGroupName=lift2\n"
+                + "LiftPositionSetterTrigger Position=0,200,0 Scale=2,2 TriggerGroupName=lift2 LiftPositionWarpState=GoUp\n");
+            Assert.Equal(100 - 512, One<LiftOld>().YPosition, 0);
+        }
+
+        // ---- G17 moving walls and platforms
+
+        const string Square = "PolygonShape=\"-64,-64;64,-64;64,64;-64,64\"";
+
+        [Fact]
+        public void G17_MovingWallsOpenOnTrueAndCloseOnFalse()
+        {
+            var gc = Start("g17_a", Floor
+                + "DoorInvisible Position=0,240,0 DoorId=0\n"
+                + "SwitchFoot Position=0,268,0 TriggerGroupName=w\n"
+                + "BlackWallPolygonMoving Position=-1000,0,0 " + Square + " TriggerGroupName=w OpenOffsetX=0 OpenOffsetY=-128 MovementSpeed=256\n"
+                + "MovingPhysicsRectangle Position=-1500,0,0 TriggerGroupName=w OpenOffset=128 MovementSpeed=256\n");
+            var wall = One<BlackWallPolygonMoving>();
+            var block = One<MovingPhysicsRectangle>();
+            Run(40);                                        // pressed by the player standing on it
+            Assert.Equal(-128, wall.YPosition, 0);
+            Assert.Equal(-1372, block.XPosition, 0);
+
+            gc.playerCharacter.TeleportToPosition(new Vector3D(-600, 240, 0));
+            Run(50);                                        // released: False moves them back
+            Assert.Equal(0, wall.YPosition, 0);
+            Assert.Equal(-1500, block.XPosition, 0);
+        }
+
+        [Fact]
+        public void G17_MovingWallsTakeTheirEndStateFromTheProgressKey()
+        {
+            string level = Floor
+                + "DoorInvisible Position=0,240,0 DoorId=0\n"
+                + "BlackWallPolygonMoving Position=-1000,0,0 " + Square + " ProgressKey=general_open FinalFadeState=FadingIn ProgressKeyFadeTime=512\n"
+                + "MovingPhysicsRectangle Position=-1500,0,0 ProgressKey=general_open FinalFadeState=In ProgressKeyFadeTime=512 TriggerGroupName=w\n"
+                + "MovingPhysicsRectangle Position=-2000,0,0 ProgressKey=general_open ProgressKeyFadeTime=512 TriggerGroupName=w\n"
+                + "Script TriggerOnLevelStart=true ScriptSourceCode=true TriggerGroupName=w\n";
+            // The key is added while in the level: the walls move to their final state.
+            Start("g17_b", level);
+            var blocks = SceneManager.GetEntityList().OfType<MovingPhysicsRectangle>().ToList();
+            Run(20);
+            Assert.True(blocks[1].XPosition > -2000 + 20, "the trigger moves the block that fades out: " + blocks[1].XPosition);
+            ProfileManager.CurrentProfile.AddGeneralProgressKey("open");
+            Run(90);
+            Assert.Equal(-488, One<BlackWallPolygonMoving>().XPosition, 0);     // 512 along its open offset
+            Assert.Equal(-988, blocks[0].XPosition, 0);
+            Assert.Equal(-2000, blocks[1].XPosition, 0);                         // default final state: back at the start
+
+            // With the key already in the profile, the next load puts them there at once, and triggers no longer move them.
+            new GameLevelStarter(new PlayerSpawnInfo("g17_b", 0));
+            blocks = SceneManager.GetEntityList().OfType<MovingPhysicsRectangle>().ToList();
+            Run(1);
+            Assert.Equal(-488, One<BlackWallPolygonMoving>().XPosition, 0);
+            Assert.Equal(-988, blocks[0].XPosition, 0);
+            Run(30);
+            Assert.Equal(-488, One<BlackWallPolygonMoving>().XPosition, 0);
+            Assert.Equal(-988, blocks[0].XPosition, 0);
+            Assert.Equal(-2000, blocks[1].XPosition, 0);
+        }
+
+        // ---- G18 teleporters
+
+        [Fact]
+        public void G18_TeleportMachineMovesThePlayerToItsTargetNodeAndSaves()
+        {
+            var gc = Start("g18_a", Floor
+                + "DoorInvisible Position=0,240,0 DoorId=0\n"
+                + "TeleportMachine Position=0,200,0 TargetLocationIdScriptSourceCode=2 ProgressKey=tp1\n"
+                + "TargetNode Position=800,240,0 Id=2\n");
+            Run(10);
+            Run(1, "W");
+            Run(2);
+            Assert.Equal(800, gc.playerCharacter.XPosition, 0);
+            Assert.Equal("g18_a", gc.CurrentLevelName);
+            AssertKey("console_tp1");
+            Assert.Contains("Position.SpawnPositionX=800", SavedProfile());
+            Assert.Contains("Progress.console_tp1=", SavedProfile());
+        }
+
+        [Fact]
+        public void G18_TeleportMachineNeedsPowerAndTakesTheLevelFromItsScript()
+        {
+            EngineRun.WriteLevel("g18_c", "LevelHeaderSp\n" + Floor + "DoorInvisible Position=-500,240,0 DoorId=1\n");
+            int mark = EngineRun.Output.ToString().Length;
+            var gc = Start("g18_b", Floor
+                + "DoorInvisible Position=0,240,0 DoorId=0\n"
+                + "TeleportMachine Position=0,200,0 TargetLocationIdScriptSourceCode=1 "
+                + "TargetLocationLevelNameScriptSourceCode=\"\\\"g18_c\\\"\" "
+                + "HasPowerScriptSourceCode=\"IsGeneralProgressKeyAvailable(\\\"power\\\")\"\n");
+            var fx = SceneManager.GetEntityList().OfType<TeleportFx>().Single();
+            Run(10);
+            Run(1, "W");
+            Run(10);
+            Assert.Contains("\"teleportmachine_nopower\"", EngineRun.Output.ToString().Substring(mark));
+            Assert.Equal("g18_b", ScriptFunctions.GameController.CurrentLevelName);
+            Assert.True(fx.TexturedDrawList.Items[0].BlendColor.A < 0.05f, "no power, no glow: " + fx.TexturedDrawList.Items[0].BlendColor.A);
+
+            ProfileManager.CurrentProfile.AddGeneralProgressKey("power");
+            Run(10);
+            Assert.True(fx.TexturedDrawList.Items[0].BlendColor.A > 0.05f, "powered glow: " + fx.TexturedDrawList.Items[0].BlendColor.A);
+            Run(1, "W");
+            var now = Run(120);
+            Assert.Equal("g18_c", now.CurrentLevelName);
+            Assert.Equal(-500, now.playerCharacter.XPosition, 0);
+        }
+
+        [Fact]
+        public void G18_BigTeleporterTakesItsTargetFromTheMapOrItsScripts()
+        {
+            const string Destination = "TeleportMachineBig Position=300,100,0 DoorId=4\n";
+            EngineRun.WriteLevel("g18_e", "LevelHeaderSp\n" + Floor + "DoorInvisible Position=-500,240,0 DoorId=0\n" + Destination);
+            // Scripted target (no map): the level changes half a second after the key.
+            var gc = Start("g18_d", Floor
+                + "DoorInvisible Position=0,240,0 DoorId=0\n"
+                + "TeleportMachineBig Position=0,100,0 NoMap=true TargetLocationDoorIdScriptSourceCode=4 "
+                + "TargetLocationLevelNameScriptSourceCode=\"\\\"g18_e\\\"\"\n");
+            Run(10);
+            Run(1, "W");
+            Run(15);
+            Assert.Equal("g18_d", ScriptFunctions.GameController.CurrentLevelName);
+            var now = Run(120);
+            Assert.Equal("g18_e", now.CurrentLevelName);
+            Assert.Equal(300, now.playerCharacter.XPosition, 0);     // at the arrival door the big teleporter made
+
+            // Map target: the key opens the PDA map; a click on the teleporter of another (visited) room goes there.
+            gc = Start("g18_f", Floor
+                + "DoorInvisible Position=0,240,0 DoorId=0\n"
+                + "TeleportMachineBig Position=0,100,0 DoorId=9\n");
+            ProfileManager.CurrentProfile.AddLevelProgressKey("g18_e");
+            Run(10);
+            Run(1, "W");
+            Run(20);
+            Assert.True(gc.pdaHud.IsTeleportInteractionEnabled);
+            Assert.True(gc.pdaHud.IsMapVisible);
+            var room = WorldManager.GetMapDrawList().Single(r => r.RoomKey == "g18_e");
+            var target = room.RenderableObjects.OfType<TeleportMachineBig>().Single();
+            string line = "";
+            for (int i = 0; i < 60; i++)
+            {
+                Vector2D hud = gc.pdaHud.MapOffsetToHudPoint(target.RenderPosOnMap.ToVector3D(0));
+                Vector2D size = Globals.window.Size, proj = Globals.RenderWindow.ProjectionSize;
+                line = "mouse " + (int)(hud.X * size.X / proj.X) + " " + (int)(hud.Y * size.Y / proj.Y);
+                EngineRun.Frame(line);
+            }
+            EngineRun.Frame(line + " MouseLeft");
+            now = Run(120);
+            Assert.Equal("g18_e", now.CurrentLevelName);
+            Assert.Equal(300, now.playerCharacter.XPosition, 0);
+        }
+    }
+}
