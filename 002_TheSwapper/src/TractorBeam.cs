@@ -134,9 +134,8 @@ namespace TheSwapper
         {
             var rect = BoundingShape as OBRect2D;
 
-            // The multiply binds to 1f only, so a reversed beam gets -1 while a forward one gets
-            // Speed.
-            float dirMul = Direction ? -1f : 1f * Speed;
+            // A reversed beam carries at the same speed the other way.
+            float dirMul = (Direction ? -1f : 1f) * Speed;
 
             foreach(var obj in capturedEntities)
             {

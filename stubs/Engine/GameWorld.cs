@@ -10,7 +10,7 @@ namespace TE
 {
     /// <summary>The world: every level file in FileHandling.PathSpLevels is a room of the PDA map. Init reads the
     /// levels' doors (linking a door with no target to the door that names it as target), and loads the map objects,
-    /// map polygons and global listeners of each level into a throw-away scene.
+    /// map polygons, obstacle areas and global listeners of each level into a throw-away scene.
     /// Map coordinates: world position rotated by -AngleOnMapCoordinates, × 0.02, + PositionOnMapCoordinates; the
     /// rooms are laid out side by side in file order.</summary>
     public static class WorldManager
@@ -88,7 +88,7 @@ namespace TE
                     };
                 }
                 if (typeof(IMapRenderableObject).IsAssignableFrom(type) || typeof(IMapEdgePoly).IsAssignableFrom(type)
-                    || typeof(IGlobalProgressChangeListener).IsAssignableFrom(type))
+                    || typeof(IGlobalProgressChangeListener).IsAssignableFrom(type) || typeof(IPolygonEntity).IsAssignableFrom(type))
                     mapLines[i] = lines[i];
             }
 
@@ -140,6 +140,7 @@ namespace TE
                 if (edge != null)
                 {
                     edge.UpdatePoly();
+                    e.EditorUpdate(0, 0);   // the outline in world space, as at a level start
                     var extra = new MapRoom.ExtraPoly
                     {
                         Poly = (edge.TransformedVertices ?? new Vector2D[0]).Select(room.ToMap).ToArray(),
@@ -149,6 +150,24 @@ namespace TE
                     };
                     room.Extrapolys.Add(extra);
                     worldEdges.Add(extra);
+                }
+                var area = e as IPolygonEntity;
+                if (area != null && area.PolygonEntityExtraData != null && area.PolygonEntityExtraData.isObstacleArea)
+                {
+                    e.EditorUpdate(0, 0);
+                    var data = area.PolygonEntityExtraData;
+                    Vector2D[] outline = (area.TransformedVertices ?? new Vector2D[0]).Select(room.ToMap).ToArray();
+                    if (outline.Length > 2)
+                        room.Obstacles.Add(new MapRoom.ObstaclePoly
+                        {
+                            Magnet = new Magnet(),
+                            EdgeVerts = outline,
+                            PolyMapCollision = outline,
+                            ColorFillPolygonVerts = PhysicsManager.Core.DecomposeConcave(outline),
+                            Description = data.description,
+                            VisibilityProgressKey = data.obstacleAreaVisiblityProgressKey,
+                            InvertedProgressBehaviour = data.obstacleAreaInvertedProgressBehaviour,
+                        });
                 }
                 var listener = e as IGlobalProgressChangeListener;
                 if (listener != null) globalListeners.Add(new KeyValuePair<string, IGlobalProgressChangeListener>(level, listener));

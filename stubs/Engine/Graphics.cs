@@ -392,8 +392,9 @@ namespace TE
         void SetCorrection(bool enabled);
         float GetWidth(string text);
         float GetHeight(string text);
+        // lastVisibleLetter: the index of the last letter drawn (the text types out up to it); -1 draws all.
         void DrawString(string text, float x, float y, float z, ColorF color, float scaleX, float scaleY,
-            float angle = 0, TextAlignment alignment = TextAlignment.Left, BlendingMode blending = BlendingMode.Normal, int visibleLetters = -1);
+            float angle = 0, TextAlignment alignment = TextAlignment.Left, BlendingMode blending = BlendingMode.Normal, int lastVisibleLetter = -1);
     }
 
     public static class TextManager
@@ -424,10 +425,10 @@ namespace TE
             }
             public float GetHeight(string text) { return (text ?? "").Split('\n').Length * Height; }
             public void DrawString(string text, float x, float y, float z, ColorF color, float scaleX, float scaleY,
-                float angle = 0, TextAlignment alignment = TextAlignment.Left, BlendingMode blending = BlendingMode.Normal, int visibleLetters = -1)
+                float angle = 0, TextAlignment alignment = TextAlignment.Left, BlendingMode blending = BlendingMode.Normal, int lastVisibleLetter = -1)
             {
                 if (string.IsNullOrEmpty(text) || color.A <= 0) return;
-                if (visibleLetters >= 0 && visibleLetters < text.Length) text = text.Substring(0, visibleLetters);
+                if (lastVisibleLetter >= 0 && lastVisibleLetter + 1 < text.Length) text = text.Substring(0, lastVisibleLetter + 1);
                 if (text.Length > 0) Screen.DrawText(text, x, y);
             }
         }

@@ -117,7 +117,12 @@ namespace TE
         void FadeOut(float speed);
         void FadeIn(float speed);
     }
-    public interface IPolygonEntity { }
+    // A polygon entity; the world map reads the obstacle data and world-space outline of obstacle areas.
+    public interface IPolygonEntity
+    {
+        PolygonEntityData PolygonEntityExtraData { get; }
+        Vector2D[] TransformedVertices { get; }
+    }
     public interface ITransformationAttachable { }
     public interface IDontFlipXOnEditor { }
     public interface IScriptableCharacter { }
@@ -395,7 +400,8 @@ namespace TE
             for (int i = 0; i < count && i < entities.Count; i++)
             {
                 Entity e = entities[i];
-                if (!e.IsRemoved && e.Enabled && e.IsVisible) e.Draw();
+                // As the engine does for its render copy, GetCopy runs first (entities prepare their drawing data there).
+                if (!e.IsRemoved && e.Enabled && e.IsVisible) { e.GetCopy(); e.Draw(); }
                 if (SceneManager.CurrentScene != this) return;
             }
         }

@@ -107,6 +107,9 @@ namespace TE
         internal static ITerminal Terminal;
 
         public static void SetTerminal(ITerminal terminal) { Terminal = terminal; }
+        // A terminal's content scripts write on it (the terminal is set only while they run).
+        public static void TerminalClear() { if (Terminal != null) Terminal.Clear(); }
+        public static void TerminalAddText(float x, float y, float scale, string text) { if (Terminal != null) Terminal.AddText(x, y, scale, text); }
 
         public static bool IsProgressKeyAvailable(string key) { return ProfileManager.CurrentProfile.IsProgressKeyAvailable(key); }
         public static bool IsGeneralProgressKeyAvailable(string key) { return ProfileManager.CurrentProfile.IsGeneralProgressKeyAvailable(key); }

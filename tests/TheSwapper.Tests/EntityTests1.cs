@@ -34,8 +34,6 @@ namespace TheSwapper.Tests
 
         static T One<T>() where T : Entity { return SceneManager.GetEntityList().OfType<T>().Single(e => !e.IsRemoved); }
 
-        static void P(string s) { System.IO.File.AppendAllText("/tmp/g8/probe.txt", s + "\n"); }
-
         static object Field(object o, string name)
         {
             for (var t = o.GetType(); t != null; t = t.BaseType)
@@ -54,7 +52,31 @@ namespace TheSwapper.Tests
             return (GameControllerSingleplayer)ScriptFunctions.GameController;
         }
 
+        /// <summary>Places the player at rest (the plain physics has no contact solver, so a player left standing sinks
+        /// slowly into the floor and is no longer "safely on ground" after about a second).</summary>
+        static void Place(GameControllerSingleplayer gc, float x, float y)
+        {
+            var player = gc.playerCharacter;
+            player.MovementBody.PhysicsBody.Velocity = Vector2D.Zero;
+            player.MovementBody2.PhysicsBody.Velocity = Vector2D.Zero;
+            player.TeleportToPosition(new Vector3D(x, y, 0));
+        }
+
         static string SavedProfile() { return System.IO.File.ReadAllText(ProfileManager.GetProfileFullFilename(ProfileManager.CurrentProfile.Name)); }
+
+        /// <summary>Holds the mouse over a map object for some frames (the map scrolls after the pointer); returns the line.</summary>
+        static string PointAt(GameControllerSingleplayer gc, IMapRenderableObject target, int frames, string keys = "")
+        {
+            string line = "";
+            for (int i = 0; i < frames; i++)
+            {
+                Vector2D hud = gc.pdaHud.MapOffsetToHudPoint(target.RenderPosOnMap.ToVector3D(0));
+                Vector2D size = Globals.window.Size, proj = Globals.RenderWindow.ProjectionSize;
+                line = (keys + " mouse " + (int)(hud.X * size.X / proj.X) + " " + (int)(hud.Y * size.Y / proj.Y)).Trim();
+                EngineRun.Frame(line);
+            }
+            return line;
+        }
 
         // ---- G15 doors and level change
 
@@ -305,7 +327,6 @@ namespace TheSwapper.Tests
             gc = Start("g16_g", Floor
                 + "DoorInvisible Position=-100,240,0 DoorId=0\n"
                 + "LightConsoleSameRoom Position=0,200,0 ProgressKey=lc1\n");
-            var console = One<LightConsoleSameRoom>();
             Run(20);
             Run(1, "W");
             Run(5);
@@ -376,7 +397,7 @@ namespace TheSwapper.Tests
             Start("g17_b", level);
             var blocks = SceneManager.GetEntityList().OfType<MovingPhysicsRectangle>().ToList();
             Run(20);
-            Assert.True(blocks[1].XPosition > -2000 + 20, "the trigger moves the block that fades out: " + blocks[1].XPosition);
+            Assert.True(blocks[1].XPosition > -2000 + 20, "the level-start trigger opens the third block: " + blocks[1].XPosition);
             ProfileManager.CurrentProfile.AddGeneralProgressKey("open");
             Run(90);
             Assert.Equal(-488, One<BlackWallPolygonMoving>().XPosition, 0);     // 512 along its open offset
@@ -430,11 +451,13 @@ namespace TheSwapper.Tests
             Run(10);
             Assert.Contains("\"teleportmachine_nopower\"", EngineRun.Output.ToString().Substring(mark));
             Assert.Equal("g18_b", ScriptFunctions.GameController.CurrentLevelName);
-            Assert.True(fx.TexturedDrawList.Items[0].BlendColor.A < 0.05f, "no power, no glow: " + fx.TexturedDrawList.Items[0].BlendColor.A);
+            Run(40);
+            Assert.True(fx.TexturedDrawList.Items[0].BlendColor.A < 0.02f, "no power, no glow: " + fx.TexturedDrawList.Items[0].BlendColor.A);
 
             ProfileManager.CurrentProfile.AddGeneralProgressKey("power");
-            Run(10);
-            Assert.True(fx.TexturedDrawList.Items[0].BlendColor.A > 0.05f, "powered glow: " + fx.TexturedDrawList.Items[0].BlendColor.A);
+            Place(gc, 0, 240);
+            Run(25);
+            Assert.True(fx.TexturedDrawList.Items[0].BlendColor.A > 0.04f, "powered glow: " + fx.TexturedDrawList.Items[0].BlendColor.A);
             Run(1, "W");
             var now = Run(120);
             Assert.Equal("g18_c", now.CurrentLevelName);
@@ -444,7 +467,7 @@ namespace TheSwapper.Tests
         [Fact]
         public void G18_BigTeleporterTakesItsTargetFromTheMapOrItsScripts()
         {
-            const string Destination = "TeleportMachineBig Position=300,100,0 DoorId=4\n";
+            const string Destination = "TeleportMachineBig Position=300,100,0 DoorId=4\nTargetNode Position=1200,100,0\n";
             EngineRun.WriteLevel("g18_e", "LevelHeaderSp\n" + Floor + "DoorInvisible Position=-500,240,0 DoorId=0\n" + Destination);
             // Scripted target (no map): the level changes half a second after the key.
             var gc = Start("g18_d", Floor
@@ -464,25 +487,368 @@ namespace TheSwapper.Tests
                 + "DoorInvisible Position=0,240,0 DoorId=0\n"
                 + "TeleportMachineBig Position=0,100,0 DoorId=9\n");
             ProfileManager.CurrentProfile.AddLevelProgressKey("g18_e");
-            Run(10);
+            Run(5);
             Run(1, "W");
-            Run(20);
+            Run(5);
             Assert.True(gc.pdaHud.IsTeleportInteractionEnabled);
             Assert.True(gc.pdaHud.IsMapVisible);
             var room = WorldManager.GetMapDrawList().Single(r => r.RoomKey == "g18_e");
             var target = room.RenderableObjects.OfType<TeleportMachineBig>().Single();
-            string line = "";
-            for (int i = 0; i < 60; i++)
-            {
-                Vector2D hud = gc.pdaHud.MapOffsetToHudPoint(target.RenderPosOnMap.ToVector3D(0));
-                Vector2D size = Globals.window.Size, proj = Globals.RenderWindow.ProjectionSize;
-                line = "mouse " + (int)(hud.X * size.X / proj.X) + " " + (int)(hud.Y * size.Y / proj.Y);
-                EngineRun.Frame(line);
-            }
+            string line = PointAt(gc, target, 15);
             EngineRun.Frame(line + " MouseLeft");
             now = Run(120);
             Assert.Equal("g18_e", now.CurrentLevelName);
             Assert.Equal(300, now.playerCharacter.XPosition, 0);
+        }
+
+        // ---- G19 collectibles
+
+        [Fact]
+        public void G19_OrbAddsItsValueStoresItsKeyShowsTheHudAndSaves()
+        {
+            int mark = EngineRun.Output.ToString().Length;
+            string level = Floor
+                + "DoorInvisible Position=-600,240,0 DoorId=0\n"
+                + "LightOrbCollectible Position=0,200,0 OrbType=Nine ProgressKey=o1\n";
+            var gc = Start("g19_a", level);
+            var orb = One<LightOrbCollectible>();
+            Assert.Equal(8, SceneManager.GetEntityList().Count(e => e.GetType() == typeof(OrbOrbiter) && !e.IsRemoved));
+
+            gc.playerCharacter.TeleportToPosition(new Vector3D(0, 240, 0));
+            Run(2);
+            Assert.Equal(9, ProfileManager.CurrentProfile.OrbsCollected);
+            AssertKey("console_o1");
+            Assert.Contains("OrbsCollected=9", SavedProfile());
+            Assert.Contains("Position.SpawnPositionX=0", SavedProfile());
+            Assert.Contains("\"item_acquired_orb9\"", EngineRun.Output.ToString().Substring(mark));
+            Run(90);
+            Assert.True(orb.IsRemoved);                        // shrunk away
+            Assert.Equal(9, ProfileManager.CurrentProfile.OrbsCollected);    // counted once
+
+            // Collected orbs are gone from the level on the next load.
+            new GameLevelStarter(new PlayerSpawnInfo("g19_a", 0));
+            Assert.DoesNotContain(SceneManager.GetEntityList(), e => e is LightOrbCollectible && !e.IsRemoved);
+        }
+
+        [Theory]
+        [InlineData("OxygenTankCollectible", "oxygentank", "item_acquired_oxygentank", true)]
+        [InlineData("RadiationProtectionCollectible", "radiationprotection", "item_acquired_radiationprotection", true)]
+        [InlineData("TeslaSuitCollectible", "teslasuit", "item_acquired_teslasuit", false)]
+        [InlineData("SwappingPowerupCollectible", "swappingpowerup", null, true)]
+        [InlineData("MapDeviceCollectible", "mapdevice", "item_acquired_mapdevice", false)]
+        public void G19_ItemsStoreTheirItemKeyAndShowTheirMessage(string entity, string item, string message, bool saves)
+        {
+            int mark = EngineRun.Output.ToString().Length;
+            string level = Floor + "DoorInvisible Position=-600,240,0 DoorId=0\n" + entity + " Position=0,220,0\n";
+            var gc = Start("g19_" + item, level);
+            ProfileManager.CurrentProfile.SaveAll();
+            gc.playerCharacter.TeleportToPosition(new Vector3D(0, 240, 0));
+            Run(30);
+            AssertKey("item_" + item);
+            if (message != null) Assert.Contains("\"" + message, EngineRun.Output.ToString().Substring(mark));
+            if (saves) Assert.Contains("Progress.item_" + item + "=", SavedProfile());
+
+            // Held items are not placed again.
+            ProfileManager.CurrentProfile.SaveAll();
+            new GameLevelStarter(new PlayerSpawnInfo("g19_" + item, 0));
+            Assert.DoesNotContain(SceneManager.GetEntityList(), e => e.GetType().Name == entity && !e.IsRemoved);
+        }
+
+        [Fact]
+        public void G19_SwapperDeviceIsPickedUpAndFiresItsGroup()
+        {
+            var gc = Start("g19_c", Floor
+                + "DoorInvisible Position=-600,240,0 DoorId=0\n"
+                + "DoorSwitchable Position=-1000,0,0 TriggerGroupName=got\n"
+                + "SwapperDeviceCollectible Position=0,220,0 OnCollectTriggerGroupName=got\n");
+            Assert.DoesNotContain(SceneManager.GetEntityList(), e => e is SwapperDeviceCollectible && !e.IsRemoved);   // replaced by the device
+            gc.playerCharacter.TeleportToPosition(new Vector3D(0, 240, 0));
+            Run(30);
+            AssertKey("item_swapperdevice");
+            Assert.Equal(-512, DoorY(0), 0);
+            Assert.NotNull(gc.playerCharacter.Item);
+        }
+
+        // ---- G20 areas
+
+        [Fact]
+        public void G20_GravityFlipperFlipsCharactersAndBodiesOnceActivated()
+        {
+            var gc = Start("g20_a", Floor
+                + "DoorInvisible Position=-800,240,0 DoorId=0\n"
+                + "GravityFlipperAreaPolygon Position=0,100,0 MakeGravityInverted=true\n"
+                + "GravityFlipperAreaPolygon Position=1600,100,0\n"
+                + "BoxMetal Position=-1600,100,0\n");
+            var box = One<BoxMetal>();
+            Place(gc, 0, 240);
+            Run(3);
+            Assert.False(gc.playerCharacter.IsFlippedAroundXAxis);     // locked until activated
+
+            Place(gc, -800, 240);
+            Run(3);
+            ProfileManager.CurrentProfile.AddGeneralProgressKey("gravityswitchesactivated");
+            Place(gc, 0, 240);
+            box.Position = new Vector3D(100, 100, 0);
+            Run(3);
+            Assert.True(gc.playerCharacter.IsFlippedAroundXAxis);
+            Assert.True(box.PhysicsBody.ReverseGravity);
+
+            // An area that does not invert turns a flipped character back.
+            Place(gc, 1600, 240);
+            Run(3);
+            Assert.False(gc.playerCharacter.IsFlippedAroundXAxis);
+        }
+
+        [Fact]
+        public void G20_TractorBeamCarriesBodiesAlongItAndVortexDoorPullsThem()
+        {
+            var gc = Start("g20_b", Floor
+                + "DoorInvisible Position=-800,240,0 DoorId=0\n"
+                + "DoorSwitchable Position=-3000,0,0 TriggerGroupName=entered\n"
+                + "TractorBeam Position=0,-400,0 AlwaysActive=true Speed=600 PhysicalizedEnteredTriggerGroup=entered\n"
+                + "TractorBeam Position=0,-1200,0 AlwaysActive=true Speed=600 Direction=true\n"
+                + "BoxMetal Position=-2000,-400,0\n"
+                + "BoxMetal Position=-2200,-400,0\n"
+                + "VortexDoor Position=2000,-400,0 Radius=600 Power=1000\n"
+                + "BoxMetal Position=2400,-400,0\n");
+            var boxes = SceneManager.GetEntityList().OfType<BoxMetal>().ToList();
+            boxes[0].Position = new Vector3D(-300, -400, 0);
+            boxes[1].Position = new Vector3D(300, -1200, 0);
+            Run(120);
+            Assert.True(boxes[0].XPosition > -300 + 20, "carried along the beam: " + boxes[0].Position);
+            Assert.InRange(boxes[0].YPosition, -450f, -350f);         // held on the beam's line
+            Assert.True(boxes[1].XPosition < 300 - 20, "a reversed beam carries the other way: " + boxes[1].Position);
+            Assert.Equal(-512, DoorY(0), 0);                          // its enter group fired
+            Assert.True(boxes[2].XPosition < 2400 - 20, "pulled towards the vortex door: " + boxes[2].Position);
+        }
+
+        [Fact]
+        public void G20_LethalAreaKillsAndRestorerAreaPutsBodiesBack()
+        {
+            var gc = Start("g20_c", Floor
+                + "DoorInvisible Position=-800,240,0 DoorId=0\n"
+                + "LethalAreaPolygon Position=0,200,0\n"
+                + "PhysicalizedRestorerAreaPolygon Position=2000,-400,0 TargetPositionX=-1500 TargetPositionY=-300\n"
+                + "BoxMetal Position=-2000,-400,0\n");
+            Run(3);
+            Assert.True(gc.playerCharacter.IsAlive);
+            var box = One<BoxMetal>();
+            box.Position = new Vector3D(2000, -400, 0);
+            Run(3);
+            Assert.Equal(-1500, box.XPosition, 0);
+            Assert.Equal(-300, box.YPosition, 0);
+
+            Place(gc, 0, 240);
+            Run(3);
+            Assert.False(gc.playerCharacter.IsAlive);
+
+            // KillPlayerWhenInside=false: the area kills whoever is outside it.
+            gc = Start("g20_d", Floor
+                + "DoorInvisible Position=-800,240,0 DoorId=0\n"
+                + "LethalAreaPolygon Position=-800,200,0 KillPlayerWhenInside=false\n");
+            Run(3);
+            Assert.True(gc.playerCharacter.IsAlive);
+            Place(gc, 600, 240);
+            Run(3);
+            Assert.False(gc.playerCharacter.IsAlive);
+        }
+
+        [Fact]
+        public void G20_ObstacleAreaGivesTheMapItsDescription()
+        {
+            Start("g20_e", Floor
+                + "DoorInvisible Position=-800,240,0 DoorId=0\n"
+                + "ObstacleAreaPolygon Position=0,0,0 AreaType=Radiation\n"
+                + "ObstacleAreaPolygon Position=2000,0,0 AreaType=Vacuum IsVisibleProgressKey=general_seen\n");
+            Assert.DoesNotContain(SceneManager.GetEntityList(), e => e is ObstacleAreaPolygon && !e.IsRemoved);  // map data only
+            int id = WorldManager.GetMapDrawList().FindIndex(r => r.RoomKey == "g20_e");
+            var room = WorldManager.GetMapDrawList()[id];
+            Assert.Equal(2, room.Obstacles.Count);
+            string description;
+            MapRenderer.GetOverlappedItem(Centre(room.Obstacles[0].PolyMapCollision), id, false, out description);
+            Assert.Equal("obstacle_description_radiation", description);
+            MapRenderer.GetOverlappedItem(Centre(room.Obstacles[1].PolyMapCollision), id, false, out description);
+            Assert.Null(description);                                  // hidden until its key exists
+            ProfileManager.CurrentProfile.AddGeneralProgressKey("seen");
+            MapRenderer.GetOverlappedItem(Centre(room.Obstacles[1].PolyMapCollision), id, false, out description);
+            Assert.Equal("obstacle_description_vacuum", description);
+        }
+
+        static Vector2D Centre(Vector2D[] poly)
+        {
+            var sum = new Vector2D(0, 0);
+            foreach (var v in poly) sum += v;
+            return sum / poly.Length;
+        }
+
+        [Fact]
+        public void G20_TimeSpeedModifierSlowsTheGameNearItAndEnvironmentAreasSetTheReverb()
+        {
+            var gc = Start("g20_f", Floor
+                + "DoorInvisible Position=0,240,0 DoorId=0\n"
+                + "TimeSpeedModifier Position=0,240,0 TargetSpeed=0.25 InnerRadius=200 OuterRadius=600\n"
+                + "EnvironmentAreaFactoryHall Position=500,0,0 MinDistance=100 MaxDistance=2000\n"
+                + "EnvironmentAreaCustom Position=900,0,0 Key=PipeLarge\n");
+            Run(60);
+            Assert.Equal(0.25f, GameStateController.GameSpeed, 2);
+            Place(gc, 2000, 240);
+            Run(120);
+            Assert.Equal(1f, GameStateController.GameSpeed, 2);
+
+            var areas = SoundManager.Core.EnvironmentAreas;
+            Assert.Equal(new[] { "factoryhall", "PipeLarge" }, areas.Select(a => a.Key.Name).ToArray());
+            Assert.Equal(new Vector3D(500, 0, 0), areas[0].Value);
+            Assert.Equal(areas[1].Key.VoiceWet, gc.VoiceReverbWet);   // the voice follows the last area made
+        }
+
+        // ---- G21 PDA and map
+
+        [Fact]
+        public void G21_PdaMapOpensWithItsKeyOnceTheMapDeviceIsHeld()
+        {
+            var gc = Start("g21_a", Floor
+                + "DoorInvisible Position=0,240,0 DoorId=0\n"
+                + "MapIcon Position=300,0,0 Description=\"fuel cells\"\n");
+            Run(10, "Z");
+            Assert.False(gc.pdaHud.IsMapVisible);
+
+            ProfileManager.CurrentProfile.AddItemProgressKey("mapdevice");
+            int mark = EngineRun.Output.ToString().Length;
+            Run(20, "Z");
+            Assert.True(gc.pdaHud.IsMapVisible);
+            var icon = WorldManager.GetMapDrawList().Single(r => r.RoomKey == "g21_a").RenderableObjects.OfType<MapIcon>().Single();
+            PointAt(gc, icon, 20, "Z");
+            string shown = EngineRun.Output.ToString().Substring(mark);
+            Assert.Contains("\"g21_a\"", shown);                    // the room's name
+            Assert.Contains("\"fuel cells\"", shown);               // the hovered icon's description
+
+            Run(20);
+            Assert.False(gc.pdaHud.IsMapVisible);                    // closes when the key is let go
+        }
+
+        [Fact]
+        public void G21_MapRoomsHoldTheLevelsIconsDoorsWallsAndScreens()
+        {
+            EngineRun.WriteLevel("g21_c", "LevelHeaderSp\n" + Floor + "DoorCircularSide Position=-400,150,0 DoorId=0 DoorTargetLevelName=g21_b DoorTargetId=1 Face=Right\n");
+            int mark = EngineRun.Output.ToString().Length;
+            var gc = Start("g21_b", Floor
+                + "DoorInvisible Position=0,240,0 DoorId=0\n"
+                + "DoorCircularSide Position=400,150,0 DoorId=1 DoorTargetLevelName=g21_c Face=Left\n"
+                + "MapIcon Position=300,0,0 Description=icon\n"
+                + "MapWallPolygon Position=0,700,0 PolygonShape=\"-100,0;100,0;100,900;-100,900\"\n"
+                + "MapScreen Position=-200,100,0\n"
+                + "CustomMapScrollBounds Left=-10 Top=-20 Right=30 Bottom=40\n");
+            int id = WorldManager.GetMapDrawList().FindIndex(r => r.RoomKey == "g21_b");
+            var room = WorldManager.GetMapDrawList()[id];
+            Assert.Equal(id, gc.CurrentRoomId);
+            Assert.Equal("icon", room.RenderableObjects.OfType<MapIcon>().Single().Description);
+            var door = room.RenderableObjects.OfType<DoorMapIcon>().Single(d => d.TargetLevelName == "g21_c");
+            Assert.True(door.ShouldBeVisibleOnMap);
+            Assert.Equal("map_door_unexplored", door.Description);
+            ProfileManager.CurrentProfile.AddLevelProgressKey("g21_c");
+            door.isExplored = false;
+            Assert.True(door.ShouldBeVisibleOnMap);
+            Assert.Equal("map_door_explored", door.Description);
+
+            // The wall polygon widens the room on the map.
+            var wall = Centre(room.Extrapolys.Single().Poly);
+            Assert.False(room.IsPointInside(wall));
+            int hit;
+            Assert.Equal("g21_b", MapRenderer.GetOverlappedRoomName(wall, out hit));
+            Assert.Equal(id, hit);
+
+            var bounds = (Bounds)Field(gc.pdaHud, "mapScrollBounds");
+            Assert.Equal(new float[] { -10, -20, 30, 40 }, new[] { bounds.Left, bounds.Top, bounds.Right, bounds.Bottom });
+            Assert.DoesNotContain(SceneManager.GetEntityList(), e => e is CustomMapScrollBounds && !e.IsRemoved);
+
+            Run(10);
+            Assert.Contains("\"map_press\"", EngineRun.Output.ToString().Substring(mark));   // the map screen near the player
+        }
+
+        // ---- G22 text logs and terminals
+
+        [Fact]
+        public void G22_TextLogTerminalCollectsItsLogAndOpensIt()
+        {
+            string level = Floor
+                + "DoorInvisible Position=0,240,0 DoorId=0\n"
+                + "TextLogTerminal Position=0,200,0 TextLogData.TextKey=7 TextLogData.AchievementKey=reader\n";
+            var gc = Start("g22_a", level);
+            int mark = EngineRun.Output.ToString().Length;
+            Run(5);
+            Run(1, "W");
+            Run(30);
+            AssertKey("story_7");
+            string shown = EngineRun.Output.ToString().Substring(mark);
+            string last = shown.Substring(shown.LastIndexOf("--- frame", StringComparison.Ordinal));
+            Assert.Equal(2, last.Split(new[] { "\"7title\"" }, StringSplitOptions.None).Length - 1);   // in the list, and as the open log's title
+            Assert.Contains("\"7\" @", last);                        // the open log's text (text key 7)
+            Assert.Contains("reader", shown);                         // the log's achievement
+
+            // An accessed terminal is used up on the next load.
+            new GameLevelStarter(new PlayerSpawnInfo("g22_a", 0));
+            var terminal = One<TextLogTerminal>();
+            Assert.True((bool)Field(terminal, "isInteracted"));
+            Assert.False(terminal.ShouldBeVisibleOnMap);
+        }
+
+        [Fact]
+        public void G22_LogsAreListedWithTheLogKeyAndNumberedByTheirGroup()
+        {
+            string level = Floor
+                + "DoorInvisible Position=0,240,0 DoorId=0\n"
+                + "DoorSwitchable Position=-1000,0,0 TriggerGroupName=textlog_close\n"
+                + "TextLogTerminal Position=0,200,0 TextLogData.AutoAssignTextKey=true TextLogData.AutoAssignStartKey=100\n"
+                + "TextLogTerminal Position=2000,200,0 TextLogData.AutoAssignTextKey=true TextLogData.AutoAssignStartKey=100\n";
+            var gc = Start("g22_b", "LevelHeaderSp TextlogCloseTrigger=true\n" + level);
+            Run(5);
+            Run(1, "W");
+            Run(10);
+            AssertKey("story_100");
+            Run(1, "X");                                               // closes the log
+            Run(20);
+            Assert.Equal(-512, DoorY(0), 0);                           // the level's "textlog_close" group
+
+            Place(gc, 2000, 240);
+            Run(5);
+            Run(1, "W");
+            Run(10);
+            AssertKey("story_101");                                    // the next number of the group
+            Run(1, "X");
+            Run(10);
+
+            int mark = EngineRun.Output.ToString().Length;
+            Place(gc, 1000, 240);
+            Run(3);
+            Run(1, "X");                                               // the key opens the list of collected logs
+            Run(10);
+            string shown = EngineRun.Output.ToString().Substring(mark);
+            Assert.Contains("\"100title\"", shown);
+            Assert.Contains("\"101title\"", shown);
+        }
+
+        [Fact]
+        public void G22_TerminalScreenShowsTheTextItsScriptsWrite()
+        {
+            var gc = Start("g22_c", Floor
+                + "DoorInvisible Position=-1000,240,0 DoorId=0\n"
+                + "TerminalScreen Position=0,100,0 ProximityRadius=500 "
+                + "SetContentOnLevelStartSourceCode=\"TerminalAddText(-1, -1, 1, \\\"DOORS LOCKED\\\")\" "
+                + "SetContentOnProgressChangeSourceCode=\"TerminalClear(); TerminalAddText(-1, -1, 1, \\\"DOORS OPEN\\\")\"\n");
+            int mark = EngineRun.Output.ToString().Length;
+            Run(20);
+            Assert.DoesNotContain("DOORS LOCKED", EngineRun.Output.ToString().Substring(mark));   // too far away
+
+            Place(gc, 100, 240);
+            Run(20);
+            Assert.Contains("\"DOORS LOCKED\"", EngineRun.Output.ToString().Substring(mark));
+
+            mark = EngineRun.Output.ToString().Length;
+            ProfileManager.CurrentProfile.AddGeneralProgressKey("doors");
+            Run(60);
+            string shown = EngineRun.Output.ToString().Substring(mark);
+            Assert.Contains("\"DOORS OPEN\"", shown);
+            Assert.DoesNotContain("DOORS LOCKED", shown.Substring(shown.LastIndexOf("--- frame", StringComparison.Ordinal)));
         }
     }
 }

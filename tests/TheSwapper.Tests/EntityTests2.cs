@@ -435,8 +435,8 @@ namespace TheSwapper.Tests
 
             gc.playerCharacter.DieOfImpact();
             EngineRun.Frames(2);
-            Assert.Single(SceneManager.GetEntityList().OfType<SkeletonRagdoll>().Where(r => !r.IsRemoved));
-            Assert.Single(SceneManager.GetEntityList().OfType<AnimatedSkeletonBodyFx>().Where(f => !f.IsRemoved));
+            Assert.Single(SceneManager.GetEntityList().OfType<SkeletonRagdoll>(), r => !r.IsRemoved);
+            Assert.Single(SceneManager.GetEntityList().OfType<AnimatedSkeletonBodyFx>(), f => !f.IsRemoved);
             Assert.Contains(SoundManager.Core.SoundPlayers, p => Program.Assets.sndSuitAirleak.Contains(p.Sound) && p.IsPlaying);
         }
 
