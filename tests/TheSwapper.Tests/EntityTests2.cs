@@ -358,6 +358,7 @@ namespace TheSwapper.Tests
             Assert.Equal("t2_after", ScriptFunctions.GameController.CurrentLevelName);
 
             Animation("t2_wave", "length 60\nbody_armleftup 0 0\nbody_armleftup 60 90\n");
+            Directory.CreateDirectory(FileHandling.PathSkeletons);
             File.WriteAllText(FileHandling.PathSkeletons + "t2_robot" + FileHandling.FileExtensionSkeleton, "");
             Start("t2_ske", "AnimatedSkeletonEntity SkeletonKey=t2_robot Position=300,0,0 AnimationTriggers=\"AnimatedSkeletonEntityAnimationTrigger "
                 + "ProgressKey=general_t2_wave AnimationKey=t2_wave PauseAfterCompleted=true PauseFadeTime=0.9 AnimationCompletedProgressKey=t2_waved\"\n", 10);
@@ -382,6 +383,7 @@ namespace TheSwapper.Tests
         public void G27_SkeletonStoryEntitiesAndRagdollRules()
         {
             Animation("t2_lift_arm", "length 30\nbody_armleftup 0 0\nbody_armleftup 30 60\n");
+            Directory.CreateDirectory(FileHandling.PathSkeletons);
             File.WriteAllText(FileHandling.PathSkeletons + "t2_robot" + FileHandling.FileExtensionSkeleton, "");
             const string robots = "AnimatedSkeletonEntity SkeletonKey=t2_robot Position=300,0,0 AnimationTriggers=\"AnimatedSkeletonEntityAnimationTrigger "
                 + "StartPlayingOnRoomStart=true AnimationKey=t2_lift_arm\"\n"
