@@ -731,18 +731,24 @@ namespace TE
 
         public static void InitSystemsNeededOnVeryVeryStartOfGame() { }
 
-        /// <summary>`-debug` turns the engine's debug mode on (PrivateConfig.DebugModeEnabled); `-testdata` turns
-        /// play-test data collection on (PrivateConfig.TestDataCollectionEnabled).</summary>
+        /// <summary>Each switch (in any case) turns one PrivateConfig setting on; anything else is logged as unknown.</summary>
         public static void ParseCommandLineArgs(string[] args)
         {
             foreach (string arg in args ?? new string[0])
             {
-                if (string.Equals(arg, "-debug", StringComparison.OrdinalIgnoreCase))
-                    PrivateConfig.DebugModeEnabled = true;
-                else if (string.Equals(arg, "-testdata", StringComparison.OrdinalIgnoreCase))
-                    PrivateConfig.TestDataCollectionEnabled = true;
-                else
-                    Log.Write("Unknown command line argument: " + arg);
+                switch (arg.ToLowerInvariant())
+                {
+                    case "-debug": PrivateConfig.DebugModeEnabled = true; break;
+                    case "-testdata": PrivateConfig.TestDataCollectionEnabled = true; break;
+                    case "-festival": PrivateConfig.FestivalModeEnabled = true; break;
+                    case "-nosteam": PrivateConfig.DisableSteam = true; break;
+                    case "-debugrender": PrivateConfig.DebugRenderEnabled = true; break;
+                    case "-debugaudio": PrivateConfig.DebugAudioModeEnabled = true; break;
+                    case "-beta": PrivateConfig.IsBeta = true; break;
+                    case "-mapteleport": PrivateConfig.Cheats.IsMapTeleportEnabled = true; break;
+                    case "-fboscaled": PrivateConfig.FBOScaledFullscreen = true; break;
+                    default: Log.Write("Unknown command line argument: " + arg); break;
+                }
             }
         }
 

@@ -246,7 +246,7 @@ namespace TE
         public GuiButton(string text, Vector3D position, GuiWidget parent, float pitch, bool bigText)
             : this(text, position, parent, bigText ? 32f : 24f) { }
 
-        internal GuiButton(string text, Vector3D position, GuiWidget parent, float textHeight)
+        private protected GuiButton(string text, Vector3D position, GuiWidget parent, float textHeight)
             : base(position, parent)
         {
             this.text = text ?? "";

@@ -151,7 +151,7 @@ namespace TheSwapper.Tests
                 at = Ready(game, "profilenew", game.WaitFor("Profile removed: Alice", at));
                 Assert.False(File.Exists(Path.Combine(game.Profiles, "Alice.pro")));
                 Assert.Contains("DefaultProfileName=Bob", Read(game, ".ini"));
-                game.Click("Bob");
+                ClickBeside(game, "Bob", 12); // off the name's middle
                 Shown(game, "newgame", at);
                 Assert.Equal(0, game.Close());
 
@@ -348,6 +348,33 @@ namespace TheSwapper.Tests
                 Shown(game, "areyousureexittitle", at);
                 game.Click("yes");
                 Ends(game);
+            }
+        }
+
+        // G7: started with `-festival`, the main menu left idle for ten seconds starts the attract-mode level (its
+        // cutscene asks for Space), and Space goes back to the main menu; started without it, the idle menu stays.
+        [Fact]
+        public void G7_FestivalSwitchMakesTheIdleMainMenuStartTheAttractMode()
+        {
+            using (var game = new GameRun())
+            {
+                Profile(game, "Alice", isDefault: true);
+                game.WriteLevel("attractmode0", "LevelHeaderSp\nCutsceneAttractMode TargetLevelName=attractmode0 EndPosition=1000000\n");
+                game.Start();
+                int at = Ready(game, "options", 0);
+                for (int i = 0; i < 660; i++) game.Send();
+                game.Click("options");
+                int options = Shown(game, "[x] bloom", at);
+                Assert.DoesNotContain("PRESS SPACE", game.Output.Substring(at, options - at));
+                Assert.Equal(0, game.Close());
+
+                at = game.Output.Length;
+                game.Start("-festival");
+                at = Shown(game, "PRESS SPACE", Ready(game, "newgame", at));
+                game.Send("Space");
+                Shown(game, "newgame", at);
+                Assert.DoesNotContain("Unknown command line argument", game.Output);
+                Assert.Equal(0, game.Close());
             }
         }
 
@@ -651,30 +678,6 @@ namespace TheSwapper.Tests
                 Assert.DoesNotContain("general_lever", File.ReadAllText(ProfileManager.GetProfileFullFilename("NewGame")));
             }
             finally { Drop("NewGame"); }
-        }
-
-        // G7/G9 rules: with festival mode on, ten idle seconds in the main menu start the attract-mode level
-        // (its cutscene asks for Space), and Space goes back to the main menu.
-        [Fact]
-        public void G7_FestivalModeIdleStartsTheAttractModeAndSpaceLeavesIt()
-        {
-            UseProfile("Festival");
-            PrivateConfig.FestivalModeEnabled = true;
-            try
-            {
-                EngineRun.WriteLevel("attractmode0", "LevelHeaderSp\nCutsceneAttractMode TargetLevelName=attractmode0 EndPosition=1000000\n");
-                int at = Ready("newgame", Open(() => new MenuMain(false)));
-                EngineRun.Frames(7 * 60);
-                Assert.DoesNotContain("PRESS SPACE", After(at));
-                at = Shown("PRESS SPACE", at);
-                EngineRun.Frame("Space");
-                Shown("newgame", at);
-            }
-            finally
-            {
-                PrivateConfig.FestivalModeEnabled = false;
-                Drop("Festival");
-            }
         }
 
         // G8 rules: continue goes back to the same level scene with its unsaved progress; restart and the main
