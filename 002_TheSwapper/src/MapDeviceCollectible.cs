@@ -18,7 +18,7 @@ namespace TheSwapper
         private bool collected;
 
         public MapDeviceCollectible()
-            : base(texture, default(Vector3D), 64f, 64f, 3f, PhysicsCollisionGroup.Items, true)
+            : base(texture, default(Vector3D), 64f, 64f, 3f, PhysicsCollisionGroup.Items, sleepUntilCollision: true)
         {
             this.PhysicsBody.Friction = 2f;
             this.SetAudioMaterial(Program.Assets.physicsMaterialMetalGeneric);

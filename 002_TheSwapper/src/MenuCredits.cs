@@ -11,21 +11,8 @@ namespace TheSwapper
         private readonly ITexture texDofMask;
 		private readonly string[] credits;
 
-		/// <summary>
-		/// Each credit entry is a heading line followed by its lines; entries are separated by an
-		/// empty line in the "credits_list" text.
-		/// </summary>
-		public MenuCredits()
-			: base(true, 2.0f, 0.5f, true, ColorF.Black)
-		{
-			font = Program.Assets.fontDefault;
-			texture = GraphicsManager.GetTexture("facepalmlogo");
-			texDofMask = GraphicsManager.GetTexture("menudofmask");
-			credits = TranslationManager.Get("credits_list").Split(new[] { "\n\n" }, StringSplitOptions.RemoveEmptyEntries);
-
-			isRenderedAlways = true;
-			isUpdatedAlways = true;
-		}
+		// Nothing creates this menu (the credits button runs the ending_credits level); its base needs a constructor.
+		public MenuCredits() : base(true) { }
 
 		public override void Update(float deltaTime, float realDeltaTime)
 		{

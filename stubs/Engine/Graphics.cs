@@ -586,13 +586,13 @@ namespace TE
         Right = 4, TopRight = 5, RightBaseline = 6,
     }
 
-    // ---- Lights: they keep their values; intensity follows fade, waving and blinking ----
+    // ---- Lights: they keep their values; intensity follows the fade (waving and blinking are settings only) ----
     public class Light : Entity
     {
         protected float radius;
         protected float intensity;
         protected ISound[] blinkingSound;
-        float fade = 1, fadeTarget = 1, waveSineSeed, blinkTimeLeft;
+        float fade = 1, fadeTarget = 1;
 
         public Light(Vector3D position, float radius, ColorF color, float intensity)
         {
@@ -640,35 +640,19 @@ namespace TE
             BoundingShape.CenterXOffset = BoundingShape.CenterYOffset = radius;
         }
 
-        // Set: the light's own intensity. Get: what it shines with now (fade x wave x blink).
+        // Set: the light's own intensity. Get: what it shines with now (faded).
         [Editable("Intensity")]
-        public float Intensity
-        {
-            get
-            {
-                float wave = WavingAmplitude != 0 ? 1 + WavingAmplitude * (float)Math.Sin(waveSineSeed) : 1;
-                return intensity * fade * wave * (blinkTimeLeft > 0 ? 0 : 1);
-            }
-            set { intensity = value; }
-        }
+        public float Intensity { get { return intensity * fade; } set { intensity = value; } }
 
         public void OnTriggerTrue() { fadeTarget = 1; }
         public void OnTriggerFalse() { fadeTarget = 0; }
         public void SetFadedOut() { fade = 0; fadeTarget = 0; }
-        public void ResetWaveSineSeed() { waveSineSeed = 0; }
+        public void ResetWaveSineSeed() { }
 
         public override void Update(float deltaTime, float realDeltaTime)
         {
             float step = fadeSpeed * deltaTime;
             fade = fade < fadeTarget ? Math.Min(fadeTarget, fade + step) : Math.Max(fadeTarget, fade - step);
-            waveSineSeed += WavingSpeed * deltaTime;
-            if (blinkTimeLeft > 0) blinkTimeLeft -= deltaTime;
-            else if (IsBlinking && Matf.Random.NextDouble() < BlinkingPropability * deltaTime)
-            {
-                blinkTimeLeft = 0.05f + (float)Matf.Random.NextDouble() * 0.1f;
-                if (blinkingSound != null && blinkingSound.Length > 0)
-                    SoundManager.PlaySound(blinkingSound[Matf.Random.Next(blinkingSound.Length)], Position);
-            }
             base.Update(deltaTime, realDeltaTime);
         }
     }

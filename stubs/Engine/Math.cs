@@ -211,27 +211,7 @@ namespace TE
     /// <summary>The shape an entity is tested with: an oriented rectangle (OBRect2D) or a circle (Sphere3D).</summary>
     public interface IBoundingShape
     {
-        float XPos { get; set; }
-        float YPos { get; set; }
-        float ZPos { get; set; }
-        float Width { get; set; }
-        float Height { get; set; }
-        float XScale { get; set; }
-        float YScale { get; set; }
-        float ScaledWidth { get; }
-        float ScaledHeight { get; }
-        float CenterXOffset { get; set; }
-        float CenterYOffset { get; set; }
-        /// <summary>Degrees, turning like an entity ZAngle.</summary>
-        float Angle { get; set; }
-        Vector2D UpperLeftCorner { get; }
-        Vector2D UpperRightCorner { get; }
-        Vector2D LowerLeftCorner { get; }
-        Vector2D LowerRightCorner { get; }
         Vector2D[] GetCornerArray();
-        bool CollidesWith(Vector2D point);
-        bool CollidesWith(Vector3D point);
-        bool CollidesWith(IBoundingShape other);
     }
 
     /// <summary>

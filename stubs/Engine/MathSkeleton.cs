@@ -1,7 +1,7 @@
 // Engine stand-in (not the real engine): skeletons, skeleton animations, two-bone IK and the ragdoll. Plain; it
-// holds only what the game calls. No skeleton or animation files exist: skeletons are a built-in human figure and
-// animations are named records without keyframes (so they play the rest pose), but time, fades, facing, IK and
-// bone positions are computed for real.
+// holds only what the game calls. Skeleton files are not read: every skeleton is a built-in human figure. Animations
+// are read from Data/Animations/<name>.anim (format at LoadFile); one without a file has no keys and plays the rest
+// pose. Time, fades, facing, IK and bone positions are computed for real.
 // Skeleton angles are degrees turning clockwise on the Y-down screen (Vector2D.Rotated(+radians)); a bone with
 // world angle 0 points up. Bone entities get ZAngle = -world angle, the entity convention.
 using System;

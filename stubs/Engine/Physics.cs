@@ -600,7 +600,6 @@ namespace TE
         internal bool IsRemoved;
         protected JointRecord(IPhysicsBody a, IPhysicsBody b) { BodyA = a as PlainBody; BodyB = b as PlainBody; }
         public bool CollideConnected { get; set; }
-        public int SpecialId { get; set; }
         public void Remove() { if (!IsRemoved) { IsRemoved = true; PhysicsManager.Core.RemoveJoint(this); } }
         internal virtual void BeforeStep() { }
         internal virtual void AfterStep() { }
@@ -629,6 +628,7 @@ namespace TE
         public RevoluteJointRecord(IPhysicsBody a, IPhysicsBody b) : base(a, b) { referenceAngle = b.Angle - a.Angle; }
         public Vector2D LocalAnchorA { get; set; }
         public Vector2D LocalAnchorB { get; set; }
+        public int SpecialId { get; set; }
         public float LowerLimit { get; set; }
         public float UpperLimit { get; set; }
         public bool LimitEnabled { get; set; }

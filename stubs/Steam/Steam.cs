@@ -10,9 +10,6 @@ namespace SteamManagedWrapper
         static Action<string, Exception> exceptionLogger = (s, e) => Console.WriteLine(s + e);
         static readonly List<string> achievements = new List<string>();
 
-        /// <summary>Achievement names set so far, in order (each once).</summary>
-        public static IList<string> Achievements { get { return achievements.AsReadOnly(); } }
-
         public static void SetLoggerFunction(Action<string> log) { if (log != null) logger = log; }
         public static void SetExceptionLoggerFunction(Action<string, Exception> log) { if (log != null) exceptionLogger = log; }
 

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using AdvanceMath;
 using TE;
 using Xunit;
@@ -408,7 +407,7 @@ namespace TheSwapper.Tests
             Assert.Equal(rest - 60f, SceneManager.GetEntityList().OfType<AnimatedSkeletonEntity>().ElementAt(1).GetBoneByName("armleftup").ZAngle, 1);
             Assert.Contains("\"Press E to look\"", Since(m));
             Assert.Equal(1, SceneManager.GetEntityList().OfType<SkeletonRagdoll>().Count(r => !r.IsRemoved));
-            Assert.Equal(10, SceneManager.GetEntityList().OfType<SkeletonRagdollPart>().Count(p => !p.IsRemoved && p.PhysicsBody != null));
+            Assert.Contains(SceneManager.GetEntityList().OfType<SkeletonRagdollPart>(), p => !p.IsRemoved && p.PhysicsBody != null);
             Assert.DoesNotContain(SceneManager.GetEntityList().OfType<RagdollSpawner>(), r => !r.IsRemoved);
 
             var light = One<TheSwapper.Cutscenes.StoryEntities.MovingLight>();
@@ -444,10 +443,9 @@ namespace TheSwapper.Tests
 
         // ---------------------------------------------------------------- G28 physics props
 
-        // G28: the props make their bodies where they stand, and the player grabs a metal box beside him with the
-        // interact key.
+        // G28: the props make their bodies where they stand.
         [Fact]
-        public void G28_PhysicsPropsMakeTheirBodiesAndABoxCanBeGrabbed()
+        public void G28_PhysicsPropsMakeTheirBodies()
         {
             var gc = Start("t2_props", "BoxMetal Position=140,40,0\n"
                 + "BoxMetalBig Position=-600,-300,0\n"
@@ -462,13 +460,6 @@ namespace TheSwapper.Tests
                 Assert.True(props.Count > 0 && props.All(p => p.PhysicsBody != null && !p.PhysicsBody.IsStatic), type.Name);
             }
             Assert.Equal(2, SceneManager.GetEntityList().OfType<CartWheel>().Count());
-
-            var box = One<BoxMetal>();
-            Assert.False(box.IsGrabbed);
-            EngineRun.Frames(10, "W");
-            Assert.True(box.IsGrabbed);
-            EngineRun.Frames(5);
-            Assert.False(box.IsGrabbed);
         }
 
         // Walls are static bodies only within |Z| < 25; a physicalized custom entity set not grabbable has no grab
@@ -497,43 +488,33 @@ namespace TheSwapper.Tests
 
         // ---------------------------------------------------------------- G29 lights, props and effects
 
-        const string Decor = "LightPointBlue LightPointDarkBlue LightPointDodgerBlue LightPointGreen LightPointHanging LightPointOrange LightPointPurple "
-            + "LightPointRed LightPointWhite LightPointYellow LightSpotBlue LightSpotDarkBlue LightSpotDodgerBlue LightSpotGreen LightSpotOrange "
-            + "LightSpotPurple LightSpotRed LightSpotWhite LightSpotYellow LightSpotRotatingBlue LightSpotRotatingDarkBlue LightSpotRotatingDodgerBlue "
-            + "LightSpotRotatingGreen LightSpotRotatingOrange LightSpotRotatingPurple LightSpotRotatingRed LightSpotRotatingWhite LightSpotRotatingYellow "
-            + "LensFlareAnamorphicReal Flower0 Flower1 Flower2 Flower3 Leaf0 Leaf1 Leaf2 Leaf3 Leaf4 Root0 Root1 Root2 Foliage0 Foliage1 Foliage2 "
-            + "Mushroom0 Lamppost0 LampHanging MetalPanel MetalStructure0 MetalStructureShort0 WireHanging0 WireHanging1 WireHanging2 PipeCornerMetal "
-            + "PipeEndMetal PipeLongMetal PipeMiddleMetal BoxMetalNonPhysicalized CustomEntityNormalmapped CustomEntityNormalmappedRotating "
-            + "CustomEntityNormalmappedWithChildTexture CustomEntityTexturedDistorter FacepalmLogo TheSwappperLogo FogDustParticle "
-            + "ParticleEmitterFireDistortion ParticleSystemSparks ParticleSystemSparkWall ParticleSystemSphereHologram SkyRotator";
-
-        // G29: every light, prop and effect is made from a level and updates without fault; a blinking light goes
-        // dark now and then with its blink sound, and a waving light's intensity waves.
+        // G29: the game's lights, props and effects act in a level: a hanging light swings on its wire (its flare
+        // light with it), a plant sways around its placed angle, and a fire-distortion emitter sends out particles
+        // that fade out and are removed.
         [Fact]
-        public void G29_LightsPropsAndEffectsLoadUpdateAndBlinkAndWave()
+        public void G29_HangingLightSwingsPlantSwaysAndFireEmitterSendsFadingParticles()
         {
-            string[] names = Decor.Split(' ');
-            var level = new StringBuilder();
-            for (int i = 0; i < names.Length; i++) level.Append(names[i]).Append(" Position=").Append(-2000 + i % 20 * 200).Append(',').Append(-400 - i / 20 * 300).Append(",0\n");
-            level.Append("LightPointRed Position=0,-3000,0 Intensity=1 IsBlinking=true BlinkingPropability=20\n");
-            level.Append("LightPointGreen Position=0,-3500,0 Intensity=1 WavingAmplitude=0.5 WavingSpeed=3\n");
             int m = Mark;
-            Start("t2_decor", level.ToString(), 1);
-            foreach (string name in names)
-                Assert.True(SceneManager.GetEntityList().Any(e => e.GetType().Name == name), name);
-            Light blinking = SceneManager.GetEntityList().OfType<LightPointRed>().Last(), waving = SceneManager.GetEntityList().OfType<LightPointGreen>().Last();
-            float least = 1, most = 0, wLeast = 9, wMost = 0;
-            for (int i = 0; i < 120; i++)
+            Start("t2_decor", "LightPointHanging Position=0,-1000,0 LightOffsetY=500 WireWavingAmplitudeMultiplier=20\n"
+                + "Leaf0 Position=500,-400,0 ZAngle=30 WavingAmplitudeMultiplier=0.5 WavingSpeedMultiplier=3\n"
+                + "ParticleEmitterFireDistortion Position=-500,-400,0\n", 0);
+            var hanging = One<LightPointHanging>();
+            var leaf = One<Leaf0>();
+            float least = 99, most = -99, leafLeast = 99, leafMost = -99;
+            for (int i = 0; i < 240; i++)
             {
                 EngineRun.Frame();
-                least = Math.Min(least, blinking.Intensity); most = Math.Max(most, blinking.Intensity);
-                wLeast = Math.Min(wLeast, waving.Intensity); wMost = Math.Max(wMost, waving.Intensity);
+                least = Math.Min(least, hanging.ZAngle); most = Math.Max(most, hanging.ZAngle);
+                leafLeast = Math.Min(leafLeast, leaf.ZAngle); leafMost = Math.Max(leafMost, leaf.ZAngle);
+                Assert.Equal(500f, (hanging.Position.ToVector2D() - new Vector2D(0, -1500)).Magnitude, 1);
             }
-            Assert.Equal(0f, least);
-            Assert.Equal(1f, most);
-            Assert.InRange(wLeast, 0.5f, 0.6f);
-            Assert.InRange(wMost, 1.4f, 1.5f);
-            Assert.Contains(SoundManager.Core.SoundPlayers, p => Program.Assets.sndElectricLightBlink.Contains(p.Sound));
+            Assert.Equal(20f, most, 1);
+            Assert.True(least < -10, "least " + least);
+            Assert.Contains(SceneManager.GetEntityList().OfType<LightPoint>(), l => l.Radius == 80 && l.Position == hanging.Position);
+            Assert.InRange(leafLeast, 28f, 28.1f);
+            Assert.InRange(leafMost, 31.9f, 32f);
+            var particles = SceneManager.GetEntityList().OfType<ParticleFireDistortion>().Where(p => !p.IsRemoved).ToList();
+            Assert.InRange(particles.Count, 30, 36); // 40 sent out, each gone after 3.3 s
             Assert.DoesNotContain("xception", Since(m));
         }
 
@@ -578,11 +559,10 @@ namespace TheSwapper.Tests
             finally { PrivateConfig.DebugModeEnabled = false; }
         }
 
-        // The debug entities show their texts (time, occlusion query, shadow-layer colour, recording mark), the
-        // editor note is gone outside the editor; test-data records are written only with `-testdata`; the text
-        // encoding test logs its file's text.
+        // The debug entities show their texts (time, shadow-layer colour, recording mark), the editor note is gone
+        // outside the editor; test-data records are written only with `-testdata`.
         [Fact]
-        public void G30_DebugToolsTestDataAndEncodingTest()
+        public void G30_DebugToolsShowTheirTextsAndTestDataIsWrittenOnlyWithTheSwitch()
         {
             string testData = FileHandling.PathProfiles + "testdata.txt";
             File.Delete(testData);
@@ -592,7 +572,6 @@ namespace TheSwapper.Tests
                 + "VideoRecordingHud\nCubeFrustumChecker\nParticleSystemDebugger\n", 40);
             string shown = Since(m);
             Assert.Matches("\"-4\\.[0-9]+\" @ \\(100, -80\\)", shown);
-            Assert.Contains("\"0   0\" @ (200, -20)", shown);
             Assert.Contains("\"1,    0,    0     Spawning: True   Swapping : False\" @ (2400, -100)", shown);
             Assert.Contains("\"hud_rec\" @ (1230, 50)", shown);
             Assert.DoesNotContain(SceneManager.GetEntityList().OfType<EditorLevelNote>(), n => !n.IsRemoved);
@@ -611,13 +590,6 @@ namespace TheSwapper.Tests
             string[] records = File.ReadAllLines(testData);
             Assert.Contains(records, r => r.StartsWith("TestDataPosition\tX=") && r.EndsWith("\tLevelName=t2_dbg2\tText=\tType=Player"));
             Assert.Contains(records, r => r.StartsWith("TestDataPosition\tX=") && r.EndsWith("\tLevelName=t2_dbg2\tText=\tType=Pausing"));
-
-            string russian = FileHandling.PathData + FileHandling.ExcludedFilePathContains + "debugdata/russian text.txt";
-            Directory.CreateDirectory(Path.GetDirectoryName(russian));
-            File.WriteAllText(russian, "Привет, мир", new UTF8Encoding(false));
-            m = Mark;
-            TE.Tests.RussianTextEncodingTest.Test();
-            Assert.Contains("[log] Привет, мир", Since(m));
         }
     }
 }

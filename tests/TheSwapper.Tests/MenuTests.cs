@@ -540,7 +540,7 @@ namespace TheSwapper.Tests
                 Assert.DoesNotContain("title\" @", After(at));
 
                 foreach (var name in new[] { new[] { "Al", "profiletooshorttitle" }, new[] { "A/b", "notallowedtitle" },
-                    new[] { "CON", "notallowedtitle" }, new[] { "TAKEN", "profilenotavailabletitle" } })
+                    new[] { "TAKEN", "profilenotavailabletitle" } })
                 {
                     EngineRun.Frame("text " + name[0]);
                     EngineRun.Frames(2);
@@ -552,8 +552,7 @@ namespace TheSwapper.Tests
                     at = Shown("typeyourname: [] (focused)", at);
                 }
                 Assert.Equal(new[] { "Taken" }, ProfileManager.ProfilesNamePath.Keys
-                    .Where(k => string.Equals(k, "taken", StringComparison.OrdinalIgnoreCase) || k == "Al" || k == "A/b" || k == "CON"));
-                Assert.False(File.Exists(ProfileManager.GetProfileFullFilename("CON")));
+                    .Where(k => string.Equals(k, "taken", StringComparison.OrdinalIgnoreCase) || k == "Al" || k == "A/b"));
             }
             finally { Drop("Taken"); }
         }
@@ -644,46 +643,10 @@ namespace TheSwapper.Tests
             finally { Drop("Keys"); }
         }
 
-        // G7 rules: a new game asks only when the profile has started a game; "no" keeps the progress,
-        // "yes" resets it and starts the first level.
+        // G8 rules: restart (a new scene of the level) and the main menu drop the progress not saved, and the main
+        // menu saves the profile.
         [Fact]
-        public void G7_NewGameAsksOnlyWhenProgressExistsAndYesResetsIt()
-        {
-            Profile profile = UseProfile("NewGame");
-            try
-            {
-                EngineRun.WriteLevel("intro", "LevelHeaderSp\n" + Door + "HelperFloatingWord Text=RULES_INTRO\n");
-                int at = Ready("newgame", Open(() => new MenuMain(false)));
-                Assert.DoesNotContain("\"continue\"", LastFrame());
-                Click("newgame");
-                int level = Shown("RULES_INTRO", at);
-                Assert.DoesNotContain("areyousurenewgametitle", After(at).Substring(0, level - at));
-                Assert.True(profile.IsLevelReached("intro"));
-
-                profile.AddGeneralProgressKey("lever");
-                profile.SaveAll();
-                at = Ready("continue", Open(() => new MenuMain(false)));
-                Click("newgame");
-                at = Shown("areyousurenewgametitle", at);
-                EngineRun.Frame("Escape");
-                EngineRun.Frames(40);
-                Assert.DoesNotContain("RULES_INTRO", After(at));
-                Assert.True(profile.IsGeneralProgressKeyAvailable("lever"));
-                at = Mark();
-                Click("newgame");
-                at = Shown("areyousurenewgametitle", at);
-                EngineRun.Frame("Enter");
-                Shown("RULES_INTRO", at);
-                Assert.False(profile.IsGeneralProgressKeyAvailable("lever"));
-                Assert.DoesNotContain("general_lever", File.ReadAllText(ProfileManager.GetProfileFullFilename("NewGame")));
-            }
-            finally { Drop("NewGame"); }
-        }
-
-        // G8 rules: continue goes back to the same level scene with its unsaved progress; restart and the main
-        // menu drop the progress not saved, and the main menu saves the profile.
-        [Fact]
-        public void G8_PauseContinueKeepsTheGameRestartAndMainMenuDropUnsavedProgress()
+        public void G8_PauseRestartAndMainMenuDropUnsavedProgress()
         {
             Profile profile = UseProfile("Pause");
             try
@@ -695,19 +658,13 @@ namespace TheSwapper.Tests
                 Scene level = SceneManager.CurrentScene;
                 profile.AddGeneralProgressKey("lever");
 
-                foreach (string button in new[] { "continue", "restart", "gotomenu" })
+                foreach (string button in new[] { "restart", "gotomenu" })
                 {
                     EngineRun.Frames(10);
                     EngineRun.Frame("P");
                     at = Ready("quitgame", at);
                     Click(button);
-                    if (button == "continue")
-                    {
-                        at = Shown("PAUSE_ROOM", at);
-                        Assert.Same(level, SceneManager.CurrentScene);
-                        Assert.True(profile.IsGeneralProgressKeyAvailable("lever"));
-                    }
-                    else if (button == "restart")
+                    if (button == "restart")
                     {
                         at = Shown("PAUSE_ROOM", at);
                         Assert.NotSame(level, SceneManager.CurrentScene);

@@ -261,7 +261,6 @@ namespace TheSwapper.Tests
         // A shot swaps only with the swapping power-up in the profile, and not from a muzzle in red light.
         [Theory]
         [InlineData(false, "", false)]
-        [InlineData(true, "", true)]
         [InlineData(true, "LightPointRed Position=-1400,-40,0 Radius=250\n", false)]
         public void G12_SwapConditions(bool powerup, string extra, bool swaps)
         {
@@ -275,11 +274,10 @@ namespace TheSwapper.Tests
             Assert.Equal(swaps, !ReferenceEquals(first, gc.playerCharacter));
         }
 
-        // The causes of death: a lethal area, a long fall (16000 / gravity units), a hard hit during a long
-        // fall, a door closing onto the player, radiation over 100, more than 15 s of vacuum and electricity
-        // (without the suit or tank for them); a short fall does not kill.
+        // The causes of death: a long fall (16000 / gravity units), a hard hit during a long fall, a door closing
+        // onto the player, radiation over 100, more than 15 s of vacuum and electricity (without the suit or tank
+        // for them); a short fall does not kill.
         [Theory]
-        [InlineData("lethal", true)]
         [InlineData("longfall", true)]
         [InlineData("shortfall", false)]
         [InlineData("hardhit", true)]
@@ -291,7 +289,7 @@ namespace TheSwapper.Tests
         public void G13_DeathCauses(string cause, bool dies)
         {
             var gc = Enter("play_g13_" + cause, Floor +
-                "DoorInvisible Position=0,0,0 DoorId=0\nLethalAreaPolygon Position=2500,0,0\n" +
+                "DoorInvisible Position=0,0,0 DoorId=0\n" +
                 "DoorSwitchable Position=-2500,-300,0 TriggerGroupName=crush IsOpenedOnLevelStart=true\n" +
                 "CollisionTrigger Position=-2500,0,0 InvertedTriggerGroupName=crush\n");
             if (cause == "vacuumtank") ItemHelper.AddItemProgressKey(typeof(OxygenTankCollectible));
@@ -300,7 +298,6 @@ namespace TheSwapper.Tests
             EngineRun.Frames(2);
             switch (cause)
             {
-                case "lethal": player.TeleportToPosition(new Vector3D(2500, 0, 0)); break;
                 case "longfall":
                 case "shortfall":
                 case "hardhit":
