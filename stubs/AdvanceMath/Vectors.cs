@@ -36,8 +36,12 @@ namespace AdvanceMath
             }
         }
 
-        /// <summary>Angle from the X axis, in radians.</summary>
-        public float Angle { get { return (float)Math.Atan2(Y, X); } }
+        /// <summary>
+        /// Angle from the X axis, in radians, counter-clockwise on the Y-down screen: (0, 1), straight down, is -pi/2.
+        /// The game's code needs it so: its downward gravity's Angle + pi/2 turns velocity into the character's frame
+        /// with no turn. Rotated turns the same way, so v.Rotated(w.Angle) points along w.
+        /// </summary>
+        public float Angle { get { return (float)Math.Atan2(-Y, X); } }
 
         public Vector2D Normalized
         {
@@ -57,7 +61,7 @@ namespace AdvanceMath
         {
             float cos = (float)Math.Cos(radians);
             float sin = (float)Math.Sin(radians);
-            return new Vector2D(X * cos - Y * sin, X * sin + Y * cos);
+            return new Vector2D(X * cos + Y * sin, Y * cos - X * sin);
         }
 
         public Vector2D GetRotated(float radians)
@@ -122,8 +126,8 @@ namespace AdvanceMath
         }
 
         // Vector3D turns take degrees, as the game passes them (entity angles, Random.DegreeAngle(), orbit
-        // values kept in 0..360). RotateX turns +Z towards +Y: a spot light at XAngle 90 shines down the
-        // screen, where CheckpointLight casts its floor ray.
+        // values kept in 0..360). RotateZ turns as Vector2D.Rotated; RotateX turns +Z towards +Y: a spot light at
+        // XAngle 90 shines down the screen, where CheckpointLight casts its floor ray.
         public void RotateZ(float degrees)
         {
             Vector2D xy = new Vector2D(X, Y).Rotated(degrees * (float)Math.PI / 180f);
@@ -133,14 +137,14 @@ namespace AdvanceMath
 
         public void RotateX(float degrees)
         {
-            Vector2D zy = new Vector2D(Z, Y).Rotated(degrees * (float)Math.PI / 180f);
+            Vector2D zy = new Vector2D(Z, Y).Rotated(-degrees * (float)Math.PI / 180f);
             Z = zy.X;
             Y = zy.Y;
         }
 
         public void RotateY(float degrees)
         {
-            Vector2D zx = new Vector2D(Z, X).Rotated(degrees * (float)Math.PI / 180f);
+            Vector2D zx = new Vector2D(Z, X).Rotated(-degrees * (float)Math.PI / 180f);
             Z = zx.X;
             X = zx.Y;
         }

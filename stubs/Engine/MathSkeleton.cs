@@ -2,7 +2,7 @@
 // holds only what the game calls. Skeleton files are not read: every skeleton is a built-in human figure. Animations
 // are read from Data/Animations/<name>.anim (format at LoadFile); one without a file has no keys and plays the rest
 // pose. Time, fades, facing, IK and bone positions are computed for real.
-// Skeleton angles are degrees turning clockwise on the Y-down screen (Vector2D.Rotated(+radians)); a bone with
+// Skeleton angles are degrees turning as Vector2D.Rotated(+radians) (counter-clockwise on the screen); a bone with
 // world angle 0 points up. Bone entities get ZAngle = -world angle, the entity convention.
 using System;
 using System.Collections.Generic;

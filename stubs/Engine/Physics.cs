@@ -1,8 +1,11 @@
 // Engine stand-in (not the real engine): Physics. Plain; it holds only what the game calls.
 // Bodies keep shape, position, angle (degrees) and velocity; forces and impulses change velocity; a world step
-// applies gravity and moves bodies by their velocity. Point and ray queries test the shapes. No contact solver:
-// shapes that start or stop overlapping are reported as begin/end contacts, and nothing pushes them apart.
-// Units: positions and velocities as the game gives them; mass = density * area / 64².
+// applies gravity, moves bodies by their velocity, holds joints, pushes dynamic bodies back out of the solid bodies
+// they overlap (dropping the velocity into the surface, with plain Coulomb friction) and reports each contact's
+// normal impulse. Point and ray queries test the shapes. No restitution, stacking solver or continuous collision.
+// Units: positions in pixels and velocities in pixels a second, as the game gives them; the rest in metres and
+// kilograms at 200 pixels a metre (the game's tractor beam turns a velocity change into an impulse as
+// mass * change * 0.005): mass = density * area / 200², gravity in m/s², forces in N, impulses in N·s.
 using System;
 using System.Collections.Generic;
 using AdvanceMath;
@@ -116,13 +119,13 @@ namespace TE
         public Vector2D Gravity { get; set; }
         internal readonly List<PlainBody> Bodies = new List<PlainBody>();
         internal readonly List<JointRecord> Joints = new List<JointRecord>();
-        internal readonly List<PlainBody[]> Touching = new List<PlainBody[]>();
+        internal readonly List<Contact> Touching = new List<Contact>();
         public PhysicsWorld(Vector2D gravity) { Gravity = gravity; }
     }
 
     internal sealed class PlainBody : IPhysicsBody
     {
-        internal const float PixelsPerMeter = 64f;
+        internal const float PixelsPerMeter = 200f;
         internal PhysicsWorld World;
         internal List<Vector2D[]> Polygons;      // local vertices; null for a circle
         internal float Radius;
@@ -180,7 +183,7 @@ namespace TE
 
         public void ApplyForce(Vector2D force) { if (IsDynamic) { Force += force; IsAwake = true; } }
         public void ApplyForce(ref Vector2D force) { ApplyForce(force); }
-        public void ApplyLinearImpulse(Vector2D impulse) { if (IsDynamic) { Velocity += impulse / Mass; IsAwake = true; } }
+        public void ApplyLinearImpulse(Vector2D impulse) { if (IsDynamic) { Velocity += impulse * (PixelsPerMeter / Mass); IsAwake = true; } }
         public void ApplyLinearImpulse(ref Vector2D impulse) { ApplyLinearImpulse(impulse); }
         public void ApplyAngularImpulse(float impulse) { if (IsDynamic && !FixedRotation) AngularVelocity += impulse / Inertia; }
 
@@ -209,19 +212,109 @@ namespace TE
             World.Joints.RemoveAll(j => j.BodyA == this || j.BodyB == this);
         }
 
-        internal void Step(float dt, Vector2D gravity)
+        internal bool Moves { get { return Enabled && IsAwake && !IsStatic && BodyType != PhysicsBodyType.Static && BodyType != PhysicsBodyType.Concave; } }
+
+        internal void StepVelocity(float dt, Vector2D gravity)
         {
             prevPosition = position;
-            if (!Enabled || !IsAwake || IsStatic || BodyType == PhysicsBodyType.Static || BodyType == PhysicsBodyType.Concave) { Force = Vector2D.Zero; return; }
-            if (BodyType == PhysicsBodyType.Dynamic)
+            if (Moves && BodyType == PhysicsBodyType.Dynamic)
             {
-                Velocity += (ReverseGravity ? -gravity : gravity) * dt + Force * (dt / Mass);
+                Velocity += ((ReverseGravity ? -gravity : gravity) + Force / Mass) * (PixelsPerMeter * dt);
                 if (AngularDamping > 0) AngularVelocity *= 1f / (1f + dt * AngularDamping);
             }
             Force = Vector2D.Zero;
+        }
+
+        internal void StepPosition(float dt)
+        {
+            if (!Moves) return;
             position += Velocity * dt;
             if (!FixedRotation) Angle += AngularVelocity * dt;
             else AngularVelocity = 0;
+        }
+
+        // Moves the body without touching its previous position (the solver's push-outs).
+        internal void Shift(Vector2D offset) { position += offset; }
+
+        // The bodies that move as one with this one (welded together), itself first.
+        internal List<PlainBody> Rigid = new List<PlainBody>();
+        internal bool Held;   // body B of a prismatic joint: the joint, not contacts, places it
+        internal float RigidMass { get { float m = 0; foreach (var b in Rigid) m += b.Mass; return m; } }
+
+        // Separation of two overlapping bodies: the unit normal from a towards b and the depth along it that takes
+        // them apart (the least separating-axis overlap, the deepest over the shapes' pieces). False when apart.
+        internal static bool Penetration(PlainBody a, PlainBody b, out Vector2D normal, out float depth)
+        {
+            normal = Vector2D.Zero; depth = 0;
+            float reach = a.boundRadius + b.boundRadius;
+            if ((a.position - b.position).MagnitudeSq > reach * reach) return false;
+            foreach (var pa in a.Pieces())
+                foreach (var pb in b.Pieces())
+                {
+                    Vector2D n; float d;
+                    if (PieceOverlap(pa, pb, out n, out d) && d > depth) { normal = n; depth = d; }
+                }
+            return depth > 0;
+        }
+
+        // A convex polygon (world vertices) or a circle (V null).
+        struct Piece { public Vector2D[] V; public Vector2D C; public float R; }
+
+        IEnumerable<Piece> Pieces()
+        {
+            if (Polygons == null) { yield return new Piece { C = position, R = Radius }; yield break; }
+            foreach (var w in WorldPolygons())
+            {
+                Vector2D c = Vector2D.Zero;
+                foreach (var v in w) c += v;
+                yield return new Piece { V = w, C = c / w.Length };
+            }
+        }
+
+        static bool PieceOverlap(Piece p, Piece q, out Vector2D normal, out float depth)
+        {
+            normal = Vector2D.Zero; depth = float.MaxValue;
+            Vector2D between = q.C - p.C;
+            var axes = new List<Vector2D>();
+            if (p.V == null && q.V == null) axes.Add(between.MagnitudeSq > 1e-8f ? between.Normalized : new Vector2D(0, 1));
+            AddAxes(p, q, axes);
+            AddAxes(q, p, axes);
+            foreach (var axis in axes)
+            {
+                float pMin, pMax, qMin, qMax;
+                Project(p, axis, out pMin, out pMax);
+                Project(q, axis, out qMin, out qMax);
+                float overlap = Math.Min(pMax - qMin, qMax - pMin);
+                if (overlap <= 0) return false;
+                if (overlap < depth) { depth = overlap; normal = axis; }
+            }
+            if (normal * between < 0) normal = -normal;
+            return true;
+        }
+
+        // Edge normals of a polygon; for a circle, the axis towards the other polygon's nearest corner.
+        static void AddAxes(Piece p, Piece other, List<Vector2D> axes)
+        {
+            if (p.V == null)
+            {
+                if (other.V == null) return;
+                Vector2D nearest = other.V[0];
+                foreach (var v in other.V) if ((v - p.C).MagnitudeSq < (nearest - p.C).MagnitudeSq) nearest = v;
+                if ((nearest - p.C).MagnitudeSq > 1e-8f) axes.Add((nearest - p.C).Normalized);
+                return;
+            }
+            for (int i = 0; i < p.V.Length; i++)
+            {
+                Vector2D e = p.V[(i + 1) % p.V.Length] - p.V[i];
+                if (e.MagnitudeSq > 1e-8f) axes.Add(new Vector2D(-e.Y, e.X).Normalized);
+            }
+        }
+
+        static void Project(Piece p, Vector2D axis, out float min, out float max)
+        {
+            if (p.V == null) { float c = p.C * axis; min = c - p.R; max = c + p.R; return; }
+            min = max = p.V[0] * axis;
+            foreach (var v in p.V) { float d = v * axis; min = Math.Min(min, d); max = Math.Max(max, d); }
         }
 
         // World-space vertices of each polygon.
@@ -397,21 +490,32 @@ namespace TE
                 if (sub != null) sub(dt);
                 var w = world;
                 var joints = w.Joints.ToArray();
+                var bodies = w.Bodies.ToArray();
+                foreach (var b in bodies) { b.Rigid = new List<PlainBody> { b }; b.Held = false; }
+                foreach (var j in joints) j.Join();
                 foreach (var j in joints) j.BeforeStep();
-                foreach (var b in w.Bodies.ToArray()) b.Step(dt, w.Gravity);
-                foreach (var j in joints) j.AfterStep();
-                UpdateContacts(w);
+                foreach (var b in bodies) b.StepVelocity(dt, w.Gravity);
+                foreach (var j in joints) j.ShareVelocity();
+                foreach (var b in bodies) b.StepPosition(dt);
+                for (int i = 0; i < 4; i++)
+                    foreach (var j in joints) j.AfterStep(dt);
+                UpdateContacts(w, dt);
                 var after = PhysicsAfterUpdateNotifier;
                 if (after != null) after(dt);
             }
 
-            // Contacts without a solver: two bodies begin touching when their shapes start to overlap and end
-            // when they stop (or one is removed). Pairs of non-dynamic bodies, pairs told not to collide and
-            // pairs joined by a joint that does not collide connected bodies are left out. Nothing is pushed.
-            // The normal points from body A to body B, at the point of B's outline nearest to A.
-            void UpdateContacts(PhysicsWorld w)
+            // Two bodies begin touching when their shapes start to overlap and end when they stop (or one is
+            // removed). Pairs of non-dynamic bodies, pairs told not to collide, pairs in the same negative group and
+            // pairs joined by a joint that does not collide connected bodies are left out. The normal points from
+            // body A to body B, at the point of B's outline nearest to A.
+            // A touching pair is solid unless one is a sensor or has no collision category, or a collision handler
+            // of either body said no when they began touching. Two dynamic bodies are solid only between a character
+            // and a movable-world body (a box to push). Each step the dynamic body (with what is welded to it) is
+            // pushed back out; a pair that stays overlapping (squeezed) is reported with the impulse it would take to
+            // part them in one step.
+            void UpdateContacts(PhysicsWorld w, float dt)
             {
-                var now = new List<PlainBody[]>();
+                var now = new List<Contact>();
                 var bodies = w.Bodies.ToArray();
                 for (int i = 0; i < bodies.Length; i++)
                     for (int j = i + 1; j < bodies.Length; j++)
@@ -419,30 +523,86 @@ namespace TE
                         PlainBody a = bodies[i], b = bodies[j];
                         if (!a.Enabled || !b.Enabled || (!a.IsDynamic && !b.IsDynamic)) continue;
                         if (a.IgnoredBodies.Contains(b) || b.IgnoredBodies.Contains(a)) continue;
+                        if (a.CollidesWithGroup < 0 && a.CollidesWithGroup == b.CollidesWithGroup) continue;
                         if (!PlainBody.Overlap(a, b)) continue;
                         if (w.Joints.Exists(k => !k.CollideConnected && ((k.BodyA == a && k.BodyB == b) || (k.BodyA == b && k.BodyB == a)))) continue;
-                        now.Add(a.IsDynamic ? new[] { a, b } : new[] { b, a }); // a moving body is body A
+                        if (!a.IsDynamic) { var t = a; a = b; b = t; } // a moving body is body A
+                        now.Add(w.Touching.Find(t => t.A == a && t.B == b) ?? new Contact(a, b));
                     }
                 var begin = PhysicsBeginContactNotifier;
-                foreach (var pair in now)
+                foreach (var c in now)
                 {
-                    if (w.Touching.Exists(t => t[0] == pair[0] && t[1] == pair[1])) continue;
-                    Vector2D point = pair[1].ClosestBoundaryPoint(pair[0].Position), normal = point - pair[0].Position;
+                    if (w.Touching.Contains(c)) continue;
+                    Vector2D point = c.B.ClosestBoundaryPoint(c.A.Position), normal = point - c.A.Position;
                     normal = normal.MagnitudeSq > 0 ? normal.Normalized : Vector2D.Zero;
-                    if (begin != null) begin(point, (pair[0].Velocity - pair[1].Velocity).Magnitude, normal, pair[0].Velocity, pair[1].Velocity, pair[0], pair[1]);
+                    if (begin != null) begin(point, (c.A.Velocity - c.B.Velocity).Magnitude, normal, c.A.Velocity, c.B.Velocity, c.A, c.B);
                     // Each body's own handlers (sensors, door checkers) get the pair with their own body first.
+                    bool solid = true;
                     for (int k = 0; k < 2; k++)
                     {
-                        PlainBody own = pair[k], other = pair[1 - k];
-                        foreach (var h in own.CollisionHandlers.ToArray()) h(point, own, other);
+                        PlainBody own = k == 0 ? c.A : c.B, other = k == 0 ? c.B : c.A;
+                        foreach (var h in own.CollisionHandlers.ToArray()) solid &= h(point, own, other);
                         foreach (var h in own.ContactCreatedHandlers.ToArray()) h(own, other);
                     }
+                    c.Solid = solid && !c.A.IsSensor && !c.B.IsSensor && c.A.CollisionGroup != 0 && c.B.CollisionGroup != 0 &&
+                        (!c.B.IsDynamic || IsPushPair(c.A, c.B) || IsPushPair(c.B, c.A));
                 }
                 var end = PhysicsEndContactNotifier;
-                foreach (var pair in w.Touching)
-                    if (!now.Exists(t => t[0] == pair[0] && t[1] == pair[1]) && end != null) end(pair[0], pair[1]);
+                foreach (var c in w.Touching)
+                    if (!now.Contains(c) && end != null) end(c.A, c.B);
                 w.Touching.Clear();
                 w.Touching.AddRange(now);
+
+                var solids = now.FindAll(c => c.Solid && !c.A.IsRemoved && !c.B.IsRemoved && c.A.Rigid[0] != c.B.Rigid[0]);
+                foreach (var c in solids)
+                {
+                    c.Impulse = 0;
+                    if (c.A.Moves != c.B.Moves && (c.B.Moves ? c.B.Velocity : c.A.Velocity) != Vector2D.Zero) { c.A.IsAwake = true; c.B.IsAwake = true; }
+                }
+                for (int i = 0; i < 4; i++)
+                    foreach (var c in solids) Resolve(c, 0f);
+                var post = PhysicsPostSolveNotifier;
+                foreach (var c in solids)
+                {
+                    Resolve(c, dt);
+                    if (post != null && c.Impulse > 0) post(c.A, c.B, c.Impulse);
+                }
+            }
+
+            static bool IsPushPair(PlainBody a, PlainBody b)
+            {
+                return (a.CollisionGroup & PhysicsCollisionGroup.Character) != 0 && (b.CollisionGroup & PhysicsCollisionGroup.MovableWorld) != 0;
+            }
+
+            // Pushes the pair apart, each side by the other's share of their masses (a non-dynamic or joint-held body
+            // does not move), and drops their velocity into each other, with friction along the surface. With a
+            // time step given, it only reports what is still overlapping.
+            static void Resolve(Contact c, float squeezedStep)
+            {
+                PlainBody a = c.A, b = c.B;
+                Vector2D n; float depth;
+                if ((!a.Moves && !b.Moves) || !PlainBody.Penetration(a, b, out n, out depth)) return;
+                bool aFree = a.Moves && !a.Held, bFree = b.IsDynamic && b.Moves && !b.Held;
+                if (!aFree && !bFree) return;
+                float ma = a.RigidMass, mb = b.RigidMass;
+                float shareA = !bFree ? 1f : !aFree ? 0f : mb / (ma + mb);
+                float reduced = !bFree ? ma : !aFree ? mb : ma * mb / (ma + mb);
+                if (squeezedStep > 0)
+                {
+                    if (depth > 0.5f) c.Impulse += reduced * depth / squeezedStep / PlainBody.PixelsPerMeter;
+                    return;
+                }
+                foreach (var r in a.Rigid) r.Shift(n * (-depth * shareA));
+                foreach (var r in b.Rigid) r.Shift(n * (depth * (1f - shareA)));
+                Vector2D relative = a.Velocity - b.Velocity;
+                float into = relative * n;
+                if (into <= 0) return;
+                Vector2D tangent = relative - n * into, change = n * into;
+                float slide = tangent.Magnitude, mu = (float)Math.Sqrt(Math.Max(0f, a.Friction * b.Friction)) * a.FrictionMultiplier * b.FrictionMultiplier;
+                if (slide > 0 && mu > 0) change += tangent * (Math.Min(slide, mu * into) / slide);
+                foreach (var r in a.Rigid) r.Velocity -= change * shareA;
+                foreach (var r in b.Rigid) r.Velocity += change * (1f - shareA);
+                c.Impulse += reduced * into / PlainBody.PixelsPerMeter;
             }
 
             public IPhysicsBody CreateBody2D(List<Vector2D[]> polygons, float density, PhysicsCollisionGroup group)
@@ -455,7 +615,7 @@ namespace TE
             }
             public IPhysicsBody CreateBody2DFromConcave(Vector2D[] polygon, float density, PhysicsCollisionGroup group)
             {
-                return CreateBody2D(polygon, density, group);
+                return polygon.Length > 3 ? CreateBody2D(DecomposeConcave(polygon), density, group) : CreateBody2D(polygon, density, group);
             }
             public IPhysicsBody CreateBody2DRectangle(float width, float height, float density, PhysicsCollisionGroup group)
             {
@@ -478,12 +638,19 @@ namespace TE
                 return new PlainBody(world, null, radius, density, group);
             }
 
-            // Splits a simple polygon into triangles (ear clipping).
+            // Splits a simple polygon into triangles (ear clipping); a convex one stays whole.
             public List<Vector2D[]> DecomposeConcave(Vector2D[] polygon)
             {
                 var result = new List<Vector2D[]>();
                 var v = new List<Vector2D>(polygon);
                 if (v.Count < 3) return result;
+                int turns = 0;
+                for (int i = 0; i < v.Count; i++)
+                {
+                    Vector2D a = v[i], b = v[(i + 1) % v.Count], c = v[(i + 2) % v.Count];
+                    turns += Math.Sign((b.X - a.X) * (c.Y - b.Y) - (b.Y - a.Y) * (c.X - b.X));
+                }
+                if (Math.Abs(turns) == v.Count) { result.Add(v.ToArray()); return result; }
                 if (PlainBody.PolygonArea(polygon) < 0) v.Reverse();
                 int guard = v.Count * v.Count;
                 while (v.Count > 3 && guard-- > 0)
@@ -593,16 +760,62 @@ namespace TE
         }
     }
 
-    // Joints are records: they keep their settings and can be removed; only the prismatic joint is solved (plainly).
+    internal sealed class Contact
+    {
+        internal readonly PlainBody A, B;
+        internal bool Solid;
+        internal float Impulse;
+        internal Contact(PlainBody a, PlainBody b) { A = a; B = b; }
+    }
+
+    // Joints hold their bodies plainly: a weld keeps body B where it was on body A, with their angles locked (the
+    // two move as one); a revolute joint keeps its two anchors together; a prismatic joint keeps body B on its axis.
+    // Joined bodies share their velocity, and an anchor that drifts is pulled back, split by mass (a non-dynamic
+    // body does not move). Making a joint wakes its bodies.
     internal abstract class JointRecord
     {
         internal readonly PlainBody BodyA, BodyB;
         internal bool IsRemoved;
-        protected JointRecord(IPhysicsBody a, IPhysicsBody b) { BodyA = a as PlainBody; BodyB = b as PlainBody; }
+        protected JointRecord(IPhysicsBody a, IPhysicsBody b)
+        {
+            BodyA = a as PlainBody; BodyB = b as PlainBody;
+            if (Active) { BodyA.IsAwake = true; BodyB.IsAwake = true; }
+        }
         public bool CollideConnected { get; set; }
         public void Remove() { if (!IsRemoved) { IsRemoved = true; PhysicsManager.Core.RemoveJoint(this); } }
+        internal bool Active { get { return !IsRemoved && BodyA != null && BodyB != null; } }
+        internal virtual void Join() { }
         internal virtual void BeforeStep() { }
-        internal virtual void AfterStep() { }
+        internal virtual void AfterStep(float dt) { }
+
+        static bool Free(PlainBody b) { return b.IsDynamic && !b.Held; }
+
+        // The momentum-weighted velocity of the free bodies of both sides (a non-dynamic side's own velocity wins).
+        internal virtual void ShareVelocity()
+        {
+            if (!Active) return;
+            var all = new List<PlainBody>(BodyA.Rigid);
+            if (BodyB.Rigid != BodyA.Rigid) all.AddRange(BodyB.Rigid);
+            Vector2D momentum = Vector2D.Zero;
+            float mass = 0;
+            foreach (var b in all) if (Free(b)) { momentum += b.Velocity * b.Mass; mass += b.Mass; }
+            if (mass == 0) return;
+            Vector2D v = !Free(BodyA) ? BodyA.Velocity : !Free(BodyB) ? BodyB.Velocity : momentum / mass;
+            foreach (var b in all) if (Free(b)) b.Velocity = v;
+        }
+
+        // Moves side A by the error (B's anchor less A's) and side B back against it, split by mass.
+        protected void Pull(Vector2D error, List<PlainBody> sideA, List<PlainBody> sideB)
+        {
+            bool aFree = Free(BodyA), bFree = Free(BodyB);
+            if (!aFree && !bFree) return;
+            float ma = 0, mb = 0;
+            foreach (var b in sideA) ma += b.Mass;
+            foreach (var b in sideB) mb += b.Mass;
+            float share = !bFree ? 1f : !aFree ? 0f : mb / (ma + mb);
+            foreach (var b in sideA) b.Shift(error * share);
+            foreach (var b in sideB) b.Shift(error * (share - 1f));
+        }
     }
 
     public interface IRevoluteJoint
@@ -626,6 +839,10 @@ namespace TE
     {
         readonly float referenceAngle;
         public RevoluteJointRecord(IPhysicsBody a, IPhysicsBody b) : base(a, b) { referenceAngle = b.Angle - a.Angle; }
+        internal override void AfterStep(float dt)
+        {
+            if (Active && BodyA.Rigid != BodyB.Rigid) Pull(BodyB.GetWorldPoint(LocalAnchorB) - BodyA.GetWorldPoint(LocalAnchorA), BodyA.Rigid, BodyB.Rigid);
+        }
         public Vector2D LocalAnchorA { get; set; }
         public Vector2D LocalAnchorB { get; set; }
         public int SpecialId { get; set; }
@@ -658,6 +875,7 @@ namespace TE
     {
         readonly Vector2D localAnchorA, axis;
         readonly Vector2D startOffset;
+        float stepStart;
         public PrismaticJointRecord(IPhysicsBody a, IPhysicsBody b, Vector2D anchor, Vector2D axis) : base(a, b)
         {
             localAnchorA = anchor; this.axis = axis.MagnitudeSq > 0 ? axis.Normalized : new Vector2D(1, 0);
@@ -672,20 +890,25 @@ namespace TE
         // Distance body B has moved along the axis since the joint was made.
         public float JointTranslation { get { return (BodyB.Position - BodyA.GetWorldPoint(localAnchorA) - startOffset) * axis; } }
 
-        // The one joint that is solved, plainly: an enabled motor moves body B along the axis at MotorSpeed (units
-        // a second), and after the step body B is put back on the axis line, within the limits where enabled.
+        internal override void Join() { if (Active) BodyB.Held = true; }
+        internal override void ShareVelocity() { }
+
+        // An enabled motor moves body B along the axis at MotorSpeed (units a second), and after the step body B
+        // is put back on the axis line, within the limits where enabled.
         internal override void BeforeStep()
         {
-            if (!IsRemoved && BodyA != null && BodyB != null && !BodyB.IsStatic && MotorEnabled) BodyB.Velocity = axis * MotorSpeed;
+            if (!Active || BodyB.IsStatic) return;
+            stepStart = JointTranslation;
+            if (MotorEnabled) BodyB.Velocity = axis * MotorSpeed;
         }
 
-        internal override void AfterStep()
+        internal override void AfterStep(float dt)
         {
-            if (IsRemoved || BodyA == null || BodyB == null || BodyB.IsStatic) return;
-            float t = JointTranslation;
+            if (!Active || BodyB.IsStatic) return;
+            float t = MotorEnabled ? stepStart + MotorSpeed * dt : JointTranslation;
             if (LimitEnabled) t = Math.Max(LowerLimit, Math.Min(UpperLimit, t));
             BodyB.Position = BodyA.GetWorldPoint(localAnchorA) + startOffset + axis * t;
-            BodyB.Velocity = axis * (BodyB.Velocity * axis);
+            BodyB.Velocity = MotorEnabled ? axis * ((t - stepStart) / dt) : axis * (BodyB.Velocity * axis);
         }
     }
 
@@ -696,7 +919,31 @@ namespace TE
 
     internal sealed class WeldJointRecord : JointRecord, IWeldJoint
     {
-        public WeldJointRecord(IPhysicsBody a, IPhysicsBody b) : base(a, b) { }
+        readonly Vector2D offset;   // body B's origin in body A's frame
+        readonly float referenceAngle;
+        public WeldJointRecord(IPhysicsBody a, IPhysicsBody b) : base(a, b)
+        {
+            offset = a.GetLocalPoint(b.Position);
+            referenceAngle = b.Angle - a.Angle;
+        }
+
+        // Two dynamic bodies welded together move as one (their Rigid lists merge).
+        internal override void Join()
+        {
+            if (!Active || !BodyA.IsDynamic || !BodyB.IsDynamic || BodyA.Rigid == BodyB.Rigid) return;
+            var merged = BodyA.Rigid;
+            merged.AddRange(BodyB.Rigid);
+            foreach (var b in merged) b.Rigid = merged;
+        }
+
+        // The body that cannot turn keeps its angle; the other turns with it.
+        internal override void AfterStep(float dt)
+        {
+            if (!Active) return;
+            if (BodyA.FixedRotation && !BodyB.FixedRotation) BodyB.Angle = BodyA.Angle + referenceAngle;
+            else BodyA.Angle = BodyB.Angle - referenceAngle;
+            Pull(BodyB.Position - BodyA.GetWorldPoint(offset), new List<PlainBody> { BodyA }, new List<PlainBody> { BodyB });
+        }
         public Vector2D Anchor { get; set; }
     }
 

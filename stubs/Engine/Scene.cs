@@ -269,7 +269,7 @@ namespace TE
     {
         protected float radius;
         protected float innerRadius;
-        public float Radius { get { return radius; } set { radius = value; } }
+        [Editable("Radius")] public float Radius { get { return radius; } set { radius = value; } }
     }
 
     public class Prop : Entity

@@ -138,14 +138,17 @@ namespace TheSwapper.Tests
         [Fact]
         public void G15_SwitchableDoorMovesOnItsTriggerAndKillsWhatItClosesOn()
         {
-            // Open at the start (512 up); the trigger at the spawn sends False, so it closes down onto the player.
+            // Open at the start (512 up); the trigger under it sends False when the player walks in, so it closes
+            // down onto the player.
             var gc = Start("g15_f", Floor
-                + "DoorInvisible Position=0,240,0 DoorId=0\n"
+                + "DoorInvisible Position=-600,240,0 DoorId=0\n"
                 + "DoorSwitchable Position=0,60,0 TriggerGroupName=d1 IsOpenedOnLevelStart=true\n"
                 + "CollisionTrigger Position=0,200,0 Scale=3,3 InvertedTriggerGroupName=d1\n");
             var door = One<DoorSwitchable>();
-            Run(1);
+            Run(5);
             Assert.True(door.YPosition < 60 - 400, "open: " + door.YPosition);
+            gc.playerCharacter.TeleportToPosition(new Vector3D(0, 72, 0));
+            Run(1);
             Assert.True(gc.playerCharacter.IsAlive);
 
             Run(40);
@@ -262,7 +265,7 @@ namespace TheSwapper.Tests
                 + "DoorInvisible Position=-600,240,0 DoorId=0\n"
                 + "DoorSwitchable Position=-1000,0,0 TriggerGroupName=on\n"
                 + "DoorSwitchable Position=-1400,0,0 TriggerGroupName=off\n"
-                + "SwitchFoot Position=0,268,0 TriggerGroupName=on InvertedTriggerGroupName=off\n");
+                + "SwitchFoot Position=0,250,0 TriggerGroupName=on InvertedTriggerGroupName=off\n");
             Run(30);
             Assert.Equal(0, DoorY(0), 0);
             Assert.Equal(-512, DoorY(1), 0);      // released: the inverted group gets True
@@ -369,7 +372,7 @@ namespace TheSwapper.Tests
         {
             var gc = Start("g17_a", Floor
                 + "DoorInvisible Position=0,240,0 DoorId=0\n"
-                + "SwitchFoot Position=0,268,0 TriggerGroupName=w\n"
+                + "SwitchFoot Position=0,250,0 TriggerGroupName=w\n"
                 + "BlackWallPolygonMoving Position=-1000,0,0 " + Square + " TriggerGroupName=w OpenOffsetX=0 OpenOffsetY=-128 MovementSpeed=256\n"
                 + "MovingPhysicsRectangle Position=-1500,0,0 TriggerGroupName=w OpenOffset=128 MovementSpeed=256\n");
             var wall = One<BlackWallPolygonMoving>();
@@ -382,6 +385,8 @@ namespace TheSwapper.Tests
             Run(50);                                        // released: False moves them back
             Assert.Equal(0, wall.YPosition, 0);
             Assert.Equal(-1500, block.XPosition, 0);
+            Run(60, "A");                                   // the wall, back in place, stops the player walking into it
+            Assert.Equal(-1000 + 64 + 28, gc.playerCharacter.MovementBody.PhysicsBody.Position.X, 0);
         }
 
         [Fact]
@@ -592,6 +597,9 @@ namespace TheSwapper.Tests
             Run(3);
             Assert.True(gc.playerCharacter.IsFlippedAroundXAxis);
             Assert.True(box.PhysicsBody.ReverseGravity);
+            float y = gc.playerCharacter.YPosition;
+            Run(20);
+            Assert.True(gc.playerCharacter.YPosition < y - 100, "the flipped player did not fall upwards: " + gc.playerCharacter.YPosition);
 
             // An area that does not invert turns a flipped character back.
             Place(gc, 1600, 240);
@@ -614,12 +622,17 @@ namespace TheSwapper.Tests
             var boxes = SceneManager.GetEntityList().OfType<BoxMetal>().ToList();
             boxes[0].Position = new Vector3D(-300, -400, 0);
             boxes[1].Position = new Vector3D(300, -1200, 0);
-            Run(120);
+            Run(60);
             Assert.True(boxes[0].XPosition > -300 + 20, "carried along the beam: " + boxes[0].Position);
             Assert.InRange(boxes[0].YPosition, -450f, -350f);         // held on the beam's line
             Assert.True(boxes[1].XPosition < 300 - 20, "a reversed beam carries the other way: " + boxes[1].Position);
             Assert.Equal(-512, DoorY(0), 0);                          // its enter group fired
             Assert.True(boxes[2].XPosition < 2400 - 20, "pulled towards the vortex door: " + boxes[2].Position);
+
+            // The player in the beam is carried along it too.
+            Place(gc, -300, -400);
+            Run(60);
+            Assert.True(gc.playerCharacter.XPosition > -300 + 100, "the player was not carried: " + gc.playerCharacter.Position);
         }
 
         [Fact]

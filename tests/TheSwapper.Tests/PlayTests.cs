@@ -139,37 +139,61 @@ namespace TheSwapper.Tests
             Assert.Equal(0.25f, gc.FadeInTime);
         }
 
-        // G11: the walk keys push the player's body (and a clone's: it reads the same keys), the jump key gives
-        // an upward impulse, and W held beside a box grabs it until it is let go.
+        // G11: the player stands on the floor without sinking, walks left and right on it, a wall stops it, a jump
+        // rises and lands back on the floor; a clone (it reads the same keys) stands and walks the same way; W
+        // beside a box grabs it and walking drags it along.
         [Fact]
-        public void G11_WalkKeysPushPlayerAndClonesJumpLiftsAndWGrabsABox()
+        public void G11_PlayerAndClonesStandWalkJumpAndDragABox()
         {
-            var gc = Enter("play_g11", Floor + "DoorInvisible Position=0,0,0 DoorId=0\nBoxMetal Position=130,81,0\n");
+            var gc = Enter("play_g11", Floor + "DoorInvisible Position=0,0,0 DoorId=0\nBlackWall Position=-900,0,0 Scale=1,3\nBoxMetal Position=130,81,0\n"
+                + "BlackWall Position=0,2200,0 Scale=60,1\n");                        // the clone's own floor
+
             var player = gc.playerCharacter;
-            var clone = new CharacterControllableSpacesuitNew(-800, 0, FacingDirection.Right, true, false, gc);
+            var clone = new CharacterControllableSpacesuitNew(0, 1900, FacingDirection.Right, true, false, gc);
             gc.OnCloneCreate(clone);
-            var right = new Vector2D(900, 0);
-            Hold(right, "", 10);
-
-            Hold(right, "D", 20);
-            Assert.True(player.MovementBody.PhysicsBody.Velocity.X > 1, "D did not push the player");
-            Assert.True(clone.MovementBody.PhysicsBody.Velocity.X > 1, "D did not push the clone");
-            float vx = player.MovementBody.PhysicsBody.Velocity.X;
-            Hold(right, "A", 20);
-            Assert.True(player.MovementBody.PhysicsBody.Velocity.X < vx, "A did not push the player back");
-            Assert.Equal(FacingDirection.Right, player.FacingDirection);
-
-            float vy = player.MovementBody.PhysicsBody.Velocity.Y;
-            Hold(right, "Space", 2);
-            Assert.True(player.TimeSinceLastJump < 0.1f, "no jump");
-            Assert.True(player.MovementBody.PhysicsBody.Velocity.Y < vy, "the jump gave no upward impulse");
-
+            Func<IPhysicsBody> body = () => player.MovementBody.PhysicsBody;
+            IPhysicsBody cloneBody = clone.MovementBody.PhysicsBody;
             var box = SceneManager.CurrentScene.GetEntityList().OfType<BoxMetal>().Single();
+            var right = new Vector2D(900, 0);
             Hold(right, "", 30);
-            Hold(right, "W", 40);
+            float standY = body().Position.Y, cloneY = cloneBody.Position.Y, cloneX = cloneBody.Position.X;
+            Hold(right, "", 600);                                                   // 10 s
+            Assert.Equal(standY, body().Position.Y, 1);
+            Assert.Equal(cloneY, cloneBody.Position.Y, 1);
+            Assert.Equal(136 - 132.5f - 31, standY, 1);                             // the wheel on the floor's top
+
+            // W beside the box grabs it (W is also a jump key: the player jumps and, back on the floor with W still
+            // held, grabs it again); with W held, A walks left dragging it.
+            Hold(right, "W", 1);
             Assert.True(box.IsGrabbed, "W beside the box did not grab it");
-            Hold(right, "", 2);
+            Hold(right, "W", 70);
+            Assert.True(box.IsGrabbed);
+            float boxX = box.XPosition, x = body().Position.X;
+            Hold(right, "W A", 40);
+            Assert.True(box.IsGrabbed);
+            Assert.True(body().Position.X < x - 60, "A did not walk left: " + body().Position.X);
+            Assert.True(box.XPosition < boxX - 60, "the box was not dragged: " + box.XPosition);
+            Hold(right, "", 30);
             Assert.False(box.IsGrabbed);
+
+            // A walks on until the wall stops the player; D walks back right. The clone walked both ways too.
+            Hold(right, "A", 150);
+            Assert.Equal(-900 + 64 + 31, body().Position.X, 0);                     // the wheel touches the wall
+            Assert.Equal(standY, body().Position.Y, 1);
+            Assert.True(cloneBody.Position.X < cloneX - 300, "the clone did not walk left");
+            cloneX = cloneBody.Position.X;
+            Hold(right, "D", 20);
+            Assert.True(body().Position.X > -900 + 64 + 31 + 100, "D did not walk right: " + body().Position.X);
+            Assert.True(cloneBody.Position.X > cloneX + 100, "the clone did not walk right");
+            Assert.Equal(cloneY, cloneBody.Position.Y, 1);
+
+            // A jump rises and falls back onto the floor.
+            Hold(right, "", 30);
+            float top = standY;
+            Hold(right, "Space", 1);
+            for (int i = 0; i < 60; i++) { Hold(right, "", 1); top = Math.Min(top, body().Position.Y); }
+            Assert.True(top < standY - 50, "the jump rose only to " + top);
+            Assert.Equal(standY, body().Position.Y, 1);
         }
 
         // G12: right mouse held then released makes a clone there and the count drops; a left-mouse shot at it
@@ -196,17 +220,20 @@ namespace TheSwapper.Tests
             Assert.True(ProfileManager.CurrentProfile.IsTriggerProgressKeyAvailable("first_swap"));
 
             first.TeleportToPosition(clone.Position + new Vector3D(30, 0, 0));
-            EngineRun.Frames(2);
+            EngineRun.Frames(20);
             Assert.True(first.IsDisappearing, "the clone next to the player was not re-absorbed");
             Assert.Equal(4, gc.numberOfClonesAvailable);
         }
 
-        // G13: a lethal area kills the player; the death HUD asks for Enter, which reloads the level at the
-        // position that the checkpoint light saved (its floor ray, 120 up), and the death is counted.
+        // G13: a wall moved by its trigger closes down on the player standing on the floor and crushes it; the death
+        // HUD asks for Enter, which reloads the level at the position that the checkpoint light saved (its floor
+        // ray, 120 up), and the death is counted.
         [Fact]
-        public void G13_DeathInALethalAreaShowsTheDeathHudAndEnterRespawnsAtTheCheckpoint()
+        public void G13_CrushedByAMovingWallShowsTheDeathHudAndEnterRespawnsAtTheCheckpoint()
         {
-            var gc = Enter("play_g13", Floor + "DoorInvisible Position=0,0,0 DoorId=0\nCheckpointLight Position=2000,-300,0\nLethalAreaPolygon Position=-2000,0,0\n");
+            var gc = Enter("play_g13", Floor + "DoorInvisible Position=0,0,0 DoorId=0\nCheckpointLight Position=2000,-300,0\n"
+                + "BlackWallPolygonMoving Position=-2000,-400,0 PolygonShape=\"-64,-64;64,-64;64,64;-64,64\" TriggerGroupName=crush OpenOffsetX=0 OpenOffsetY=400 MovementSpeed=256\n"
+                + "CollisionTrigger Position=-2000,0,0 TriggerGroupName=crush\n");
             EngineRun.Frames(2);
             gc.playerCharacter.TeleportToPosition(new Vector3D(2000, 0, 0));
             EngineRun.Frames(3);
@@ -218,8 +245,12 @@ namespace TheSwapper.Tests
             int deaths = ProfileManager.CurrentProfile.OwnDeaths;
             gc.playerCharacter.TeleportToPosition(new Vector3D(-2000, 0, 0));
             int from = EngineRun.Output.ToString().Length;
+            EngineRun.Frames(30);
+            Assert.True(gc.playerCharacter.IsAlive, "died before the wall reached it");
             EngineRun.Frames(40);
             Assert.False(gc.playerCharacter.IsAlive);
+            Assert.True(SceneManager.CurrentScene.GetEntityList().OfType<BlackWallPolygonMoving>().Single().YPosition > -400 + 200, "the wall did not come down");
+            EngineRun.Frames(40);
             Assert.Contains("\"pressanykey\"", EngineRun.Output.ToString().Substring(from));
 
             EngineRun.Frame("Enter");
@@ -227,7 +258,8 @@ namespace TheSwapper.Tests
             var respawned = (GameControllerSingleplayer)ScriptFunctions.GameController;
             Assert.NotSame(gc, respawned);
             Assert.True(respawned.playerCharacter.IsAlive);
-            Assert.Equal(new Vector3D(2000, 16, -20), respawned.playerCharacter.Position);
+            Assert.Equal(2000, respawned.playerCharacter.XPosition, 1);
+            Assert.Equal(-27.5, respawned.playerCharacter.YPosition, 1);            // then fell onto the floor
             Assert.Equal(deaths + 1, ProfileManager.CurrentProfile.OwnDeaths);
         }
 
@@ -274,14 +306,13 @@ namespace TheSwapper.Tests
             Assert.Equal(swaps, !ReferenceEquals(first, gc.playerCharacter));
         }
 
-        // The causes of death: a long fall (16000 / gravity units), a hard hit during a long fall, a door closing
-        // onto the player, radiation over 100, more than 15 s of vacuum and electricity (without the suit or tank
-        // for them); a short fall does not kill.
+        // The causes of death: a long fall onto the floor (more than 16000 / gravity units), a hard hit during a
+        // long fall, radiation over 100, more than 15 s of vacuum and electricity (without the suit or tank for
+        // them); a short fall does not kill.
         [Theory]
         [InlineData("longfall", true)]
         [InlineData("shortfall", false)]
         [InlineData("hardhit", true)]
-        [InlineData("crush", true)]
         [InlineData("radiation", true)]
         [InlineData("vacuum", true)]
         [InlineData("vacuumtank", false)]
@@ -289,9 +320,7 @@ namespace TheSwapper.Tests
         public void G13_DeathCauses(string cause, bool dies)
         {
             var gc = Enter("play_g13_" + cause, Floor +
-                "DoorInvisible Position=0,0,0 DoorId=0\n" +
-                "DoorSwitchable Position=-2500,-300,0 TriggerGroupName=crush IsOpenedOnLevelStart=true\n" +
-                "CollisionTrigger Position=-2500,0,0 InvertedTriggerGroupName=crush\n");
+                "DoorInvisible Position=0,0,0 DoorId=0\n");
             if (cause == "vacuumtank") ItemHelper.AddItemProgressKey(typeof(OxygenTankCollectible));
             var player = gc.playerCharacter;
             IPhysicsBody body = player.MovementBody.PhysicsBody;
@@ -300,11 +329,12 @@ namespace TheSwapper.Tests
             {
                 case "longfall":
                 case "shortfall":
+                    player.TeleportToPosition(new Vector3D(-1000, cause == "shortfall" ? -600 : -1300, 0));
+                    break;
                 case "hardhit":
-                    player.TeleportToPosition(new Vector3D(-1000, cause == "shortfall" ? -600 : cause == "hardhit" ? -1400 : -2500, 0));
+                    player.TeleportToPosition(new Vector3D(-1000, -1400, 0));
                     EngineRun.Frame();
                     body.Velocity = new Vector2D(0, 2000);
-                    if (cause == "hardhit")
                     {
                         // After more than 1000 of fall a bounce (a velocity change over 2300) marks the next
                         // landing as deadly, though the drop after the bounce is short.
@@ -314,7 +344,6 @@ namespace TheSwapper.Tests
                         body.Velocity = new Vector2D(0, 600);
                     }
                     break;
-                case "crush": player.TeleportToPosition(new Vector3D(-2500, 0, 0)); break; // the trigger there closes the door
                 case "radiation": player.TakeAreaDamage(ObstacleAreaPolygonType.Radiation, 101); break;
                 case "vacuum":
                 case "vacuumtank": player.TimeInVacuum = 10; player.TakeAreaDamage(ObstacleAreaPolygonType.Vacuum, 6); break;
@@ -366,7 +395,8 @@ namespace TheSwapper.Tests
             EngineRun.Frames(40, "T");
             var restarted = (GameControllerSingleplayer)ScriptFunctions.GameController;
             Assert.NotSame(gc, restarted);
-            Assert.Equal(new Vector3D(700, 0, -20), restarted.playerCharacter.Position);
+            Assert.Equal(700, restarted.playerCharacter.XPosition, 1);              // at door 1, on the floor
+            Assert.Equal(-27.5, restarted.playerCharacter.YPosition, 1);
             Assert.False(ProfileManager.CurrentProfile.IsTriggerProgressKeyAvailable("play_unsaved"));
         }
     }
