@@ -753,7 +753,7 @@ namespace TE
             }
             public IWeldJoint WeldJoint(IPhysicsBody a, IPhysicsBody b, Vector2D anchor)
             {
-                var j = new WeldJointRecord(a, b) { Anchor = anchor };
+                var j = new WeldJointRecord(a, b, anchor);
                 Core.AddJoint(j);
                 return j;
             }
@@ -768,8 +768,8 @@ namespace TE
         internal Contact(PlainBody a, PlainBody b) { A = a; B = b; }
     }
 
-    // Joints hold their bodies plainly: a weld keeps body B where it was on body A, with their angles locked (the
-    // two move as one); a revolute joint keeps its two anchors together; a prismatic joint keeps body B on its axis.
+    // Joints hold their bodies plainly: a weld keeps body B's origin at its anchor on body A, with their angles locked
+    // (the two move as one); a revolute joint keeps its two anchors together; a prismatic joint keeps B on its axis.
     // Joined bodies share their velocity, and an anchor that drifts is pulled back, split by mass (a non-dynamic
     // body does not move). Making a joint wakes its bodies.
     internal abstract class JointRecord
@@ -919,13 +919,15 @@ namespace TE
 
     internal sealed class WeldJointRecord : JointRecord, IWeldJoint
     {
-        readonly Vector2D offset;   // body B's origin in body A's frame
         readonly float referenceAngle;
-        public WeldJointRecord(IPhysicsBody a, IPhysicsBody b) : base(a, b)
+        public WeldJointRecord(IPhysicsBody a, IPhysicsBody b, Vector2D anchor) : base(a, b)
         {
-            offset = a.GetLocalPoint(b.Position);
+            Anchor = anchor;
             referenceAngle = b.Angle - a.Angle;
         }
+        // Where body B's origin sits on body A, in A's frame (the game places the player's wheel and the cart's
+        // bottom so).
+        public Vector2D Anchor { get; private set; }
 
         // Two dynamic bodies welded together move as one (their Rigid lists merge).
         internal override void Join()
@@ -942,9 +944,8 @@ namespace TE
             if (!Active) return;
             if (BodyA.FixedRotation && !BodyB.FixedRotation) BodyB.Angle = BodyA.Angle + referenceAngle;
             else BodyA.Angle = BodyB.Angle - referenceAngle;
-            Pull(BodyB.Position - BodyA.GetWorldPoint(offset), new List<PlainBody> { BodyA }, new List<PlainBody> { BodyB });
+            Pull(BodyB.Position - BodyA.GetWorldPoint(Anchor), new List<PlainBody> { BodyA }, new List<PlainBody> { BodyB });
         }
-        public Vector2D Anchor { get; set; }
     }
 
     // Hands out collision layers to characters from a fixed pool; every character layer is in the Character category.
