@@ -239,7 +239,13 @@ namespace TE
         // The bodies that move as one with this one (welded together), itself first.
         internal List<PlainBody> Rigid = new List<PlainBody>();
         internal bool Held;   // body B of a prismatic joint: the joint, not contacts, places it
-        internal float RigidMass { get { float m = 0; foreach (var b in Rigid) m += b.Mass; return m; } }
+        internal float RigidMass { get { return MassOf(Rigid); } }
+
+        internal static float MassOf(List<PlainBody> bodies) { float m = 0; foreach (var b in bodies) m += b.Mass; return m; }
+
+        // The share of a push or pull that side A takes: all of it when B cannot move, none when A cannot, else B's
+        // share of their masses.
+        internal static float ShareOfA(bool aFree, bool bFree, float ma, float mb) { return !bFree ? 1f : !aFree ? 0f : mb / (ma + mb); }
 
         // Separation of two overlapping bodies: the unit normal from a towards b and the depth along it that takes
         // them apart (the least separating-axis overlap, the deepest over the shapes' pieces). False when apart.
@@ -512,7 +518,7 @@ namespace TE
             // of either body said no when they began touching. Two dynamic bodies are solid only between a character
             // and a movable-world body (a box to push). Each step the dynamic body (with what is welded to it) is
             // pushed back out; a pair that stays overlapping (squeezed) is reported with the impulse it would take to
-            // part them in one step.
+            // part them in one step. A moving body that touches a still or sleeping one wakes it.
             void UpdateContacts(PhysicsWorld w, float dt)
             {
                 var now = new List<Contact>();
@@ -585,7 +591,7 @@ namespace TE
                 bool aFree = a.Moves && !a.Held, bFree = b.IsDynamic && b.Moves && !b.Held;
                 if (!aFree && !bFree) return;
                 float ma = a.RigidMass, mb = b.RigidMass;
-                float shareA = !bFree ? 1f : !aFree ? 0f : mb / (ma + mb);
+                float shareA = PlainBody.ShareOfA(aFree, bFree, ma, mb);
                 float reduced = !bFree ? ma : !aFree ? mb : ma * mb / (ma + mb);
                 if (squeezedStep > 0)
                 {
@@ -809,10 +815,7 @@ namespace TE
         {
             bool aFree = Free(BodyA), bFree = Free(BodyB);
             if (!aFree && !bFree) return;
-            float ma = 0, mb = 0;
-            foreach (var b in sideA) ma += b.Mass;
-            foreach (var b in sideB) mb += b.Mass;
-            float share = !bFree ? 1f : !aFree ? 0f : mb / (ma + mb);
+            float share = PlainBody.ShareOfA(aFree, bFree, PlainBody.MassOf(sideA), PlainBody.MassOf(sideB));
             foreach (var b in sideA) b.Shift(error * share);
             foreach (var b in sideB) b.Shift(error * (share - 1f));
         }
