@@ -224,7 +224,7 @@ namespace TheSwapper
 
             this.gameController =
                 (GameControllerBaseImpl)gameControllerThatInitializes;
-            if (isOpenedOnLevelStart)
+            if (IsOpenedOnLevelStart)
             {
                 fadeIntensity = 1;
             }
@@ -286,10 +286,9 @@ namespace TheSwapper
                     joint.LowerLimit = openOffsetLength - 3;
                     joint.UpperLimit = openOffsetLength;
 
-                    // The offset is rotated by the entity's angle, so the snapped position lies
-                    // along the length on the rotated X axis.
-                    pos += (new Vector2D(openOffsetLength, 0).
-                        Rotated(-Matf.ToRadians(ZAngle)));
+                    // The joint axis is the unrotated open offset, so the snapped position is the
+                    // start plus that offset.
+                    pos += new Vector2D(OpenOffsetX, OpenOffsetY);
                 }
                 else
                 {
