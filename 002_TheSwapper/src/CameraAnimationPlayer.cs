@@ -145,6 +145,7 @@ namespace TheSwapper
 		/// </summary>
 		private void AnimFinished()
 		{
+			active = false;
 			interpolation = 0;
 		}
 		

@@ -297,7 +297,7 @@ namespace TheSwapper.Tests
 
         // The camera entities: a fixer holds the camera at its place and angle; a limit keeps it below its top; a
         // linear path carries it to the path's end; an animation player morphs it along its animation while
-        // triggered (an unknown animation is logged); a cursor setter moves the mouse, and the game cursor follows it.
+        // triggered, up to its end (an unknown animation is logged); a cursor setter moves the mouse, and the game cursor follows it.
         [Fact]
         public void G26_CameraEntitiesActOnTheCameraAndCursor()
         {
@@ -332,11 +332,13 @@ namespace TheSwapper.Tests
             TriggerHelper.TriggerTrueOnTriggerGroup("t2_pan");
             EngineRun.Frames(30);
             Assert.InRange(GraphicsManager.Camera.Position.X, 100, 500);
-            EngineRun.Frames(70);
-            Assert.Equal(600f, GraphicsManager.Camera.Position.X, 0);
-            Assert.Equal(-300f, GraphicsManager.Camera.Position.Y, 0);
-            Assert.Equal(-2500f, GraphicsManager.Camera.Position.Z, 0);
-            Assert.Equal(15f, GraphicsManager.Camera.Angle.Z, 1);
+            EngineRun.Frames(28);
+            Assert.InRange(GraphicsManager.Camera.Position.X, 540, 600);
+            Assert.InRange(GraphicsManager.Camera.Position.Y, -300, -270);
+            Assert.InRange(GraphicsManager.Camera.Position.Z, -2500, -2400);
+            Assert.InRange(GraphicsManager.Camera.Angle.Z, 13.5f, 15);
+            EngineRun.Frames(42);                                   // the animation's end ends the effect, trigger or not
+            Assert.True(GraphicsManager.Camera.Position.X < 0, "camera x " + GraphicsManager.Camera.Position.X);
             Assert.Contains("Could not find animation with key 't2_no_such_animation' on CameraAnimationPlayer.", Since(m));
         }
 
