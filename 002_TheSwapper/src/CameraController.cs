@@ -182,6 +182,7 @@ namespace TheSwapper
         }
 
         private Vector3D positionOffsetTargetInterpolation;
+        private Vector3D lastPositionOffsetTarget;
 
         private readonly KeyboardState keyboard;
         private readonly MouseState mouse;
@@ -391,11 +392,11 @@ namespace TheSwapper
 
                         float zoneStart = 500;
                         float limit = CameraLimitTop + zoneStart;
-                        if (addedYOffset < limit)
+                        if (addedYOffset < limit && finalVectorToOffset.Y < 0)
                         {
-                            // Within 500 units of the limit the offset is scaled down linearly,
-                            // reaching zero movement at the limit itself.
-                            finalVectorToOffset.Y *= (1 - Matf.MinMaxNormalize(addedYOffset, CameraLimitTop, limit));   
+                            // Within 500 units of the limit a step towards it is scaled down
+                            // linearly, reaching zero movement at the limit itself.
+                            finalVectorToOffset.Y *= Matf.ClampToZeroOneRange(Matf.MinMaxNormalize(addedYOffset, CameraLimitTop, limit));   
                         }
 
                         // new position
@@ -431,6 +432,7 @@ namespace TheSwapper
                     // are no longer evaluated.
                     if (this.gameController.playerCharacter != null && !this.gameController.playerCharacter.IsAlive)
                     {
+                        positionOffsetTarget = this.lastPositionOffsetTarget;
                         this.positionOffsetTargetInterpolation.X = Matf.InterpolateTowardsZero(this.positionOffsetTargetInterpolation.X, realDeltaTime, 3);
                         this.positionOffsetTargetInterpolation.Y = Matf.InterpolateTowardsZero(this.positionOffsetTargetInterpolation.Y, realDeltaTime, 3);
                         this.positionOffsetTargetInterpolation.Z = Matf.InterpolateTowardsZero(this.positionOffsetTargetInterpolation.Z, realDeltaTime, 3);
@@ -509,6 +511,8 @@ namespace TheSwapper
             // affector offsets are applied after it and still pull the camera.
             finalCameraPosition = Matf.LinearInterpolate(finalCameraPosition, this.MorphTargetPosition, morphAlpha);
             float desiredZAngle = Matf.CosineInterpolate(this.ZAngle, this.MorphTargetAngle, morphAlpha);
+
+            this.lastPositionOffsetTarget = positionOffsetTarget;
 
             finalCameraPosition.X = Matf.LinearInterpolate(finalCameraPosition.X, positionOffsetTarget.X, this.positionOffsetTargetInterpolation.X);
             finalCameraPosition.Y = Matf.LinearInterpolate(finalCameraPosition.Y, positionOffsetTarget.Y, this.positionOffsetTargetInterpolation.Y);
