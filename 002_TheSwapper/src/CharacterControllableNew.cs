@@ -1005,7 +1005,7 @@ namespace TheSwapper
 
 						var grabbedEntityPrecise = sideBodyTouched.ParentEntity;
                         var grabbedEntityPrecise2 = grabbedEntityPrecise as IGrabbablePhysicalized;
-                        if (grabbedEntityPrecise2 != null && Math.Abs(grabbedEntityPrecise2.PhysicsBody.Velocity.Y) < maxGrabVelo)
+                        if (grabbedEntityPrecise2 != null && grabbedEntityPrecise2.CanBeGrabbed && Math.Abs(grabbedEntityPrecise2.PhysicsBody.Velocity.Y) < maxGrabVelo)
 						{
 							TryGrab(grabbedEntityPrecise2, precisePreciseCollPos, usedPreciseGrab, isGrabKeyDown);
 						}
@@ -1015,7 +1015,7 @@ namespace TheSwapper
 						canGrab = false;
 					}
 
-					offset = (new Vector2D(pushPullXOffset * face, pushPullYOffset)).Rotated(footVecDir);
+					offset = (new Vector2D(pushPullXOffset * face, pushPullYOffset)).Rotated(Matf.ToRadians(footVecDir));
 
 					if (!isGrabbing)
 					{
@@ -1115,7 +1115,7 @@ namespace TheSwapper
 							// unit.
 							float velYOffset = -jumpImpulse - 0.003f * Math.Min(0, velocity.Y);
 							Vector2D impulse = new Vector2D(moveAngleX, Math.Min(0f, velYOffset));
-							impulse.Rotate(footVecDir);
+							impulse.Rotate(Matf.ToRadians(footVecDir));
 							movementBody.PhysicsBody.ApplyLinearImpulse(ref impulse);
 							justJumped = true;
 
@@ -1714,6 +1714,7 @@ namespace TheSwapper
 				}
 
 				isGrabbing = false;
+				grabbedObject = null;
 			}
 		}
 
@@ -1979,9 +1980,9 @@ namespace TheSwapper
 							canBePlayerClones.Add(clone);
 							if (object.ReferenceEquals(clone, this))
 							{
-								// This stores the index in the full character list, not in the
-								// overlap list, so the offset is relative to that position.
-								clonesOverlappingThisClone = i;
+								// This stores the index in the overlap list, so the offset is
+								// relative to the clone's place among the overlapping clones.
+								clonesOverlappingThisClone = canBePlayerClones.Count - 1;
 							}
 						}
 					}
