@@ -23,7 +23,7 @@ namespace TheSwapper
 		public CharacterControllableSpacesuitNew( float x, float y, FacingDirection face, bool isClone,
 		                                            bool hasHeadLight, bool isFlippedAroundXAxis, bool dontGetSwapperDevice,
 		                                            GameControllerBaseImpl controller ) :
-			this( x, y, face, isClone, hasHeadLight, isFlippedAroundXAxis, false, false, controller, null,
+			this( x, y, face, isClone, hasHeadLight, isFlippedAroundXAxis, dontGetSwapperDevice, false, controller, null,
 			false )
 		{
 		}
