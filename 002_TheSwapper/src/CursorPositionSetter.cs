@@ -52,10 +52,10 @@ namespace TheSwapper
         /// <param name="gameControllerThatInitializes">The <see cref="GameControllerBase"/> that initializes this entity.</param>
         public void Init(GameControllerBase gameControllerThatInitializes)
         {
-            // Moves the cursor once at init whether or not a group name is set. With a group name,
+            // Moves the cursor once at init whether or not a group name is set. Without a group name,
             // the entity is then removed.
             OnTrigger();
-            if (!string.IsNullOrEmpty(TriggableGroupName))
+            if (string.IsNullOrEmpty(TriggableGroupName))
             {
                 Remove();
             }
