@@ -98,14 +98,15 @@ namespace TheSwapper
                 // Reassigning the same name does nothing, so a failed load is not retried.
                 if (!string.Equals(this.textureName, value))
                 {
-                    this.texture = GraphicsManager.GetShaderTexture(value, true);
+                    IShaderTexture loaded = GraphicsManager.GetShaderTexture(value, true);
 
-                    if (this.texture != null)
+                    if (loaded != null)
                     {
                         // A texture without vertices is rejected while the shape is
                         // texture-outline, keeping the old name.
-                        if (this.shapeType != PhysicalizedNormalMappedShapeType.PolyFromTexture || this.texture.Texture.Vertices != null)
+                        if (this.shapeType != PhysicalizedNormalMappedShapeType.PolyFromTexture || loaded.Texture.Vertices != null)
                         {
+                            this.texture = loaded;
                             this.textureName = value;
                             this.ShaderTextureObj = new ShaderTextureRenderData(this.texture);
                             this.BoundingShape = OBRect2D.FromTexture(this.texture, this.Position, this.ZAngle);
