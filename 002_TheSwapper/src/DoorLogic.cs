@@ -322,6 +322,11 @@ namespace TheSwapper
 			{
 				doorBackCollisionCheckerPhysicsBody.Remove();
 			}
+			if (doorBlockerPhysicsBody != null)
+			{
+				doorBlockerPhysicsBody.Remove();
+			}
+			wallBehind.Remove();
 			base.Remove();
 		}
 
@@ -362,6 +367,10 @@ namespace TheSwapper
 		public override void SetClosedNow()
 		{
 			doorState = 1;
+			if (doorBlockerPhysicsBody != null)
+			{
+				doorBlockerPhysicsBody.CollisionGroup = PhysicsCollisionGroup.BlocksCharacters;
+			}
 		}
 
 		/// <summary>
