@@ -54,11 +54,12 @@ namespace TheSwapper
 				delegate(Interpolator i) {
 				}, delegate(Interpolator i) {
 					// The finish callback runs after the 0.1 s interpolation in the new scene,
-					// when the old level is gone; it relies on gameController being set, which
-					// only happens for a single-player controller.
+					// when the old level is gone; gameController is only set for a single-player
+					// controller.
 					PhysicsManager.Core.ClearAllEventSubscriptions();
 					// When the animation is done, delete the previous level's static mesh
-					gameController.staticMeshHandler.DeleteMesh();
+					if (gameController != null)
+						gameController.staticMeshHandler.DeleteMesh();
 					
 					SoundManager.Core.ClearEnvironmentAreas();
 				});
