@@ -383,8 +383,14 @@ namespace TheSwapper
 			if (!this.isInteracted)
 			{
 				SoundManager.PlaySound(Program.Assets.sndBeepInteractionGo, this.position);
-				this.onInteractScript.Execute();
-				this.onProgressKeyExistsScript.Execute();
+				if (this.onInteractScript != null)
+				{
+					this.onInteractScript.Execute();
+				}
+				if (this.onProgressKeyExistsScript != null)
+				{
+					this.onProgressKeyExistsScript.Execute();
+				}
 
 				int triggablesCount = this.triggables.Count;
 				for (int t = 0; t < triggablesCount; t++)
@@ -450,8 +456,14 @@ namespace TheSwapper
 				this.hasFinishedInteraction = true;
 
 				ScriptInstance interactedScript = ScriptInstance.TryCreateScript(this.OnInteractedScriptSourceCode);
-				interactedScript.Execute();
-				this.onProgressKeyExistsScript.Execute();
+				if (interactedScript != null)
+				{
+					interactedScript.Execute();
+				}
+				if (this.onProgressKeyExistsScript != null)
+				{
+					this.onProgressKeyExistsScript.Execute();
+				}
 			}
 			else
 			{

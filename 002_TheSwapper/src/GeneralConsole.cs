@@ -340,10 +340,16 @@ namespace TheSwapper
             if (!isInteracted)
             {
                 SoundManager.PlaySound(Program.Assets.sndBeepInteractionGo, position);
-                onInteractScript.Execute(null);
+                if (onInteractScript != null)
+                {
+                    onInteractScript.Execute(null);
+                }
                 // The key-exists script also runs now, so the state it sets is applied
                 // immediately, as it will be after a reload.
-                onProgressKeyExistsScript.Execute(null);
+                if (onProgressKeyExistsScript != null)
+                {
+                    onProgressKeyExistsScript.Execute(null);
+                }
 
                 // The count is read before the loop, so entities added during a callback are not
                 // triggered this time. Removed entities are skipped.
@@ -441,7 +447,10 @@ namespace TheSwapper
                 isInteracted = true;
                 hasFinishedInteraction = true;
                 
-                onProgressKeyExistsScript.Execute(null);
+                if (onProgressKeyExistsScript != null)
+                {
+                    onProgressKeyExistsScript.Execute(null);
+                }
             }
             else
             {

@@ -221,6 +221,17 @@ namespace TheSwapper.Tests
             Assert.Contains("Progress.console_gc1=", saved);
             Assert.Contains("Position.UseSpawnPosition=true", saved);
             Assert.Contains("Position.SpawnPositionX=0", saved);
+
+            // Scripts that do not parse are skipped: the console still stores its key, fires its group and loads again.
+            Start("g16_b", level.Replace("AddGeneralProgressKey(", "(("));
+            Run(20);
+            Run(1, "W");
+            Run(30);
+            AssertKey("console_gc1");
+            Assert.Equal(-512, One<DoorSwitchable>().YPosition, 0);
+            new GameLevelStarter(new PlayerSpawnInfo("g16_b", 0));
+            Run(5);
+            AssertKey("console_gc1");
         }
 
         static float DoorY(int index) { return SceneManager.GetEntityList().OfType<DoorSwitchable>().Where(d => !d.IsRemoved).ElementAt(index).YPosition; }
