@@ -37,11 +37,12 @@ namespace TheSwapper
 			get { return textureName; }
 			set
 			{
-				// An unknown name keeps the old name but leaves texture as the lookup result; the
-				// getter then reports a name that no longer matches what is drawn.
-				texture = GraphicsManager.GetTexture( value, true );
-				if ( texture != null )
+				// An unknown name keeps both the old name and the old texture, so the getter still
+				// reports the name of what is drawn.
+				ITexture found = GraphicsManager.GetTexture( value, true );
+				if ( found != null )
 				{
+					texture = found;
 					textureName = value;
 				}
 			}
