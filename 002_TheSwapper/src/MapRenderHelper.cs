@@ -102,6 +102,9 @@ namespace TheSwapper {
 				if (mapObstacleVertices.Length > 0) {
 					Array.Clear(mapObstacleVertices, 0, mapObstacleVertices.Length);
 				}
+				if (mapBGVertices.Length > 0) {
+					Array.Clear(mapBGVertices, 0, mapBGVertices.Length);
+				}
 
 				var mapDrawList = TE.WorldManager.GetMapDrawList();
 				loopCount = mapDrawList.Count;
@@ -148,8 +151,8 @@ namespace TheSwapper {
 						}
 
 						//Generate Extra Polys Line vertexes
-						loopCount = extraPolys.Count;
-						for (var j = 0; j < loopCount; j++) {
+						var extraPolyCount = extraPolys.Count;
+						for (var j = 0; j < extraPolyCount; j++) {
 							var extraPoly = extraPolys[j];
 							var extraPolyVertices = extraPoly.Poly;
 							if ((extraPoly.VisibleIfPlayerNotInSameRoom || isInCurrentRoom)) {
@@ -176,8 +179,8 @@ namespace TheSwapper {
 						}
 						var drawLinks = currentRoomRenderData.DoorLinksRenderList;
 						if (drawLinks != null) {
-							loopCount = drawLinks.Length;
-							for (var j = 0; j < loopCount; j++) {
+							var doorCount = drawLinks.Length;
+							for (var j = 0; j < doorCount; j++) {
 								var door = drawLinks[j];
 								if (door != null) {
 									TE.ColorF curDoorCol;
