@@ -119,12 +119,14 @@ namespace TheSwapper
                 // action has an input. A sentinel value opens a new box only when none is already
                 // showing, but a completely unassigned field always opens one.
                 if (!kvp.Value.BindedKey.IsAssigned
-                    || ((kvp.Value.BindedKey.IsKey
+                    || (kvp.Value.BindedKey.IsKey
                            ? (kvp.Value.BindedKey.Value == (int)Key.Unknown)
-                           : (kvp.Value.BindedKey.Value == (int)MouseButton.None))
-                        && (this.unbindedKeysMessagebox == null || this.unbindedKeysMessagebox.IsRemoved)))
+                           : (kvp.Value.BindedKey.Value == (int)MouseButton.None)))
                 {
-                    this.unbindedKeysMessagebox = new GuiMessagebox("unbindedkeys", "unbindedkeystext", null);
+                    if (!kvp.Value.BindedKey.IsAssigned || this.unbindedKeysMessagebox == null || this.unbindedKeysMessagebox.IsRemoved)
+                    {
+                        this.unbindedKeysMessagebox = new GuiMessagebox("unbindedkeys", "unbindedkeystext", null);
+                    }
                     return;
                 }
             }
