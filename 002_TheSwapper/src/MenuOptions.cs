@@ -413,7 +413,9 @@ namespace TheSwapper {
 
                 case MenuGotoState.OptionsMenu:
                     BeforeMenuChange();
-                    new MenuOptions();
+                    MenuOptions reopenedMenu = isGameStart ? new MenuOptionsGameStart() : new MenuOptions();
+                    reopenedMenu.previousScene = previousScene;
+                    reopenedMenu.menuPause = menuPause;
                     break;
 
                 case MenuGotoState.PauseMenu:
