@@ -367,7 +367,7 @@ namespace TheSwapper
 			// This cast throws if the initializing controller is not a GameControllerBaseImpl.
 			this.gameController = (GameControllerBaseImpl)gameControllerThatInitializes;
 
-			if (isOpenedOnLevelStart)
+			if (IsOpenedOnLevelStart)
 			{
 				fadeIntensity = 1;
 			}
