@@ -39,8 +39,8 @@ namespace TheSwapper
 		int loadedSongCount = 0;
 
 		/// <summary>
-		/// Index 0 holds the unnumbered asset if it exists; the other slots hold the assets named
-		/// with the suffix 1 to songCount-1.
+		/// The loaded tracks fill consecutive slots from index 0: the unnumbered asset first if it
+		/// exists, then the numbered assets in order.
 		/// </summary>
 		readonly ISound[] songs;
 		readonly Queue<ISound> lastPlayedSongs = new Queue<ISound>();
@@ -90,7 +90,7 @@ namespace TheSwapper
 						tmpSnd = SoundManager.Get( value + i.ToString(), true );
 						if ( tmpSnd != null )
 						{
-							songs[ i ] = tmpSnd;
+							songs[ loadedSongCount ] = tmpSnd;
 							loadedSongCount++;
 						}
 					}
@@ -178,7 +178,7 @@ namespace TheSwapper
 					{
                         SceneManager.CurrentScene.DelayManager.Create(randNextTrackDelay, false, false, (d) =>
 						{
-							PlayRandomTrackActually();
+							if ( enabled ) PlayRandomTrackActually();
 						} );
 					}
 					else
@@ -315,7 +315,7 @@ namespace TheSwapper
 
 				SceneManager.CurrentScene.DelayManager.Create( stopDelay + pause, false, false, ( d ) =>
 				{
-					PlayRandomTrackActually();
+					if ( enabled ) PlayRandomTrackActually();
 				} );
 			}
 			else
@@ -419,7 +419,10 @@ namespace TheSwapper
 
 		void OnTrackFinishedPlaying()
 		{
-			PlayRandomTrack();
+			if ( enabled )
+			{
+				PlayRandomTrack();
+			}
 		}
 
 		bool enabled = true;
@@ -440,6 +443,7 @@ namespace TheSwapper
 				else
 				{
 					onHold = true;
+					playNextTrackCounter = 0;
 				}
 			}
 		}
