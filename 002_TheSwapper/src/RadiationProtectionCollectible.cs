@@ -14,7 +14,7 @@ namespace TheSwapper
     [Editable("RadiationProtectionCollectible", EditorImageName = "map_viewer_collectible", Group = "Dynamic:Collectables"
         , Info = "When collided gives the player extra radiation protection")]
     [System.Reflection.Obfuscation(Feature = "properties renaming")]
-    public class RadiationProtectionCollectible : PhysicalizedTextured, IInitializable
+    public class RadiationProtectionCollectible : PhysicalizedTextured, IInitializable, IMapRenderableObject
     {
         /// <summary>
         /// Constructor.
@@ -197,7 +197,12 @@ namespace TheSwapper
             get { return "Radiation protection gear"; }
         }
 
-        public MapRenderableObjectInfo Info { get; private set; }
+        public MapRenderableObjectInfo Info { get; set; }
+
+        public bool ShouldBeVisibleOnMap
+        {
+            get { return !ItemHelper.HasItemProgressKey(typeof(RadiationProtectionCollectible)); }
+        }
 
         #endregion IMapRenderableObject Implementation
 
