@@ -596,13 +596,13 @@ namespace TheSwapper
                 n = body_legleftup.SpecialId;
                 // The offsets store how far the IK bone angle differs from the joint's current
                 // angle; the animation loop adds them to the keyframe targets.
-                ikTargetAngleOffset[n] = Matf.ToDegrees(footLeftUpperIKBone.WorldRadianAngle) - joints[n].JointAngle;
+                ikTargetAngleOffset[n] = Matf.ToDegrees(footLeftUpperIKBone.WorldRadianAngle) - Matf.ToDegrees(joints[n].JointAngle);
                 n = legleftup_legleftdown.SpecialId;
-                ikTargetAngleOffset[n] = Matf.ToDegrees(footLeftLowerIKBone.WorldRadianAngle) - joints[n].JointAngle;
+                ikTargetAngleOffset[n] = Matf.ToDegrees(footLeftLowerIKBone.WorldRadianAngle) - Matf.ToDegrees(joints[n].JointAngle);
                 n = body_legrightup.SpecialId;
-                ikTargetAngleOffset[n] = Matf.ToDegrees(footRightUpperIKBone.WorldRadianAngle) - joints[n].JointAngle;
+                ikTargetAngleOffset[n] = Matf.ToDegrees(footRightUpperIKBone.WorldRadianAngle) - Matf.ToDegrees(joints[n].JointAngle);
                 n = legrightup_legrightdown.SpecialId;
-                ikTargetAngleOffset[n] = Matf.ToDegrees(footRightLowerIKBone.WorldRadianAngle) - joints[n].JointAngle;
+                ikTargetAngleOffset[n] = Matf.ToDegrees(footRightLowerIKBone.WorldRadianAngle) - Matf.ToDegrees(joints[n].JointAngle);
             }
             #endregion
 
@@ -763,7 +763,7 @@ namespace TheSwapper
                         {
                             targetAngl = bodyAngleOffset + targetAngle[targetFrame[11], 11];
                         }
-                        else if ( targetAngl == 11 )
+                        else if ( i == 11 )
                         {
                             targetAngl = bodyAngleOffset;
                         }
@@ -878,8 +878,8 @@ namespace TheSwapper
                     playFramePrev[i] = playFrame[i];
                 }
 
-                // The body bob runs on its own frame counter at joint 0's speed, but reads joint
-                // 0's keyframes with no loop cap.
+                // The body bob runs on its own frame counter at joint 0's speed, and reads joint
+                // 0's keyframes with a loop cap.
                 if (movementBodyYOffsetJoint != null)
                 {
                     // moving up and down
@@ -900,12 +900,18 @@ namespace TheSwapper
                                 yOffsetJointTargetFrame = 0;
                             }
 
+                            int maxNumberLoopEndY = 0;
                             while (!keyframe[yOffsetJointTargetFrame, 0])
                             {
                                 yOffsetJointTargetFrame++;
                                 if (yOffsetJointTargetFrame > animLength - 1)
                                 {
                                     yOffsetJointTargetFrame = 0;
+                                }
+
+                                if (maxNumberLoopEndY++ > animLength + 2)
+                                {
+                                    break;
                                 }
                             }
                         }
