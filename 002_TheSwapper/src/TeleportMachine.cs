@@ -413,7 +413,7 @@ namespace TheSwapper
                     int targetLocationId = Convert.ToInt32(targetIdScript.Execute(typeof(double)));
                     // Teleport within the same room: the player is moved now and the interaction
                     // stays open, so the machine can be used again.
-                    if (targetLevelName == null)
+                    if (string.IsNullOrEmpty(targetLevelName))
                     {
                         var target = TargetNode.GetTargetNodeFromCurrentSceneWithId(targetLocationId);
                         if (target != null)
