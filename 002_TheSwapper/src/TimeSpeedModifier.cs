@@ -117,7 +117,7 @@ namespace TheSwapper
         {
             // The cast throws if the controller is not a GameControllerBaseImpl.
             gameController = (GameControllerBaseImpl) gameControllerThatInitializes;
-            SetActive(true);
+            SetActive(Enabled);
         }
 
         #endregion
