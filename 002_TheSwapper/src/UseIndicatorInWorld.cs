@@ -52,6 +52,7 @@ namespace TheSwapper
 
             // Runs before any SetText call; with hasKey still false this leaves text null.
             OnInputBindingsChanged();
+            this.text = text;
         }
 
         public UseIndicatorMode Mode { get; set; }
@@ -93,11 +94,11 @@ namespace TheSwapper
                 lightRingSize--;
             }
 
-            // Removal waits until Alpha reaches zero, which holds for both FadeOut and
-            // FadeOutAndRemove because both set FadingOut.
+            // Removal waits until Alpha reaches zero, and only happens when FadeOutAndRemove
+            // requested it.
             if (fadeState == FadeState.FadingOut)
             {
-                if (Alpha <= 0)
+                if (Alpha <= 0 && removeAfterFade)
                 {
                     Remove();
                 }
@@ -181,6 +182,7 @@ namespace TheSwapper
             // FadeIn clears the fading state, which prevents a fade out that has already started
             // from removing the entity.
             fadeState = FadeState.None;
+            removeAfterFade = false;
         }
 
         public void FadeOutAndRemove()
