@@ -21,6 +21,14 @@ namespace ValraVel.TheSwapper
     public class AnimatedSkeletonEntityAnimationTrigger : ITrueEngineSerializableEditableCollectionItem
     {
         /// <summary>
+        /// Initializes a new instance of the <see cref="AnimatedSkeletonEntityAnimationTrigger"/> class.
+        /// </summary>
+        public AnimatedSkeletonEntityAnimationTrigger()
+        {
+            this.CustomLogicScriptSrc = new ScriptSourceCode();
+        }
+
+        /// <summary>
         /// Gets or sets if the animation should play always on room start.
         /// </summary>
         [TrueEngineSerializable("StartPlayingOnRoomStart")]
