@@ -540,13 +540,13 @@ namespace ValraVel.TheSwapper
 
                 // This stores how far the IK leg pose is from the joint's current angle. The main
                 // animation loop adds it to the keyframe target for this joint.
-                ikTargetAngleOffset[i] = MathTools.ToDegrees(footLeftUpperIKBone.WorldRadianAngle) - joints[i].JointAngle;
+                ikTargetAngleOffset[i] = MathTools.ToDegrees(footLeftUpperIKBone.WorldRadianAngle) - MathTools.ToDegrees(joints[i].JointAngle);
                 i = legleftup_legleftdown.SpecialId;
-                ikTargetAngleOffset[i] = MathTools.ToDegrees(footLeftLowerIKBone.WorldRadianAngle) - joints[i].JointAngle;
+                ikTargetAngleOffset[i] = MathTools.ToDegrees(footLeftLowerIKBone.WorldRadianAngle) - MathTools.ToDegrees(joints[i].JointAngle);
                 i = body_legrightup.SpecialId;
-                ikTargetAngleOffset[i] = MathTools.ToDegrees(footRightUpperIKBone.WorldRadianAngle) - joints[i].JointAngle;
+                ikTargetAngleOffset[i] = MathTools.ToDegrees(footRightUpperIKBone.WorldRadianAngle) - MathTools.ToDegrees(joints[i].JointAngle);
                 i = legrightup_legrightdown.SpecialId;
-                ikTargetAngleOffset[i] = MathTools.ToDegrees(footRightLowerIKBone.WorldRadianAngle) - joints[i].JointAngle;
+                ikTargetAngleOffset[i] = MathTools.ToDegrees(footRightLowerIKBone.WorldRadianAngle) - MathTools.ToDegrees(joints[i].JointAngle);
             }
             #endregion
 
@@ -863,11 +863,16 @@ namespace ValraVel.TheSwapper
                             yOffsetJointTargetFrame = (int)Math.Floor(yOffsetJointPlayFrame) + 1;
                             if (yOffsetJointTargetFrame > animLength - 1)
                                 yOffsetJointTargetFrame = 0;
+                            int yn = 0;
                             while (!keyframe[yOffsetJointTargetFrame, 0])
                             {
                                 yOffsetJointTargetFrame++;
                                 if (yOffsetJointTargetFrame > animLength - 1)
                                     yOffsetJointTargetFrame = 0;
+                                if (yn++ > animLength + 2)
+                                {
+                                    break;
+                                }
                             }
 
                             float yOffsetFramesBetween;
