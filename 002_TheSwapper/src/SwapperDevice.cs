@@ -140,7 +140,7 @@ namespace TheSwapper
 			else
 			{
 				muzzlePos = PhysicsBody.GetWorldPoint(muzzleTipOffset);
-				aimAngle = -PhysicsBody.Angle*Matf.Radians;
+				aimAngle = Matf.FitAngleTo360Degrees(PhysicsBody.Angle);
 			}
 
 			// Capped near 5 s so the float does not grow without bound; any value above chargeTime

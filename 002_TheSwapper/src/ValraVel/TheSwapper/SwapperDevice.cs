@@ -176,7 +176,7 @@ namespace ValraVel.TheSwapper
             else
             {
                 bulletStart = PhysicsBody.GetWorldPoint(shootingPosition);
-                lightAngle = -MathTools.ToRadians(PhysicsBody.Angle);
+                lightAngle = MathTools.FitAngleTo360Degrees(PhysicsBody.Angle);
             }
 
            
