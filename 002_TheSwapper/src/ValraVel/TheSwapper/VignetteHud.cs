@@ -39,7 +39,7 @@ namespace ValraVel.TheSwapper
 		{
 			// Read every frame, so changing the setting takes effect at once.
 			if(ProfileManager.CurrentProfile.IsFilmlookEnabled)
-				blackVignetteTexture.Draw(0.0f, 0.0f, 0.0f, 0.0f, 1, 1, 1.0f, 1.0f, 1.0f, 0.5f, BlendingMode.None);
+				blackVignetteTexture.Draw(0.0f, 0.0f, 0.0f, 0.0f, 1, 1, 1.0f, 1.0f, 1.0f, 0.5f, BlendingMode.Alpha);
 		}
 
 		public void FadeIn(float fadeTimeInSeconds, ColorF targetFadeColor)
