@@ -183,6 +183,27 @@ namespace TheSwapper
                 else
                 {
                     this.IsPlayingVoiceover = false;
+
+                    // A clip without subtitles ends when its audio has finished or is gone; paused
+                    // audio keeps it.
+                    if (this.soundPlayerWet == null || this.soundPlayerWet.IsRemoved)
+                    {
+                        ProfileManager.CurrentProfile.AddOrSetValueProgressKey(PROGRESS_KEY_CURRENT_SUB_KEY, "");
+                        this.currentSubtitleDisplayedText = null;
+                        this.currentSubtitles = null;
+
+                        if (!string.IsNullOrEmpty(this.currentSubtitleItem.ProgressKeyAddedWhenEnds))
+                        {
+                            ProfileManager.CurrentProfile.AddGeneralProgressKey(this.currentSubtitleItem.ProgressKeyAddedWhenEnds);
+                        }
+                        this.currentSubtitleItem = null;
+
+                        if (this.incomingSubtitleQueue.Count > 0)
+                        {
+                            // Waits one second before the next queued clip starts.
+                            this.nextSubDelay = 1;
+                        }
+                    }
                 }
             }
             else
@@ -417,7 +438,7 @@ namespace TheSwapper
             }
 
             // Announcements count as voiceover only from their end part onward.
-            this.IsPlayingVoiceover = !this.currentSubtitles.IsAnnouncement || sub.IsAnnouncementEnd;
+            this.IsPlayingVoiceover = !this.currentSubtitles.IsAnnouncement || (sub != null && sub.IsAnnouncementEnd);
 
             this.currentSubtitle = sub;
 
@@ -477,8 +498,8 @@ namespace TheSwapper
                 // The announcement body plays fully wet and with no dry copy. Other parts use the
                 // controller's reverb levels. For example, with volume 0.8 and wet 0.5 the wet
                 // volume is 0.4.
-                this.soundPlayerWet.Volume = volume * ((this.currentSubtitles.IsAnnouncement && !this.currentSubtitle.IsAnnouncementEnd) ? 1 : this.gameController.VoiceReverbWet);
-                this.soundPlayerDry.Volume = volume * ((this.currentSubtitles.IsAnnouncement && !this.currentSubtitle.IsAnnouncementEnd) ? 0 : this.gameController.VoiceReverbDry);
+                this.soundPlayerWet.Volume = volume * ((this.currentSubtitles.IsAnnouncement && (this.currentSubtitle == null || !this.currentSubtitle.IsAnnouncementEnd)) ? 1 : this.gameController.VoiceReverbWet);
+                this.soundPlayerDry.Volume = volume * ((this.currentSubtitles.IsAnnouncement && (this.currentSubtitle == null || !this.currentSubtitle.IsAnnouncementEnd)) ? 0 : this.gameController.VoiceReverbDry);
             }
         }
 

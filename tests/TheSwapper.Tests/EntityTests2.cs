@@ -115,7 +115,7 @@ namespace TheSwapper.Tests
         }
 
         // What keeps a subtitle off the screen: a script saying no, a key without subtitle data (its sound still
-        // plays), subtitles turned off in the profile; and a voice-over waiting for its progress key.
+        // plays, and its end lets the queue go on), subtitles turned off in the profile; and a voice-over waiting for its progress key.
         [Fact]
         public void G23_VoiceoverGates()
         {
@@ -126,9 +126,13 @@ namespace TheSwapper.Tests
             Assert.Null(Playing("t2_g_a"));
 
             m = Mark;
-            Start("t2_vog", "VoiceoverTrigger SubtitleKey=t2_g_nodata IsTriggeredOnLevelStart=true\n", 30);
+            Start("t2_vog", "VoiceoverTrigger SubtitleKey=t2_g_nodata ProgressKeyAddedWhenEnds=t2_nd_done IsTriggeredOnLevelStart=true\n"
+                + "VoiceoverTrigger SubtitleKey=t2_g_a IsTriggeredOnLevelStart=true\n", 30);
             Assert.NotNull(Playing("t2_g_nodata"));
             Assert.DoesNotContain("\" @ (640, 580)", Since(m));
+            EngineRun.Frames(360);                                  // its sound ends: its end key, then the queued clip
+            Assert.True(Profile.IsGeneralProgressKeyAvailable("t2_nd_done"));
+            Assert.Contains("\"Scripted clip.\"", Since(m));
 
             Profile.SubtitlesEnabled = false;
             try
