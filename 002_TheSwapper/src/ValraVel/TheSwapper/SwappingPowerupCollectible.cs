@@ -25,7 +25,7 @@ namespace ValraVel.TheSwapper
         [FieldStaticInit("map_swappingpowerup")]
         private static TranslatedString mapDescription;
 
-        private ci gameController;
+        private GameControllerBaseImpl gameController;
 
         private LightPoint light;
 
@@ -61,13 +61,13 @@ namespace ValraVel.TheSwapper
             }
         }
 
-        public bool ShouldBeVisibleOnMap => !la.cxf(typeof(SwappingPowerupCollectible));
+        public bool ShouldBeVisibleOnMap => !ItemHelper.HasItemProgressKey(typeof(SwappingPowerupCollectible));
 
         public SwappingPowerupCollectible()
             : base(collectibleTexture, default(Vector3D), 64f, 64f, 3f, PhysicsCollisionGroup.Collectibles, true)
         {
             PhysicsBody.Friction = 2f;
-            SetAudioMaterial(io.buh.cpr);
+            SetAudioMaterial(Program.Assets.physicsMaterialMetalGeneric);
             if (Globals.inEditor)
             {
                 EditorCustomBehaviour = new EditorCustomBehaviour();
@@ -79,16 +79,16 @@ namespace ValraVel.TheSwapper
         {
             // The collected flag stops a second pickup while the item is still in the scene during
             // its one-second shrink.
-            if (gameController != null && !la.cxf(typeof(SwappingPowerupCollectible)) && gameController.alk != null && gameController.alk.IsAlive && !collected && gameController.alk.CollidesWith(BoundingShape))
+            if (gameController != null && !ItemHelper.HasItemProgressKey(typeof(SwappingPowerupCollectible)) && gameController.playerCharacter != null && gameController.playerCharacter.IsAlive && !collected && gameController.playerCharacter.CollidesWith(BoundingShape))
             {
                 Collect();
                 // The player respawns where the pickup happened, with the same gravity
                 // orientation.
-                gameController.aly.IsCharacterGravityFlipped = gameController.alk.IsFlippedAroundXAxis;
-                gameController.aly.SpawnPositionX = gameController.alk.XPosition;
-                gameController.aly.SpawnPositionY = gameController.alk.YPosition;
-                gameController.aly.UseSpawnPosition = true;
-                ProfileManager.CurrentProfile.SetCurrentPlayerPosition(gameController.aly);
+                gameController.spawnInfo.IsCharacterGravityFlipped = gameController.playerCharacter.IsFlippedAroundXAxis;
+                gameController.spawnInfo.SpawnPositionX = gameController.playerCharacter.XPosition;
+                gameController.spawnInfo.SpawnPositionY = gameController.playerCharacter.YPosition;
+                gameController.spawnInfo.UseSpawnPosition = true;
+                ProfileManager.CurrentProfile.SetCurrentPlayerPosition(gameController.spawnInfo);
                 // Saving runs after Collect so whatever Collect records is part of the save.
                 ProfileManager.CurrentProfile.SaveAll();
             }
@@ -103,7 +103,7 @@ namespace ValraVel.TheSwapper
         private void Collect()
         {
             collected = true;
-            la.cxd(GetType());
+            ItemHelper.AddItemProgressKey(GetType());
             List<ICharacterControllable> characterEntities = gameController.CharacterEntities;
             // Walks backwards so that, if FadeOutAndRemove takes an entry out of this list, the
             // entries still to visit keep their indices.
@@ -153,13 +153,13 @@ namespace ValraVel.TheSwapper
         {
             // When the same check that hides the map marker holds, the item removes itself before
             // storing the controller or creating a light, so Update never collects it.
-            if (la.cxf(typeof(SwappingPowerupCollectible)))
+            if (ItemHelper.HasItemProgressKey(typeof(SwappingPowerupCollectible)))
             {
                 Remove();
                 return;
             }
-            gameController = (ci)(object)gameControllerThatInitializes;
-            light = new jh();
+            gameController = (GameControllerBaseImpl)gameControllerThatInitializes;
+            light = new LightPointDodgerBlue();
             light.Position = Position;
             light.WavingAmplitude = 0.4f;
             light.WavingSpeed = 10f;
