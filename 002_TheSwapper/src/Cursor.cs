@@ -20,7 +20,7 @@ namespace TheSwapper
 		
 		protected Vector2D posVec;
 		protected float dist;
-		protected MouseState ah;
+		protected MouseState mouseState;
 		protected Vector2D mousePos;
 		protected Vector2D mouseVec;
 		protected Vector2D playerPos;
@@ -28,7 +28,7 @@ namespace TheSwapper
 		public Cursor( GameControllerBaseImpl controller ) : base( GraphicsManager.GetTexture( "particle_dodgerblueglow" ), default( Vector3D ), new Vector2D( 1.5f, 1.5f ), 0f )
 		{
 			gameController = controller;
-			ah = InputManager.GetInput( 0 ).MouseState;
+			mouseState = InputManager.GetInput( 0 ).MouseState;
 			
 			RenderMoment = RenderMoment.HighlightingEffects;
 			isUpdatedAlways = true;
@@ -43,13 +43,13 @@ namespace TheSwapper
 			{
 				if ( gameController.playerCharacter.IsCameraControllable )
 				{
-					this.mousePos = this.ah.WorldPosition;
+					this.mousePos = this.mouseState.WorldPosition;
 					this.playerPos = gameController.playerCharacter.ArmStartPos;
 					// The mouse is converted to a window-centred offset in the range -0.5..0.5 and
 					// X is stretched by the aspect ratio so distances are isotropic. The offset is
 					// then scaled to maxDist and rotated against the camera roll, so the aim
 					// matches the screen direction.
-					Vector2D relativeWindowCoordinates = TE.InputHelper.MousePosInWindowCoordinatesToRelativeWindowCoordinates( TE.Matf.ToVector2i( ah.Position ) );
+					Vector2D relativeWindowCoordinates = TE.InputHelper.MousePosInWindowCoordinatesToRelativeWindowCoordinates( TE.Matf.ToVector2i( mouseState.Position ) );
 					relativeWindowCoordinates -= new Vector2D( 0.5f, 0.5f );
 					relativeWindowCoordinates.X *= Globals.RenderWindow.ViewportAspectratio.X / Globals.RenderWindow.ViewportAspectratio.Y;
 					relativeWindowCoordinates *= maxDist;
@@ -107,7 +107,7 @@ namespace TheSwapper
 			}
 			else
 			{
-				this.mousePos = this.ah.WorldPosition;
+				this.mousePos = this.mouseState.WorldPosition;
 				this.Position = this.mousePos.ToVector3D(0.0f);
 			}
 		}
