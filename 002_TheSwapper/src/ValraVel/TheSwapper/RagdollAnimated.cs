@@ -940,7 +940,7 @@ namespace ValraVel.TheSwapper
         {
             // gameController must be non-null here. Unsubscribing happens before base.Remove, so
             // Animate is not called on a removed ragdoll.
-            gameController.all.FreeCharacterGroup(this.collisionGroup);
+            gameController.characterManager.FreeCharacterGroup(this.collisionGroup);
 
             PhysicsManager.Core.PhysicsSubUpdateNotifier -= updateDelegate;
 

@@ -22,7 +22,7 @@ namespace ValraVel.TheSwapper
 		[FieldStaticInit("map_light_ring")]
 		static ITexture mapLightRingTex;
 
-		ci gameController;
+		GameControllerBaseImpl gameController;
 
 		LightPoint myLight;
 
@@ -112,9 +112,9 @@ namespace ValraVel.TheSwapper
 				Remove();
 				return;
 			}
-			gameController = (ci)gameControllerThatInitializes;
+			gameController = (GameControllerBaseImpl)gameControllerThatInitializes;
 
-			myLight = new jh();
+			myLight = new LightPointDodgerBlue();
 			myLight.Position = Position;
 			myLight.WavingAmplitude = 0.4f;
 			myLight.WavingSpeed = 10;

@@ -13,7 +13,7 @@ namespace ValraVel.TheSwapper
 	/// </summary>
 	public class WorldSpaceHud : Entity
 	{
-		readonly ci gameController;
+		readonly GameControllerBaseImpl gameController;
 		readonly ITexture hudOverlay = GraphicsManager.GetTexture("hud_recall_gloweffect");
 		readonly ITexture hudRectangle = GraphicsManager.GetTexture("hud_recall_rectangle");
 
@@ -21,7 +21,7 @@ namespace ValraVel.TheSwapper
 		private float blackTimer = 0;
 		private float framesSinceLastBlackTimer = 0;
 
-		public WorldSpaceHud(ci gameController)
+		public WorldSpaceHud(GameControllerBaseImpl gameController)
 		{
 			this.gameController = gameController;
 			RenderMoment = RenderMoment.AfterPostProcess;
