@@ -47,7 +47,7 @@ namespace TheSwapper
                 this.settingsData = value;
 				if (this.system != null)
 				{
-					((ParticleSystemSettingsFactory.ParticleSystemSettings_Sparks)(object)this.system.Settings).Datas = value;
+					((ParticleSystemSettingsFactory.ParticleSystemSettings_Sparks)this.system.Settings).Datas = value;
 				}
             }
         }

@@ -27,7 +27,7 @@ namespace TheSwapper
         {
             origText = TranslationManager.Get("holdkeytosuicide");
 
-            this.gameController = (GameControllerSingleplayer)(object)gameController;
+            this.gameController = (GameControllerSingleplayer)gameController;
 
             ZPosition = float.MinValue;
 
