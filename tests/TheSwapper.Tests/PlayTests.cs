@@ -110,7 +110,7 @@ namespace TheSwapper.Tests
             finally { ProfileManager.RemoveProfile("PlayG10"); }
         }
 
-        // Issue 4: every [Editable] class that a level file may hold is registered under its name, and a level
+        // Every [Editable] class that a level file may hold is registered under its name, and a level
         // line of that name makes one entity of that class (the level header sets the controller instead).
         [Fact]
         public void G10_EveryEditableClassIsRegisteredAndMadeFromALevelLineOfItsName()
