@@ -159,25 +159,7 @@ namespace TheSwapper
                     }
                     else
                     {
-                        // When the last subtitle is reached, the saved current key is cleared so
-                        // that loading does not resume a finished clip. The completion progress
-                        // key is granted only at this point.
-                        ProfileManager.CurrentProfile.AddOrSetValueProgressKey(PROGRESS_KEY_CURRENT_SUB_KEY, "");
-                        this.currentSubtitle = null;
-                        this.currentSubtitleDisplayedText = null;
-                        this.currentSubtitles = null;
-                        
-                        if (!string.IsNullOrEmpty(this.currentSubtitleItem.ProgressKeyAddedWhenEnds))
-                        {
-                            ProfileManager.CurrentProfile.AddGeneralProgressKey(this.currentSubtitleItem.ProgressKeyAddedWhenEnds);
-                        }
-                        this.currentSubtitleItem = null;
-
-                        if (this.incomingSubtitleQueue.Count > 0)
-                        {
-                            // Waits one second before the next queued clip starts.
-                            this.nextSubDelay = 1;
-                        }
+                        this.EndCurrentClip();
                     }
                 }
                 else
@@ -188,21 +170,7 @@ namespace TheSwapper
                     // audio keeps it.
                     if (this.soundPlayerWet == null || this.soundPlayerWet.IsRemoved)
                     {
-                        ProfileManager.CurrentProfile.AddOrSetValueProgressKey(PROGRESS_KEY_CURRENT_SUB_KEY, "");
-                        this.currentSubtitleDisplayedText = null;
-                        this.currentSubtitles = null;
-
-                        if (!string.IsNullOrEmpty(this.currentSubtitleItem.ProgressKeyAddedWhenEnds))
-                        {
-                            ProfileManager.CurrentProfile.AddGeneralProgressKey(this.currentSubtitleItem.ProgressKeyAddedWhenEnds);
-                        }
-                        this.currentSubtitleItem = null;
-
-                        if (this.incomingSubtitleQueue.Count > 0)
-                        {
-                            // Waits one second before the next queued clip starts.
-                            this.nextSubDelay = 1;
-                        }
+                        this.EndCurrentClip();
                     }
                 }
             }
@@ -212,6 +180,30 @@ namespace TheSwapper
             }
 
             base.Update(deltaTime, realDeltaTime);
+        }
+
+        /// <summary>
+        /// Ends the current clip: the saved current key is cleared so that loading does not resume
+        /// a finished clip, and the completion progress key is granted only at this point.
+        /// </summary>
+        private void EndCurrentClip()
+        {
+            ProfileManager.CurrentProfile.AddOrSetValueProgressKey(PROGRESS_KEY_CURRENT_SUB_KEY, "");
+            this.currentSubtitle = null;
+            this.currentSubtitleDisplayedText = null;
+            this.currentSubtitles = null;
+
+            if (!string.IsNullOrEmpty(this.currentSubtitleItem.ProgressKeyAddedWhenEnds))
+            {
+                ProfileManager.CurrentProfile.AddGeneralProgressKey(this.currentSubtitleItem.ProgressKeyAddedWhenEnds);
+            }
+            this.currentSubtitleItem = null;
+
+            if (this.incomingSubtitleQueue.Count > 0)
+            {
+                // Waits one second before the next queued clip starts.
+                this.nextSubDelay = 1;
+            }
         }
 
         public override void Draw()
