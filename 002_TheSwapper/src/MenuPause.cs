@@ -147,10 +147,6 @@ namespace TheSwapper
 
         private void quitButton_OnClick(GuiWidget button)
         {
-            // Saving happens before the question, so the profile is written even if the player
-            // then cancels.
-            ProfileManager.CurrentProfile.TrashNonSavedProgressKeys();
-            ProfileManager.CurrentProfile.SaveAll();
             new GuiQuestionbox("areyousureexittitle", "areyousureexittext", areYouSureYouWantToExit_buttonClick);
         }
 
@@ -158,6 +154,9 @@ namespace TheSwapper
         {
             if (wantsToExit)
             {
+                // Progress not yet marked as saved is dropped only once the player confirms, so
+                // cancelling goes back to the level with it.
+                ProfileManager.CurrentProfile.TrashNonSavedProgressKeys();
                 PlayerstatHelper.SendPlayerStats();
 
                 ProfileManager.CurrentProfile.SaveAll();

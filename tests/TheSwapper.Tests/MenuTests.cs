@@ -421,9 +421,9 @@ namespace TheSwapper.Tests
                 at = Ready(game, "quitgame", at);
                 game.Click("quitgame");
                 Shown(game, "areyousureexittitle", at);
-                Assert.Contains("Progress.level_intro=", Read(game, "Alice.pro"));
                 game.Click("yes");
                 Ends(game);
+                Assert.Contains("Progress.level_intro=", Read(game, "Alice.pro"));
             }
         }
     }
@@ -644,7 +644,7 @@ namespace TheSwapper.Tests
         }
 
         // G8 rules: restart (a new scene of the level) and the main menu drop the progress not saved, and the main
-        // menu saves the profile.
+        // menu saves the profile; quit cancelled at its question keeps that progress.
         [Fact]
         public void G8_PauseRestartAndMainMenuDropUnsavedProgress()
         {
@@ -657,6 +657,15 @@ namespace TheSwapper.Tests
                 at = Shown("PAUSE_ROOM", at);
                 Scene level = SceneManager.CurrentScene;
                 profile.AddGeneralProgressKey("lever");
+
+                EngineRun.Frame("P");
+                at = Ready("quitgame", at);
+                Click("quitgame");
+                at = Ready("areyousureexittitle", at);
+                Click("no");
+                Click("continue");
+                at = Shown("PAUSE_ROOM", at);
+                Assert.True(profile.IsGeneralProgressKeyAvailable("lever"));
 
                 foreach (string button in new[] { "restart", "gotomenu" })
                 {
