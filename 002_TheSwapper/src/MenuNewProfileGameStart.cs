@@ -57,11 +57,12 @@ namespace TheSwapper
 			okButtonWidget.IsWidgetEnabled = (textfieldWidget.Text.Length > 0) && !textfieldWidget.IsSteamDaisyWheelVisible;
 			okButtonWidget.DrawHalfVisible = !okButtonWidget.IsWidgetEnabled;
 			
-			// Number keys act as shortcuts: One confirms and Two triggers escape.
-			if (okButtonWidget.IsWidgetEnabled && keyboard.IsJustPressed(Key.One))
+			// Enter confirms and Escape triggers escape, while no message box's button has the focus.
+			bool isBoxClosed = GuiManager.FocusedWidget == null || GuiManager.FocusedWidget.Parent == null;
+			if (isBoxClosed && okButtonWidget.IsWidgetEnabled && keyboard.IsJustPressed(Key.Enter))
 				okButton_OnClick(null);
 			
-			if (keyboard.IsJustPressed(Key.Two))
+			if (isBoxClosed && keyboard.IsJustPressed(Key.Escape))
 			{
 				onEscape();
 			}

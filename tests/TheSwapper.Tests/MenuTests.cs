@@ -524,8 +524,9 @@ namespace TheSwapper.Tests
             EngineRun.Frame();
         }
 
-        // G2 rules: an empty name cannot be confirmed; a name shorter than three letters, one the path sanitiser
-        // does not allow and one already taken (in any case) are each refused with a message, nothing added.
+        // G2 rules: an empty name cannot be confirmed, and a digit is typed into the name, not taken as a key; a name
+        // shorter than three letters, one the path sanitiser does not allow and one already taken (in any case) are
+        // each refused with a message, nothing added.
         [Fact]
         public void G2_ProfileNamesEmptyShortNotAllowedOrTakenAreRefused()
         {
@@ -535,9 +536,18 @@ namespace TheSwapper.Tests
                 int at = Open(() => new MenuNewProfileGameStart(true));
                 at = Ready("typeyourname: [] (focused)", at);
                 Assert.Contains("\"ok (disabled)\"", LastFrame());
-                EngineRun.Frame("1"); // the OK shortcut
+                EngineRun.Frame("Enter"); // the OK shortcut
+                EngineRun.Frame("text A");
+                EngineRun.Frame("1 text 1"); // a digit typed into the name
                 EngineRun.Frames(5);
                 Assert.DoesNotContain("title\" @", After(at));
+                EngineRun.Frame("Enter");
+                at = Shown("profiletooshorttitle", at);
+                EngineRun.Frame();
+                EngineRun.Frame("Enter");
+                EngineRun.Frames(2);
+                foreach (char c in "A1") { EngineRun.Frame("Backspace"); EngineRun.Frame(); }
+                at = Shown("typeyourname: [] (focused)", at);
 
                 foreach (var name in new[] { new[] { "Al", "profiletooshorttitle" }, new[] { "A/b", "notallowedtitle" },
                     new[] { "TAKEN", "profilenotavailabletitle" } })
