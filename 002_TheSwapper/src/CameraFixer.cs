@@ -33,13 +33,12 @@ namespace TheSwapper
 			}
 			set
 			{
-				// Before Init there is no camera to tell, so the new value is dropped and
-				// base.Enabled keeps its old value.
+				// Before Init there is no camera to tell; the value is kept, and Init passes it on.
 				if (this.gameController != null)
 				{
 					gameController.camera.SetFixed(FixPosition && value, FixRotation && value, Position, ZAngle);
-					base.Enabled = value;
 				}
+				base.Enabled = value;
 			}
 		}
 

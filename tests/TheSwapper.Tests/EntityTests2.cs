@@ -299,15 +299,17 @@ namespace TheSwapper.Tests
             Assert.InRange(GraphicsManager.Camera.Position.X, 2300, 2700);
         }
 
-        // The camera entities: a fixer holds the camera at its place and angle; a limit keeps it below its top; a
-        // linear path carries it to the path's end; an animation player morphs it along its animation while
-        // triggered, up to its end (an unknown animation is logged); a cursor setter moves the mouse, and the game cursor follows it.
+        // The camera entities: a fixer holds the camera at its place and angle, unless disabled; a limit keeps it
+        // below its top; a linear path carries it to the path's end; an animation player morphs it along its
+        // animation while triggered, up to its end (an unknown animation is logged); a cursor setter moves the mouse, and the game cursor follows it.
         [Fact]
         public void G26_CameraEntitiesActOnTheCameraAndCursor()
         {
             Start("t2_cam2", "CameraFixer Position=500,-300,-2000 ZAngle=10\n", 30);
             Assert.Equal(new Vector3D(500, -300, -2000), GraphicsManager.Camera.Position);
             Assert.Equal(10f, GraphicsManager.Camera.Angle.Z);
+            Start("t2_cam2", "CameraFixer Position=500,-300,-2000 ZAngle=10 Enabled=false\n", 30);
+            Assert.NotEqual(10f, GraphicsManager.Camera.Angle.Z);
 
             var gc = Start("t2_cam2", "CameraLimitSetter TopLimit=100\n", 5);
             Assert.Equal(100f, gc.camera.CameraLimitTop);
