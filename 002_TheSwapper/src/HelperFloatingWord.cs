@@ -46,10 +46,10 @@ namespace TheSwapper
             }
             else
             {
-                // Alpha falls off inversely with XY distance: at VisibleDistance 100 and distance
-                // 400 it is 0.25; the 1e-10 floor avoids dividing by zero when the camera sits on
-                // the text.
-                alpha = this.VisibleDistance / Math.Max(1e-10f, (this.Position - GraphicsManager.Camera.Position).ToVector2D().Magnitude);
+                // Alpha falls off with XY distance and reaches 0 at VisibleDistance: at VisibleDistance
+                // 100 and distance 80 it is 0.25; the 1e-10 floor avoids dividing by zero when the
+                // camera sits on the text.
+                alpha = this.VisibleDistance / Math.Max(1e-10f, (this.Position - GraphicsManager.Camera.Position).ToVector2D().Magnitude) - 1;
             }
 
             color = Color;

@@ -154,18 +154,20 @@ namespace TheSwapper.Tests
 
         // ---------------------------------------------------------------- G24 HUDs and hints
 
-        // G24: the hints show their texts, the use indicator shows near a console, and the oxygen HUD shows when
-        // the player is short of air.
+        // G24: the hints show their texts (a word not beyond its visible distance), the use indicator shows near a
+        // console, and the oxygen HUD shows when the player is short of air.
         [Fact]
         public void G24_HudsAndHintsShowTheirTextsWhenTheirConditionsHold()
         {
             int m = Mark;
             var gc = Start("t2_hud", "PressKeyIndicator KeyToPressToFade=Q ProgressKey=t2_pressed_q Position=0,-200,0\n"
                 + "HelperFloatingWord Text=\"Jump over\" VisibleDistance=-1 Position=300,-300,0\n"
+                + "HelperFloatingWord Text=Far VisibleDistance=100 Position=3000,-300,0\n"
                 + "GeneralConsole Position=0,0,0 ProgressKey=t2_c1\n", 30);
             string shown = Since(m);
             Assert.Contains("\"Q\" @ (0, -226)", shown);
             Assert.Contains("\"Jump over\" @ (300, -300)", shown);
+            Assert.DoesNotContain("\"Far\"", shown);
             Assert.Contains("\"generalconsole_press\" @ (640, 672)", shown);
             Assert.DoesNotContain("oxygen_damage", shown);
 

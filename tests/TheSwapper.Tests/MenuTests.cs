@@ -394,7 +394,7 @@ namespace TheSwapper.Tests
             using (var game = new GameRun())
             {
                 Profile(game, "Alice", isDefault: true);
-                game.WriteLevel("intro", "LevelHeaderSp\n" + Door + "HelperFloatingWord Text=IN_INTRO\n");
+                game.WriteLevel("intro", "LevelHeaderSp\n" + Door + "HelperFloatingWord Text=IN_INTRO VisibleDistance=-1\n");
                 game.Start();
                 Ready(game, "newgame", 0);
                 game.Click("newgame");
@@ -661,7 +661,7 @@ namespace TheSwapper.Tests
             Profile profile = UseProfile("Pause");
             try
             {
-                EngineRun.WriteLevel("pause_room", "LevelHeaderSp\n" + Door + "HelperFloatingWord Text=PAUSE_ROOM\n");
+                EngineRun.WriteLevel("pause_room", "LevelHeaderSp\n" + Door + "HelperFloatingWord Text=PAUSE_ROOM VisibleDistance=-1\n");
                 int at = Mark();
                 new GameLevelStarter(new PlayerSpawnInfo("pause_room", 0));
                 at = Shown("PAUSE_ROOM", at);
