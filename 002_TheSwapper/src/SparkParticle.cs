@@ -49,6 +49,10 @@ namespace TheSwapper
 			this.RenderMoment = RenderMoment.AfterParticles;
 			this.ZPosition = -9999991f;
 
+			this.hasLight = hasLight;
+			if (hasLight)
+				this.light = new LightPointDodgerBlue();
+
 			// Runs one step with zero time so position, scale and light are set before the first
 			// draw.
 			this.Update(0f, 0f);
@@ -97,6 +101,8 @@ namespace TheSwapper
 
 			if( this.Alpha < 0 )
 			{
+				if (hasLight)
+					this.light.Remove();
 				// Returns before the draw item's Z is set, since the particle has been removed.
 				this.Remove();
 				return;
